@@ -1,0 +1,44 @@
+using System;
+using System.IO;
+using System.Threading;
+using static ForBrowser.GlobalWeb;
+
+internal class UtilFileSystemWatcher
+{
+
+    private string _sLastMD5 = string.Empty;
+    private string _sFilePath = string.Empty;
+    private Timer tFMonitor;
+
+    public void Start(string sFilePath)
+    {
+        tFMonitor = new Timer(TimerCallback, null, 0, 250);
+        _sFilePath = sFilePath;
+        _sLastMD5 = UtilString.CalculateMD5(_sFilePath);
+    }
+    private void TimerCallback(Object o)
+    {
+        string sCurrentMD5 = UtilString.CalculateMD5(_sFilePath);
+        if (sCurrentMD5 != _sLastMD5)
+        {
+            DateTime dNow = DateTime.Now;
+            string sFileMd5 = "hosts_" + dNow.ToString(sFormatDateTimeStr);
+            // File.Copy without overwrite throws when the dated name already exists, so a second
+            // change within the same timestamp gets no copy.
+            if (!File.Exists(sCurrentFolderSave + "\\" + sFileMd5))
+            {
+                sStrFileHash += dNow.ToString() + ": WARNING hosts file changed -> " + sFileMd5;
+                File.Copy(_sFilePath, sCurrentFolderSave + "\\" + sFileMd5);
+                sStrFileHash += UtilString.AddHashes(sCurrentFolderSave + "\\" + sFileMd5);
+            }
+            // Updated even when no copy was made, so the same content is not reported again.
+            _sLastMD5 = sCurrentMD5;
+        }
+    }
+
+    public void Stop()
+    {
+        tFMonitor.Dispose();
+    }
+
+}
