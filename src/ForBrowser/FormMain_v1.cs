@@ -168,7 +168,7 @@ namespace ForBrowser
                 fps.Dispose();   
             }
 
-            FormTor_v0 fr2 = new FormTor_v0();
+            FormTor fr2 = new FormTor();
             UtilForm.OpenForm("FormTor", screen.Width - fr2.Width, 50, false);
             fr2.Dispose();
         }

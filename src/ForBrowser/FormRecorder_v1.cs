@@ -271,7 +271,7 @@ namespace ForBrowser
                 // Runs when capture ends, whether through StopRecording or a device error. It
                 // releases the writer first so the WAV header is finalised, and nulls both fields
                 // so AudioStop can tell what is already gone.
-                CaptureInstance.RecordingStopped += (object s, StoppedEventArgs a) =>
+                CaptureInstance.RecordingStopped += (object s, NAudio.Wave.StoppedEventArgs a) =>
                 {
                     try
                     {

@@ -14,9 +14,8 @@ namespace ForBrowser.Utils
     {
         public static void TabControlHideTabPages(TabControl tc)
         {
-            foreach (TabPage tb in tc.TabPages)
+            foreach (TabPage tb in tc.TabPages.Cast<TabPage>().ToList())
             {
-                // Removing from the collection being enumerated can throw or skip pages.
                 tc.TabPages.Remove(tb);
             }
         }

@@ -96,6 +96,11 @@ namespace ForBrowser.Utils
         /// Closes at most one form per name, the first found; break leaves the enumeration before
         /// the closed form changes OpenForms.
         /// </summary>
+        public static void CloseForm(string sFrmName)
+        {
+            CloseForm(new string[] { sFrmName });
+        }
+
         public static void CloseForm(string[] sFrmName)
         {
             for (int i = 0; i < sFrmName.Length; i++)
