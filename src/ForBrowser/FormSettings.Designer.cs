@@ -206,7 +206,7 @@ namespace ForBrowser
             }
 
             this.cboWtm_Font_ = UtilControl.ComboBoxFont(this.cboWtm_Font_);
-            for (int i = 0; i < 31; i++)
+            for (int i = this.cboWtm_FontSize_.Items.Count; i < 31; i++)
             {
                 this.cboWtm_FontSize_.Items.Add(i);
             }
@@ -235,6 +235,8 @@ namespace ForBrowser
                 this.ckGen_AviToMov_.Enabled = false;
             }
 
+            if (this.cboGen_PageSourceEvery_.Items.Count == 0)
+            {
             this.cboGen_PageSourceEvery_.Items.Add("0.5");
             this.cboGen_PageSourceEvery_.Items.Add("1");
             this.cboGen_PageSourceEvery_.Items.Add("2");
@@ -244,6 +246,7 @@ namespace ForBrowser
             this.cboGen_PageSourceEvery_.Items.Add("30");
             this.cboGen_PageSourceEvery_.Items.Add("45");
             this.cboGen_PageSourceEvery_.Items.Add("60");
+            }
         }
 
         /// <summary>

@@ -1,0 +1,49 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using ForBrowser.Utils;
+using Xunit;
+
+namespace ForBrowser.Tests
+{
+    public class CaseTests
+    {
+        [Fact]
+        public void CaseStartListsStoredCasesAndTypedTextMakesANewCase()
+        {
+            TestEnv.NewWorkDir();
+            clsCases stored = new clsCases { CaseName = "Fraud_1", CaseNameDescr = "Fraud 1" };
+            stored.LstCaptures.Add(new clsCapture { Investigator = "Mario Rossi" });
+            GlobalWeb.lstCases = new System.Collections.Generic.List<clsCases> { stored };
+            clsCases.SaveCases();
+            GlobalWeb.lstCases = new System.Collections.Generic.List<clsCases>();
+            clsCases.LoadCases();
+
+            string[] sCaseItems = null, sInvItems = null;
+            using (FormMain frm = new FormMain())
+            using (new DialogDriver(f =>
+            {
+                if (!(f is FormDialogComboBox)) return false;
+                ComboBox cbo = TestEnv.Field<ComboBox>(f, "cboValue");
+                string[] sItems = cbo.Items.Cast<string>().ToArray();
+                if (sCaseItems == null) { sCaseItems = sItems; cbo.Text = "New case: a/b"; }
+                else { sInvItems = sItems; cbo.SelectedIndex = 0; }
+                TestEnv.Call(f, "btnOk_Click", f, EventArgs.Empty);
+                return true;
+            }))
+            {
+                frm.GetType().GetField("bArgumentManage", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(frm, false);
+                TestEnv.Call(frm, "btnCaseStart_Click", frm, EventArgs.Empty);
+
+                Assert.Equal(new[] { "Fraud 1" }, sCaseItems);
+                Assert.Equal(new[] { "Mario Rossi" }, sInvItems);
+                Assert.Equal("New case_ a_b", GlobalWeb.sParamCase);
+                Assert.Equal("Mario Rossi", GlobalWeb.sParamInvestigaor);
+                string sLabel = TestEnv.Field<Label>(frm, "lblDescription").Text;
+                Assert.Contains("New case: a/b", sLabel);
+                Assert.Contains("Mario Rossi", sLabel);
+            }
+        }
+    }
+}
