@@ -38,7 +38,7 @@ internal class UtilFileSystemWatcher
 
     public void Stop()
     {
-        tFMonitor.Dispose();
+        tFMonitor?.Dispose();
     }
 
 }

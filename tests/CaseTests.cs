@@ -10,13 +10,14 @@ namespace ForBrowser.Tests
     public class CaseTests
     {
         [Fact]
-        public void CaseStartListsStoredCasesAndTypedTextMakesANewCase()
+        public void CaseStartListsStoredCasesAndTypedTextMakesANewCase() => TestEnv.OnUi(() =>
         {
             TestEnv.NewWorkDir();
             clsCases stored = new clsCases { CaseName = "Fraud_1", CaseNameDescr = "Fraud 1" };
             stored.LstCaptures.Add(new clsCapture { Investigator = "Mario Rossi" });
             GlobalWeb.lstCases = new System.Collections.Generic.List<clsCases> { stored };
             clsCases.SaveCases();
+            Assert.DoesNotContain("Fraud", File.ReadAllText(GlobalVar.Glb_JsonCase));
             GlobalWeb.lstCases = new System.Collections.Generic.List<clsCases>();
             clsCases.LoadCases();
 
@@ -44,6 +45,37 @@ namespace ForBrowser.Tests
                 Assert.Contains("New case: a/b", sLabel);
                 Assert.Contains("Mario Rossi", sLabel);
             }
-        }
+        });
+
+        [Fact]
+        public void OpenCaseFolderOpensTheCaseFolderOrTheRoot() => TestEnv.OnUi(() =>
+        {
+            string sDir = TestEnv.NewWorkDir();
+            // A stand-in for the desktop's opener records what it was asked to open.
+            string sOpened = Path.Combine(sDir, "opened.txt");
+            File.WriteAllText(Path.Combine(sDir, "xdg-open"), "#!/bin/sh\necho \"$1\" >> \"" + sOpened + "\"\n");
+            System.Diagnostics.Process.Start("chmod", "+x \"" + Path.Combine(sDir, "xdg-open") + "\"").WaitForExit();
+            string sPath = Environment.GetEnvironmentVariable("PATH");
+            Environment.SetEnvironmentVariable("PATH", sDir + ":" + sPath);
+            string sRoot = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "/ForBrowser";
+            try
+            {
+                using (FormMain frm = new FormMain())
+                {
+                    GlobalWeb.sParamCase = "Case_" + Guid.NewGuid().ToString("N");
+                    TestEnv.Call(frm, "btnCaseOpen_Click", frm, EventArgs.Empty);
+                    Assert.True(TestEnv.WaitFor(() => File.Exists(sOpened), 5000));
+                    Directory.CreateDirectory(sRoot + "/" + GlobalWeb.sParamCase);
+                    TestEnv.Call(frm, "btnCaseOpen_Click", frm, EventArgs.Empty);
+                    Assert.True(TestEnv.WaitFor(() => File.Exists(sOpened) && File.ReadAllLines(sOpened).Length == 2, 5000));
+                    Assert.Equal(new[] { sRoot, sRoot + "/" + GlobalWeb.sParamCase }, File.ReadAllLines(sOpened));
+                    Directory.Delete(sRoot + "/" + GlobalWeb.sParamCase);
+                }
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PATH", sPath);
+            }
+        });
     }
 }

@@ -41,6 +41,8 @@ namespace ForBrowser.Tests
         public async Task RefusedLicenceIsNotActiveAndClosesTheApplication()
         {
             TestEnv.NewWorkDir();
+            // No form here: the awaits may go on on any thread.
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
             var lstCalls = new List<string>();
             string sOldService = GlobalVar.Glb_WebSiteService;
             using (HttpListener http = StartRefusingService(lstCalls, out string sService))

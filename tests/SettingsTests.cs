@@ -10,7 +10,7 @@ namespace ForBrowser.Tests
     public class SettingsTests
     {
         [Fact]
-        public void SaveWritesTheConfigThatLoadAndReadConfigReadBack()
+        public void SaveWritesTheConfigThatLoadAndReadConfigReadBack() => TestEnv.OnUi(() =>
         {
             TestEnv.NewWorkDir();
             using (FormSettings frm = new FormSettings())
@@ -38,10 +38,10 @@ namespace ForBrowser.Tests
                 Assert.Equal("http://127.0.0.1/start", TestEnv.Field<TextBox>(frm, "txtGen_Url_").Text);
                 frm.Close();
             }
-        }
+        });
 
         [Fact]
-        public void EachTabButtonShowsItsOwnTab()
+        public void EachTabButtonShowsItsOwnTab() => TestEnv.OnUi(() =>
         {
             TestEnv.NewWorkDir();
             using (FormSettings frm = new FormSettings())
@@ -57,6 +57,6 @@ namespace ForBrowser.Tests
                 }
                 frm.Close();
             }
-        }
+        });
     }
 }

@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Runtime.ExceptionServices;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -25,6 +27,41 @@ namespace ForBrowser.Tests
             ALConf.fileName = GlobalVar.Glb_AssemblyName + "Config.txt";
             GlobalVar.ReadConfig();
             return sDir;
+        }
+
+        private static readonly BlockingCollection<Action> queUi = new BlockingCollection<Action>();
+        private static readonly Lazy<Thread> thUi = new Lazy<Thread>(() =>
+        {
+            Thread t = new Thread(() =>
+            {
+                SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+                foreach (Action a in queUi.GetConsumingEnumerable()) a();
+            });
+            t.SetApartmentState(ApartmentState.STA);
+            t.IsBackground = true;
+            t.Start();
+            return t;
+        });
+
+        /// <summary>
+        /// Runs a test body on the one UI thread all tests share, as the program has one: the
+        /// forms, their timers and their awaits all live there.
+        /// </summary>
+        public static void OnUi(Action body)
+        {
+            Thread t = thUi.Value;
+            Exception exBody = null;
+            using (ManualResetEventSlim done = new ManualResetEventSlim())
+            {
+                queUi.Add(() =>
+                {
+                    try { body(); }
+                    catch (Exception ex) { exBody = ex; }
+                    finally { done.Set(); }
+                });
+                done.Wait();
+            }
+            if (exBody != null) ExceptionDispatchInfo.Capture(exBody).Throw();
         }
 
         public static object Call(object o, string sMethod, params object[] args)
@@ -63,12 +100,13 @@ namespace ForBrowser.Tests
 
     /// <summary>
     /// Watches the open forms from a background thread and hands each new dialog, on its own UI
-    /// thread, to the answer function, which closes it.
+    /// thread, to the answer function, which closes it. A dialog is answered once it has been
+    /// shown for two polls, so its modal loop is running.
     /// </summary>
     sealed class DialogDriver : IDisposable
     {
         private readonly System.Threading.Timer tPoll;
-        private readonly HashSet<Form> seen = new HashSet<Form>();
+        private readonly Dictionary<Form, int> dicPolls = new Dictionary<Form, int>();
         public readonly List<string> lstSeen = new List<string>();
 
         public DialogDriver(Func<Form, bool> answer)
@@ -81,22 +119,17 @@ namespace ForBrowser.Tests
                 foreach (Form f in forms)
                 {
                     if (!f.IsHandleCreated || !f.Visible) continue;
-                    lock (seen)
+                    lock (dicPolls)
                     {
-                        if (seen.Contains(f)) continue;
-                        f.BeginInvoke(new Action(() =>
-                        {
-                            lock (seen)
-                            {
-                                if (seen.Contains(f)) return;
-                                if (answer(f))
-                                {
-                                    seen.Add(f);
-                                    lstSeen.Add(TestEnv.MessageBoxText(f) ?? f.Name);
-                                }
-                            }
-                        }));
+                        dicPolls.TryGetValue(f, out int iPolls);
+                        dicPolls[f] = ++iPolls;
+                        if (iPolls != 2) continue;
                     }
+                    f.BeginInvoke(new Action(() =>
+                    {
+                        if (answer(f)) lock (dicPolls) lstSeen.Add(TestEnv.MessageBoxText(f) ?? f.Name);
+                        else lock (dicPolls) dicPolls[f] = 0;
+                    }));
                 }
             }, null, 200, 200);
         }

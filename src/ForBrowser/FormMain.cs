@@ -719,9 +719,9 @@ namespace ForBrowser
                 FilePath = FilePath + "\\" + GlobalWeb.sParamCase;
 
             if (Directory.Exists(FilePath))
-                Process.Start(FilePath);
+                UtilWin.ShellOpen(FilePath);
             else
-                Process.Start(Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "\\ForBrowser");
+                UtilWin.ShellOpen(Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "\\ForBrowser");
         }
 
         /// <summary>

@@ -127,8 +127,8 @@ namespace ForBrowser {
             Prop_Wtm_Show = ALConf.ConfRead("ckWtm_Show_"); //False o True
             Prop_Wtm_NtpServer = ALConf.ConfRead("txtWtm_NtpServer_");
             Prop_Wtm_NtpPort = ALConf.ConfRead("txtWtm_NtpPort_");
-            Prop_Wtm_Font = ALConf.ConfRead("txtWtm_Font_");
-            Prop_Wtm_FontSize = ALConf.ConfRead("txtWtm_FontSize_");
+            Prop_Wtm_Font = ALConf.ConfRead("cboWtm_Font_");
+            Prop_Wtm_FontSize = ALConf.ConfRead("cboWtm_FontSize_");
             Prop_Wtm_Color = ALConf.ConfRead("txtWtm_Color_");
             Prop_Wtm_Format = ALConf.ConfRead("txtWtm_Format_");
             Prop_Wtm_ApplyOnScreenShot = ALConf.ConfRead("ckWtm_ApplyOnScreenshot_");
