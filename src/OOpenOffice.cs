@@ -44,8 +44,7 @@ class OOpenOffice
     static string[] lblSize = new string[] { "Size: ", "Dimensione: " };
     static string[] lblMainFiles = new string[] { "Main File(s): ", "File(s) Principali: " };
     /// <summary>
-    /// Reset at the start of each AddCaptureDetail call, so it holds only the warnings of the last
-    /// capture written.
+    /// Collects the warnings of every capture written into this document.
     /// </summary>
     public string ReportWarnings { get; set; }
     /// <summary>
@@ -224,7 +223,6 @@ class OOpenOffice
     /// </summary>
     public void AddCaptureDetail(int iRptIndex, string sPath, bool bNavigationDetail, bool bMainFiles, bool bMediaFiles, bool bSHA256, bool bScreenshot, bool bEMail, bool bFtp)
     {
-        ReportWarnings = string.Empty;
         List<ForBrowser.Utils.clsCases> iFilteredCase = GlobalWeb.lstCases.Where(x => x.CaseName == GlobalWeb.sReportCase).ToList();
         for (int f = 0; f < iFilteredCase[0].LstCaptures.Count; f++)
         {
@@ -273,9 +271,10 @@ class OOpenOffice
                 AddText(iFilteredCase[0].LstCaptures[f].Md5 + "\r\n\r\n", false);
 
                 string sMD5MainFile = string.Empty;
+                sPath = sPath.Replace('\\', Path.DirectorySeparatorChar);
                 // Both log files must exist in the capture folder. A missing file throws here and
                 // nothing more is written for this capture.
-                string logFileText = File.ReadAllText(System.IO.Path.Combine(sPath, "Log_ForBrowser_" + sFile + ".txt"));
+                string logFileText = File.ReadAllText(System.IO.Path.Combine(sPath, "Log_ForBrowser_" + sFile + ".txt")).Replace('\\', Path.DirectorySeparatorChar);
                 string[] lstLogFile = logFileText.Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
                 if (bMainFiles)
                 {
@@ -288,7 +287,7 @@ class OOpenOffice
                         if (sLogRow.IndexOf(": ") >= 0 && sLogRow.IndexOf(GlobalWeb.sReportCase) >= 0)
                         {
                             string sFullSourceFile = lstLogFile[a].Substring(lstLogFile[a].IndexOf(": ") + 2);
-                            sFullSourceFile = sFullSourceFile.Replace(sPath + "\\", "");
+                            sFullSourceFile = sFullSourceFile.Replace(sPath + Path.DirectorySeparatorChar, "");
                             // After the split, element 0 is the file path relative to the capture
                             // folder and element 1 holds " MD5=x SHA256=y". A row without a comma
                             // throws when element 1 is read.
@@ -323,7 +322,7 @@ class OOpenOffice
                     }
                 }
 
-                string sMainFile = File.ReadAllText(System.IO.Path.Combine(sPath, "MD5_" + sFile + ".txt"));
+                string sMainFile = File.ReadAllText(System.IO.Path.Combine(sPath, "MD5_" + sFile + ".txt")).Replace('\\', Path.DirectorySeparatorChar);
                 string[] sMainFileRows = sMainFile.Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
                 bool bTrackingNavigation = false;
                 string sNavigationDetail = string.Empty;
@@ -382,7 +381,7 @@ class OOpenOffice
                                 if (sMainFileRows[a].IndexOf(": ") >= 0)
                                 {
                                     string sPathMainFile = sMainFileRows[a].Substring(sMainFileRows[a].IndexOf(": ") + 2);
-                                    sPathMainFile = sPathMainFile.Replace(sPath + "\\", "");
+                                    sPathMainFile = sPathMainFile.Replace(sPath + Path.DirectorySeparatorChar, "");
                                     string[] hashRow = sPathMainFile.Split(new string[] { "," }, StringSplitOptions.RemoveEmptyEntries);
                                     string sMD5Hash = string.Empty;
                                     string sSHA256Hash = string.Empty;
@@ -423,10 +422,10 @@ class OOpenOffice
                         if (bFoundMedia)
                         {
                             string sRow = sMainFileRows[a];
-                            if (sMainFileRows[a].IndexOf("\\media\\") >= 0)
+                            if (sMainFileRows[a].IndexOf(Path.DirectorySeparatorChar + "media" + Path.DirectorySeparatorChar) >= 0)
                             {
                                 string sFullFileMediaPath = sMainFileRows[a].Substring(sMainFileRows[a].IndexOf(": ") + 2);
-                                sFullFileMediaPath = sFullFileMediaPath.Replace(sPath + "\\", "");
+                                sFullFileMediaPath = sFullFileMediaPath.Replace(sPath + Path.DirectorySeparatorChar, "");
                                 // Media file names may contain commas. All pieces except the last
                                 // are joined back with "," to form the path, and only the last
                                 // piece holds the hashes. For example "media\a,b.jpg, MD5=x" gives
@@ -470,10 +469,10 @@ class OOpenOffice
                         string sRow = sMainFileRows[a];
                         // Mail and FTP rows are matched anywhere in the file, without the Stop
                         // Capture limits used for main and media files.
-                        if (sMainFileRows[a].IndexOf("\\SavedMail\\") >= 0)
+                        if (sMainFileRows[a].IndexOf(Path.DirectorySeparatorChar + "SavedMail" + Path.DirectorySeparatorChar) >= 0)
                         {
                             string sPathMailFile = sMainFileRows[a].Substring(sMainFileRows[a].IndexOf(": ") + 2);
-                            sPathMailFile = sPathMailFile.Replace(sPath + "\\", "");
+                            sPathMailFile = sPathMailFile.Replace(sPath + Path.DirectorySeparatorChar, "");
                             string[] hashRow = sPathMailFile.Split(new string[] { "," }, StringSplitOptions.RemoveEmptyEntries);
                             string sMD5Hash = string.Empty;
                             string sSHA256Hash = string.Empty;
@@ -503,10 +502,10 @@ class OOpenOffice
                     if (bFtp)
                     {
                         string sRow = sMainFileRows[a];
-                        if (sMainFileRows[a].IndexOf("\\FtpRoot\\") >= 0)
+                        if (sMainFileRows[a].IndexOf(Path.DirectorySeparatorChar + "FtpRoot" + Path.DirectorySeparatorChar) >= 0)
                         {
                             string sPathMailFile = sMainFileRows[a].Substring(sMainFileRows[a].IndexOf(": ") + 2);
-                            sPathMailFile = sPathMailFile.Replace(sPath + "\\", "");
+                            sPathMailFile = sPathMailFile.Replace(sPath + Path.DirectorySeparatorChar, "");
                             string[] hashRow = sPathMailFile.Split(new string[] { "," }, StringSplitOptions.RemoveEmptyEntries);
                             string sMD5Hash = string.Empty;
                             string sSHA256Hash = string.Empty;
@@ -571,11 +570,11 @@ class OOpenOffice
                         string sRow = sMainFileRows[a];
                         if (sMainFileRows[a].IndexOf("_Screen_") >= 0 && sMainFileRows[a].IndexOf("_s_") >= 0)
                         {
-                            // Screenshot rows are split on ": " and then on ", ". Element 0 is
+                            // Screenshot rows are split on ": " and then on ",". Element 0 is
                             // kept as a full path, which is why File.Exists uses it directly.
                             // Element 1 holds the hashes.
                             string[] sRows = sMainFileRows[a].Split(new string[] { ": " }, StringSplitOptions.RemoveEmptyEntries);
-                            string[] sHash = sRows[1].Split(new string[] { ", " }, StringSplitOptions.RemoveEmptyEntries);
+                            string[] sHash = sRows[1].Split(new string[] { "," }, StringSplitOptions.RemoveEmptyEntries);
                             lstScreenshot.Add(sHash[0]);
 
                             string sMD5Hash = string.Empty;
@@ -615,7 +614,7 @@ class OOpenOffice
                         for (int a = 0; a < lstScreenshot.Count; a++)
                         {
                             AddText("Screenshot " + (a + 1).ToString() + "/" + lstScreenshot.Count.ToString() + "\r\n", true);
-                            AddText("File: " + lstScreenshot[a].Replace(sPath + "\\", "") + "\r\n", false);
+                            AddText("File: " + lstScreenshot[a].Replace(sPath + Path.DirectorySeparatorChar, "") + "\r\n", false);
                             AddText(lstScreenshotDetails[a], false);
                             
                             // The image is embedded only when the file is still present. Otherwise
@@ -706,12 +705,12 @@ class OOpenOffice
         // bytes.
         using (Image testImage = Image.FromFile(sPath))
         {
-            double dMaxWidth = 615;
-            double dWidth = 0;
+            double dMaxWidth = Math.Min(615, testImage.Width);
+            double dWidth = testImage.Height;
             if (testImage.Width > dMaxWidth)
             {
                 // Same scaling with a limit of 615. For example, 1230x900 gives a height of 450.
-                // Images no wider than 615 keep dWidth at 0.
+                // Images no wider than 615 keep their own size.
                 double dPercentWidth = (dMaxWidth - testImage.Width) / (double)testImage.Width * 100;
                 dPercentWidth = dPercentWidth * (-1);
                 var newHeight = testImage.Height * (dPercentWidth / 100);

@@ -115,7 +115,7 @@ namespace ForBrowser
                     clsReport.DocWrite(sFilePath);
 
                     //Apre il report
-                    System.Diagnostics.Process.Start("explorer", "\"" + sFilePath + "\"");
+                    UtilWin.ShellOpen(sFilePath);
 
                     if (!String.IsNullOrEmpty(clsReport.ReportWarnings))
                     {
@@ -125,8 +125,8 @@ namespace ForBrowser
                         // warnings file with its report.
                         string sWarnFilePath = Path.Combine(sCaseFolder, sFileName + "_ReportWarnings.txt");
                         System.IO.File.WriteAllText(sWarnFilePath, sWarnFileContents);
-                        //apre il file con notepad.exe
-                        System.Diagnostics.Process.Start("notepad.exe", sWarnFilePath);
+                        //apre il file warning
+                        UtilWin.ShellOpen(sWarnFilePath);
                     }
                 }
             }
@@ -225,8 +225,8 @@ namespace ForBrowser
             }
             // When the case folder is missing, the root app folder is opened instead.
             if (!String.IsNullOrEmpty(GlobalWeb.sReportCase)) sAppFolder += "\\" + GlobalWeb.sReportCase;
-            if (Directory.Exists(sAppFolder)) Process.Start(sAppFolder);
-            else Process.Start(Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "\\ForBrowser");
+            if (Directory.Exists(sAppFolder)) UtilWin.ShellOpen(sAppFolder);
+            else UtilWin.ShellOpen(Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "\\ForBrowser");
         }
     }
 }

@@ -190,15 +190,24 @@ namespace ForBrowser
             }
 
             bool audioCrdFound = false;
-            string WMIQuery = "SELECT Caption, ConfigManagerErrorCode FROM Win32_SoundDevice";
-            ManagementObjectSearcher managementObjectSearcher = new ManagementObjectSearcher(WMIQuery);
-            ManagementObjectCollection audioCrds = managementObjectSearcher.Get();
-            // Audio capture starts only if at least one sound device reports
-            // ConfigManagerErrorCode 0.
-            foreach (ManagementObject soundDevice in audioCrds)
-            {                
-                if (soundDevice["ConfigManagerErrorCode"].ToString().Equals("0"))
-                    audioCrdFound = true;
+            try
+            {
+                string WMIQuery = "SELECT Caption, ConfigManagerErrorCode FROM Win32_SoundDevice";
+                ManagementObjectSearcher managementObjectSearcher = new ManagementObjectSearcher(WMIQuery);
+                ManagementObjectCollection audioCrds = managementObjectSearcher.Get();
+                // Audio capture starts only if at least one sound device reports
+                // ConfigManagerErrorCode 0.
+                foreach (ManagementObject soundDevice in audioCrds)
+                {                
+                    if (soundDevice["ConfigManagerErrorCode"].ToString().Equals("0"))
+                        audioCrdFound = true;
+                }
+            }
+            catch (Exception ex)
+            {
+                // Without WMI the sound devices can't be listed; AudioStart then finds out itself.
+                OLog.Log(LogTarget.File, "WARN: Sound devices not listed: " + ex.Message, false);
+                audioCrdFound = true;
             }
             if (ckAudio.Checked & audioCrdFound)
                 AudioStart();
@@ -222,7 +231,7 @@ namespace ForBrowser
             CleanupAudio();
 
             if (sp == null)
-                sp = new System.Media.SoundPlayer(@"img\dummy.wav");
+                sp = new System.Media.SoundPlayer(Path.Combine("img", "dummy.wav"));
             // A looping sound is played for the whole recording, so the loopback device keeps
             // delivering buffers even when nothing else is audible.
             sp.PlayLooping();
@@ -661,13 +670,13 @@ namespace ForBrowser
                 // filter.
                 if (Math.Abs(finalOffsetMs) <= AV_SYNC_THRESHOLD_MS)
                 {
-                    strCmdText = @"ffmpeg.exe -i ""{1}"" -i ""{2}"" -map 0:v:0 -map 1:a:0 -c:v copy -c:a pcm_s16le -y ""{3}""";
+                    strCmdText += @"ffmpeg.exe -i ""{1}"" -i ""{2}"" -map 0:v:0 -map 1:a:0 -c:v copy -c:a pcm_s16le -y ""{3}""";
                 }
                 else if (finalOffsetMs > 0)
                 {
                     // Audio is late relative to video, so adelay pushes every channel back by
                     // finalOffsetMs milliseconds.
-                    strCmdText = @"ffmpeg.exe -i ""{1}"" -i ""{2}"" -map 0:v:0 -map 1:a:0 -c:v copy -af ""adelay=" + finalOffsetMs.ToString() + @":all=1"" -c:a pcm_s16le -y ""{3}""";
+                    strCmdText += @"ffmpeg.exe -i ""{1}"" -i ""{2}"" -map 0:v:0 -map 1:a:0 -c:v copy -af ""adelay=" + finalOffsetMs.ToString() + @":all=1"" -c:a pcm_s16le -y ""{3}""";
                 }
                 else
                 {
@@ -677,7 +686,7 @@ namespace ForBrowser
                     // Invariant culture keeps a dot as the decimal separator whatever the system
                     // locale.
                     string strAbsOffsetSec = (absOffset / 1000.0).ToString("0.000", System.Globalization.CultureInfo.InvariantCulture);
-                    strCmdText = @"ffmpeg.exe -i ""{1}"" -i ""{2}"" -map 0:v:0 -map 1:a:0 -c:v copy -af ""atrim=start=" + strAbsOffsetSec + @",asetpts=PTS-STARTPTS"" -c:a pcm_s16le -y ""{3}""";
+                    strCmdText += @"ffmpeg.exe -i ""{1}"" -i ""{2}"" -map 0:v:0 -map 1:a:0 -c:v copy -af ""atrim=start=" + strAbsOffsetSec + @",asetpts=PTS-STARTPTS"" -c:a pcm_s16le -y ""{3}""";
                 }
 
                 // Placeholders are {0} directory, {1} video, {2} audio, {3} output. Only the cd

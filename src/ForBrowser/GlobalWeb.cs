@@ -185,8 +185,7 @@ namespace ForBrowser
             }
             else
             {
-                // No line break follows, unlike the other hash lines.
-                GlobalWeb.sStrFileHash = GlobalWeb.sStrFileHash + DateTime.Now.ToString() + ": INFO hosts file not found, " + hostsFile;
+                GlobalWeb.sStrFileHash = GlobalWeb.sStrFileHash + DateTime.Now.ToString() + ": INFO hosts file not found, " + hostsFile + "\r\n";
             }
         }
 
