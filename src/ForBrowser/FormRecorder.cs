@@ -233,8 +233,10 @@ namespace ForBrowser
             if (sp == null)
                 sp = new System.Media.SoundPlayer(Path.Combine("img", "dummy.wav"));
             // A looping sound is played for the whole recording, so the loopback device keeps
-            // delivering buffers even when nothing else is audible.
-            sp.PlayLooping();
+            // delivering buffers even when nothing else is audible. That device is Windows' own;
+            // elsewhere the player's loop would never end.
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                sp.PlayLooping();
 
             try
             {
