@@ -12,23 +12,12 @@ namespace ForBrowser.Tests
 {
     public class RecorderTests
     {
-        private static string Run(string sFile, string sArgs)
-        {
-            ProcessStartInfo psi = new ProcessStartInfo(sFile, sArgs) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
-            using (Process p = Process.Start(psi))
-            {
-                string sOut = p.StandardOutput.ReadToEnd() + p.StandardError.ReadToEnd();
-                p.WaitForExit();
-                return sOut;
-            }
-        }
-
         /// <summary>
         /// "codec_name,codec_type" of each stream, as ffprobe reports them.
         /// </summary>
         private static string[] Probe(string sFile)
         {
-            return Run("ffprobe", "-v error -show_entries stream=codec_name,codec_type -of csv=p=0 \"" + sFile + "\"")
+            return TestEnv.Run("ffprobe", "-v error -show_entries stream=codec_name,codec_type -of csv=p=0 \"" + sFile + "\"")
                 .Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries).Select(s => s.Trim()).ToArray();
         }
 
@@ -37,7 +26,7 @@ namespace ForBrowser.Tests
         /// </summary>
         private static double Length(string sFile, string sKind)
         {
-            string sLast = Run("ffprobe", "-v error -select_streams " + sKind + ":0 -show_entries packet=pts_time,duration_time -of csv=p=0 \"" + sFile + "\"")
+            string sLast = TestEnv.Run("ffprobe", "-v error -select_streams " + sKind + ":0 -show_entries packet=pts_time,duration_time -of csv=p=0 \"" + sFile + "\"")
                 .Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries).Last().Trim();
             return sLast.Split(',').Sum(s => double.Parse(s, CultureInfo.InvariantCulture));
         }
@@ -53,8 +42,8 @@ namespace ForBrowser.Tests
         private static void MakeVideoAndAudio(string sDir, out string sVideo, out string sAudio)
         {
             Directory.CreateDirectory(Path.Combine(sDir, "ForVideo"));
-            Run("ffmpeg", "-nostdin -v error -f lavfi -i testsrc=size=320x240:rate=10 -t 3 -c:v mjpeg -y \"" + Path.Combine(sDir, "ForVideo", "ForVideo.avi") + "\"");
-            Run("ffmpeg", "-nostdin -v error -f lavfi -i sine=frequency=440:sample_rate=44100 -t 3 -c:a pcm_s16le -y \"" + Path.Combine(sDir, "ForVideo", "ForAudio.wav") + "\"");
+            TestEnv.Run("ffmpeg", "-nostdin -v error -f lavfi -i testsrc=size=320x240:rate=10 -t 3 -c:v mjpeg -y \"" + Path.Combine(sDir, "ForVideo", "ForVideo.avi") + "\"");
+            TestEnv.Run("ffmpeg", "-nostdin -v error -f lavfi -i sine=frequency=440:sample_rate=44100 -t 3 -c:a pcm_s16le -y \"" + Path.Combine(sDir, "ForVideo", "ForAudio.wav") + "\"");
             sVideo = sDir + "\\ForVideo\\ForVideo.avi";
             sAudio = sDir + "\\ForVideo\\ForAudio.wav";
         }

@@ -64,17 +64,6 @@ namespace ForBrowser.Tests
             return string.Concat(MD5.Create().ComputeHash(File.ReadAllBytes(sFile)).Select(b => b.ToString("x2")));
         }
 
-        private static string Run(string sFile, string sArgs)
-        {
-            ProcessStartInfo psi = new ProcessStartInfo(sFile, sArgs) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
-            using (Process p = Process.Start(psi))
-            {
-                string sOut = p.StandardOutput.ReadToEnd() + p.StandardError.ReadToEnd();
-                p.WaitForExit();
-                return sOut;
-            }
-        }
-
         [Fact]
         public void SnifferOnTheLoopbackChosenInSettingsFilesThePcapWithItsHashLine() => TestEnv.OnUi(() =>
         {
@@ -137,7 +126,7 @@ namespace ForBrowser.Tests
             string sCapture = NewCaptureFolder(sDir);
             string sHls = Path.Combine(sDir, "hls");
             Directory.CreateDirectory(sHls);
-            Run("ffmpeg", "-nostdin -v error -f lavfi -i testsrc=size=160x120:rate=10 -f lavfi -i sine=frequency=440 -t 3 -c:v libx264 -preset ultrafast -g 10 -c:a aac -f hls -hls_time 1 -hls_list_size 0 -hls_segment_filename \"" + sHls + "/seg%d.ts\" \"" + sHls + "/index.m3u8\"");
+            TestEnv.Run("ffmpeg", "-nostdin -v error -f lavfi -i testsrc=size=160x120:rate=10 -f lavfi -i sine=frequency=440 -t 3 -c:v libx264 -preset ultrafast -g 10 -c:a aac -f hls -hls_time 1 -hls_list_size 0 -hls_segment_filename \"" + sHls + "/seg%d.ts\" \"" + sHls + "/index.m3u8\"");
             int iSegments = Directory.GetFiles(sHls, "*.ts").Length;
             Assert.True(iSegments >= 3);
 
@@ -187,7 +176,7 @@ namespace ForBrowser.Tests
 
             string sSaved = Path.Combine(sCapture, "media", "Stream_1_index.ts");
             Assert.True(File.Exists(sSaved));
-            string sProbe = Run("ffprobe", "-v error -show_entries stream=codec_type -of csv=p=0 \"" + sSaved + "\"");
+            string sProbe = TestEnv.Run("ffprobe", "-v error -show_entries stream=codec_type -of csv=p=0 \"" + sSaved + "\"");
             Assert.Contains("video", sProbe);
             Assert.Contains("audio", sProbe);
             string sFileName = GlobalWeb.sCurrentFolderMedia + "\\Stream_1_index.ts";

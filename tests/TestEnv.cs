@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Runtime.ExceptionServices;
 using System.IO;
 using System.Linq;
@@ -62,6 +63,20 @@ namespace ForBrowser.Tests
                 done.Wait();
             }
             if (exBody != null) ExceptionDispatchInfo.Capture(exBody).Throw();
+        }
+
+        /// <summary>
+        /// Runs a tool (ffprobe, chmod...) and returns what it printed.
+        /// </summary>
+        public static string Run(string sFile, string sArgs)
+        {
+            ProcessStartInfo psi = new ProcessStartInfo(sFile, sArgs) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
+            using (Process p = Process.Start(psi))
+            {
+                string sOut = p.StandardOutput.ReadToEnd() + p.StandardError.ReadToEnd();
+                p.WaitForExit();
+                return sOut;
+            }
         }
 
         public static object Call(object o, string sMethod, params object[] args)
