@@ -303,6 +303,8 @@ namespace ForBrowser
 
         private async void btnDownloadMail_Click(object sender, EventArgs e)
         {
+            if (lstFolder.SelectedIndex < 0) return;
+
             btnDownloadMail.Enabled = false;
 
             lblMsg.Text = LocRM.GetString("Mail.Downloading"); 
@@ -315,7 +317,7 @@ namespace ForBrowser
             dataGridView1.AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.AllCells;
             dataGridView1.RowTemplate.Height = 50;
 
-            // This assumes a folder is selected. Connect preselects INBOX when it exists.
+            // Connect preselects INBOX when it exists.
             await DownalodMail(lstFolder.Items[lstFolder.SelectedIndex].ToString());
 
             lblMsg.Text = LocRM.GetString("Mail.Downloaded");
@@ -427,7 +429,7 @@ namespace ForBrowser
 
                             // Long subjects are cut to 100 characters plus "..." to keep log lines
                             // short.
-                            sLogEmail += DateTime.Now.ToString() + ": Get Email with uid=" + uid.ToString() + ", Subject=" + ((message.Subject.Length > 100) ? message.Subject.Substring(0, 100) + "..." : message.Subject) + "\r\n";
+                            sLogEmail += DateTime.Now.ToString() + ": Get Email with uid=" + uid.ToString() + ", Subject=" + ((message.Subject?.Length > 100) ? message.Subject.Substring(0, 100) + "..." : message.Subject) + "\r\n";
 
                             this.Invoke(new Action(() =>
                             {
@@ -450,6 +452,7 @@ namespace ForBrowser
                             btnDownloadMail.Enabled = true;
 
                             dataGridView1.DataSource = lstMsgGrid;
+                            dataGridView1.Columns["Sel"].ReadOnly = false;
                             lblNRow.Text = lstMsgGrid.Count.ToString();
                         }));
 
@@ -514,13 +517,11 @@ namespace ForBrowser
                         // grid is bound to lstMsgGrid. That is why row i here matches message i.
                         // Anything that sorts, filters or removes rows in only one of the lists
                         // breaks this pairing.
-                        string sFileHasha = UtilString.CalcluateHashesOnString(lstMsgMail[i].ToString());
+                        // The message is written with CRLF line ends, as the server sent it, and
+                        // the hash is taken from the written file.
+                        lstMsgMail[i].WriteTo(new FormatOptions { NewLineFormat = NewLineFormat.Dos }, sFileOut);
 
-                        // The hash above is taken from the same ToString() text that is written to
-                        // the file, so the hash and the saved .eml describe identical content.
-                        File.WriteAllText(sFileOut, lstMsgMail[i].ToString());
-
-                        GlobalWeb.sStrFileHash += DateTime.Now.ToString() + ": " + sFileOut + ", " + sFileHasha + "\r\n";
+                        GlobalWeb.sStrFileHash += UtilString.AddHashes(sFileOut);
                     }
                 }
 
@@ -531,8 +532,6 @@ namespace ForBrowser
 
         private async void btnCaptureStart_Click(object sender, EventArgs e)
         {
-            bMailCaptureActive = true;
-
             // License data is refreshed before the Active check only when an update is not already
             // running and a serial exists.
             if (!UtilLic.LicUpdateRunning && !String.IsNullOrEmpty(UtilLic.pSerial))
@@ -545,6 +544,7 @@ namespace ForBrowser
 
             if (UtilLic.Active)
             {
+                bMailCaptureActive = true;
                 btnCaptureStart.Enabled = false;
                 btnCaptureStop.Enabled = true;
 
