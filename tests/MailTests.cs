@@ -423,6 +423,9 @@ namespace ForBrowser.Tests
         {
             string sUser = NewUser();
             FormMail frm = OpenMail(true);
+            // The recorder is open, as FormMain's StartNavigation leaves it; audio can't start here.
+            UtilForm.OpenForm("FormRecorder", 100, 50, false);
+            DialogDriver driver = new DialogDriver(f => { if (TestEnv.MessageBoxText(f) == null) return false; f.DialogResult = DialogResult.OK; return true; });
             try
             {
                 Connect(frm, sUser, sPass, iPortPlain.ToString(), false);
@@ -447,6 +450,8 @@ namespace ForBrowser.Tests
                 Assert.Contains(": Authentication -> Ok", sLog);
                 Assert.Contains(": Folder getted -> INBOX", sLog);
                 Assert.Contains("MD5_" + sDt + ".txt, MD5=", sLog);
+                string sAvi = Path.Combine(sCapt, "ForVideo", "ForVideo.avi");
+                Assert.Contains(GlobalWeb.sCurrentFolderForVideo + "\\ForVideo.avi, MD5=" + Md5Hex(File.ReadAllBytes(sAvi)), sLog, StringComparison.OrdinalIgnoreCase);
 
                 string sJson = File.ReadAllText(Path.Combine(Path.GetDirectoryName(sCapt), GlobalWeb.sParamCase + ".json"));
                 Assert.Contains("\"MailHost\": \"127.0.0.1\"", sJson);
@@ -471,6 +476,8 @@ namespace ForBrowser.Tests
             }
             finally
             {
+                driver.Dispose();
+                UtilForm.CloseForm("FormRecorder");
                 CloseMail(frm);
             }
         });

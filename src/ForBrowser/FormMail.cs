@@ -191,6 +191,8 @@ namespace ForBrowser
                                 lblMsg.Text = "Error: " + ex.Message;
                                 OLog.Log(LogTarget.File, "ERROR: " + ex.Message, true);
                             }
+                            btnConnect.Enabled = true;
+                            return;
                         }
                     }
                     else
