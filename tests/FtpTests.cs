@@ -61,7 +61,11 @@ namespace ForBrowser.Tests
                 tl.Stop();
                 string sArgs = string.Join(" ", new[] { Path.Combine(sDir, "server.py"), iPort.ToString(), sHome, sUser, sPass, sCert, Path.Combine(sDir, "server.log") }.Select(s => "\"" + s + "\""));
                 p = Process.Start(new ProcessStartInfo("/usr/bin/python3", sArgs) { UseShellExecute = false });
-                Assert.True(TestEnv.WaitFor(() => Listening(iPort) || p.HasExited, 10000) && !p.HasExited, "pyftpdlib did not start");
+                if (!TestEnv.WaitFor(() => Listening(iPort) || p.HasExited, 10000) || p.HasExited)
+                {
+                    Dispose();
+                    Assert.Fail("pyftpdlib did not start (Debian's python3-pyftpdlib and python3-openssl)");
+                }
             }
 
             private static bool Listening(int iPort)
