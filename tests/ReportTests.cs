@@ -53,6 +53,9 @@ namespace ForBrowser.Tests
             Assert.True(TestEnv.WaitFor(() => GlobalWeb.sStrFileHash.Contains("Start System Date: "), 5000));
             fill();
             clsCapture capt = GlobalWeb.MyCapt;
+            // The TLS key log chromium keeps during a browser capture.
+            Directory.CreateDirectory(Path.GetDirectoryName(GlobalWeb.sCurrentFileSSLKeys));
+            File.AppendAllText(GlobalWeb.sCurrentFileSSLKeys, string.Empty);
             using (FormBrowserBase fb = new FormBrowserBase())
             {
                 fb.StopCapture();
