@@ -20,6 +20,7 @@ namespace ForBrowser.Tests
         static readonly byte[] arrPng = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8DwHwAFBQIAX8jx0gAAAABJRU5ErkJggg==");
         readonly HttpListener listener = new HttpListener();
         readonly string sBase;
+        readonly System.Collections.Concurrent.ConcurrentDictionary<string, int> dicHits = new System.Collections.Concurrent.ConcurrentDictionary<string, int>();
         FormBrowserChrome frm;
 
         public ChromeTests()
@@ -45,6 +46,7 @@ namespace ForBrowser.Tests
                 try { ctx = listener.GetContext(); }
                 catch (Exception) { return; }
                 string sPath = ctx.Request.Url.AbsolutePath;
+                dicHits.AddOrUpdate(sPath, 1, (k, i) => i + 1);
                 byte[] arrBody;
                 if (sPath == "/img/logo.png")
                 {
@@ -55,7 +57,7 @@ namespace ForBrowser.Tests
                 {
                     string sName = Path.GetFileNameWithoutExtension(sPath).ToUpperInvariant();
                     ctx.Response.ContentType = "text/html; charset=UTF-8";
-                    arrBody = Encoding.UTF8.GetBytes("<html><head><title>Page " + sName + "</title></head><body style='margin:0'>" +
+                    arrBody = Encoding.UTF8.GetBytes("<!DOCTYPE html><html><head><title>Page " + sName + "</title></head><body style='margin:0'>" +
                         "<a id='b' href='/b.html' style='display:block;height:40px'>to b</a>" +
                         "<a id='c' href='/c.html' target='_blank' style='display:block;height:40px'>c in a new tab</a>" +
                         "<img src='/img/logo.png'><div style='height:2500px'>" + sName + "</div></body></html>");
@@ -78,6 +80,7 @@ namespace ForBrowser.Tests
                     frm.Dispose();
                 }
             });
+            GlobalWeb.ufsw.Stop();
             listener.Stop();
         }
 
@@ -91,6 +94,14 @@ namespace ForBrowser.Tests
         TabControl Tabs => TestEnv.Field<TabControl>(frm, "tabControl1");
 
         CefSharp.WinForms.ChromiumWebBrowser Browser => (CefSharp.WinForms.ChromiumWebBrowser)Tabs.SelectedTab.Controls[0];
+
+        static T Await<T>(System.Threading.Tasks.Task<T> t)
+        {
+            Assert.True(TestEnv.WaitFor(() => t.IsCompleted, 20000));
+            return t.Result;
+        }
+
+        object Eval(string sScript) => Await(Browser.EvaluateScriptAsync(sScript)).Result;
 
         void Go(string sUrl)
         {
@@ -153,6 +164,80 @@ namespace ForBrowser.Tests
             Go(sBase + "a.html");
             Browser.ExecuteScriptAsync("document.getElementById('c').click();");
             Assert.True(TestEnv.WaitFor(() => Tabs.TabCount == 2 && frm.txtURL.Text == sBase + "c.html", 20000), Tabs.TabCount + " " + frm.txtURL.Text);
+        });
+
+        [Fact]
+        public void RefreshReloadsThePage() => TestEnv.OnUi(() =>
+        {
+            Open();
+            Go(sBase + "a.html");
+            Assert.True(TestEnv.WaitFor(() => Tabs.SelectedTab.Text == "Page A", 10000));
+            Assert.Equal(1, dicHits["/a.html"]);
+            frm.btnRefresh_Click(frm, EventArgs.Empty);
+            Assert.True(TestEnv.WaitFor(() => dicHits["/a.html"] == 2, 10000));
+        });
+
+        [Fact]
+        public void WindowOpenOpensANewTab() => TestEnv.OnUi(() =>
+        {
+            Open();
+            Go(sBase + "a.html");
+            Browser.ExecuteScriptAsync("window.open('/d.html');");
+            Assert.True(TestEnv.WaitFor(() => Tabs.TabCount == 2 && Tabs.SelectedTab.Text == "Page D", 20000), Tabs.TabCount + " " + frm.txtURL.Text);
+            Assert.Equal(sBase + "d.html", frm.txtURL.Text);
+        });
+
+        [Fact]
+        public void HoverOnALinkShowsItInTheStatusBar() => TestEnv.OnUi(() =>
+        {
+            Open();
+            Go(sBase + "a.html");
+            Assert.True(TestEnv.WaitFor(() => Tabs.SelectedTab.Text == "Page A", 10000));
+            TestEnv.Call(Browser, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, 10, 10, 0));
+            Assert.True(TestEnv.WaitFor(() => frm.lblStatus.Text == sBase + "b.html", 10000), frm.lblStatus.Text);
+            TestEnv.Call(Browser, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, 10, 200, 0));
+            Assert.True(TestEnv.WaitFor(() => frm.lblStatus.Text == string.Empty, 10000), frm.lblStatus.Text);
+        });
+
+        [Fact]
+        public void RightClickOnALinkOffersOpenInNewTab() => TestEnv.OnUi(() =>
+        {
+            Open();
+            Go(sBase + "a.html");
+            Assert.True(TestEnv.WaitFor(() => Tabs.SelectedTab.Text == "Page A", 10000));
+            CefSharp.WinForms.ChromiumWebBrowser chrome = Browser;
+            TestEnv.Call(chrome, "OnMouseUp", new MouseEventArgs(MouseButtons.Right, 1, 10, 10, 0));
+            ContextMenuStrip cms = null;
+            Assert.True(TestEnv.WaitFor(() => (cms = TestEnv.Field<ContextMenuStrip>(chrome, "cmsMenu")) != null && cms.Visible, 10000));
+            ToolStripItem item = cms.Items.Cast<ToolStripItem>().Single(i => i.Text == "Open in new tab");
+            cms.Close();
+            item.PerformClick();
+            Assert.True(TestEnv.WaitFor(() => Tabs.TabCount == 2 && Tabs.SelectedTab.Text == "Page B", 20000), Tabs.TabCount + " " + frm.txtURL.Text);
+        });
+
+        [Fact]
+        public void ScriptFromTheScriptFolderRunsOnThePage() => TestEnv.OnUi(() =>
+        {
+            string sDir = Directory.GetCurrentDirectory();
+            string sShipped = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Script");
+            Directory.CreateDirectory(Path.Combine(sDir, "Script"));
+            foreach (string sFile in Directory.GetFiles(sShipped))
+                File.Copy(sFile, Path.Combine(sDir, "Script", Path.GetFileName(sFile)));
+            Open();
+            Go(sBase + "a.html");
+            Assert.True(TestEnv.WaitFor(() => Tabs.SelectedTab.Text == "Page A", 10000));
+            Assert.Equal(0, Convert.ToInt32(Eval("document.documentElement.scrollTop")));
+            string[] sOffered = null;
+            using (new DialogDriver(f =>
+            {
+                if (!(f is FormDialogComboBox)) return false;
+                sOffered = TestEnv.Field<ComboBox>(f, "cboValue").Items.Cast<string>().ToArray();
+                TestEnv.Call(f, "btnOk_Click", f, EventArgs.Empty);
+                return true;
+            }))
+                TestEnv.Call(frm, "btnScript_Click", frm, EventArgs.Empty);
+            Assert.Equal(new[] { "ScrollToEnd.js" }, sOffered);
+            Assert.True(TestEnv.WaitFor(() => Convert.ToInt32(Eval("document.documentElement.scrollTop")) > 0, 10000));
         });
     }
 }

@@ -83,7 +83,7 @@ namespace ForBrowser
                 // marks that host as done.
                 if (!File.Exists(GlobalWeb.sCurrentFolderSave + "\\" + new Uri(txtURL.Text).Host + ".cer"))
                 {
-                    UtilWeb.SaveWebsiteCertificate2(GlobalWeb.sCurrentFolderSave + "\\" + new Uri(txtURL.Text).Host + ".cer", new Uri(txtURL.Text).Host, sActiveProxy);
+                    UtilWeb.SaveWebsiteCertificate(GlobalWeb.sCurrentFolderSave + "\\" + new Uri(txtURL.Text).Host + ".cer", txtURL.Text, sActiveProxy);
                     GlobalWeb.sStrFileHash += UtilString.AddHashes(GlobalWeb.sCurrentFolderSave + "\\" + new Uri(txtURL.Text).Host + ".cer");
                 }
 
@@ -264,7 +264,7 @@ namespace ForBrowser
             {
                 CefSharp.WinForms.ChromiumWebBrowser chrome = tabControl1.SelectedTab.Controls[0] as CefSharp.WinForms.ChromiumWebBrowser;
                 if (chrome != null)
-                    chrome.Refresh();
+                    chrome.Reload();
             }
         }
 

@@ -174,6 +174,8 @@ namespace ForBrowser
             
             GlobalWeb.sHosts = new List<string>();
             var hostsFile = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.System), "drivers/etc/hosts");
+            // Mono gives no System folder off Windows; the hosts file is /etc/hosts there.
+            if (Environment.OSVersion.Platform == PlatformID.Unix) hostsFile = "/etc/hosts";
             if (File.Exists(hostsFile))
             {
                 // File.Copy throws if the destination already exists, so a second Reset within the
