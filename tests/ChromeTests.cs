@@ -239,5 +239,62 @@ namespace ForBrowser.Tests
             Assert.Equal(new[] { "ScrollToEnd.js" }, sOffered);
             Assert.True(TestEnv.WaitFor(() => Convert.ToInt32(Eval("document.documentElement.scrollTop")) > 0, 10000));
         });
+
+        static string Md5Hex(string sFile)
+        {
+            using (System.Security.Cryptography.MD5 md5 = System.Security.Cryptography.MD5.Create())
+                return string.Concat(md5.ComputeHash(File.ReadAllBytes(sFile)).Select(b => b.ToString("x2")));
+        }
+
+        /// <summary>
+        /// Snapshot during a capture: the screen grab, the page source, one scrolled view grab with
+        /// its source (one viewport chosen) and the full-page PNG, all in ScreenShot/, each with
+        /// its hash line.
+        /// </summary>
+        [Fact]
+        public void SnapshotDuringACaptureSavesTheGrabsWithTheirHashLines() => TestEnv.OnUi(() =>
+        {
+            string sCase = "ChromeSnap_" + Guid.NewGuid().ToString("N");
+            string sCaseDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "ForBrowser", sCase);
+            GlobalWeb.sParamCase = sCase;
+            bool bActive = UtilLic.Active;
+            UtilLic.Active = true;
+            try
+            {
+                Open();
+                frm.btnCaptureStart.PerformClick();
+                Assert.True(TestEnv.WaitFor(() => frm.bCaptureActive && (GlobalWeb.sStrFileHash ?? "").Contains("Start System Date: "), 10000));
+                Go(sBase + "a.html");
+                Assert.True(TestEnv.WaitFor(() => Tabs.SelectedTab.Text == "Page A", 10000));
+                using (new DialogDriver(f =>
+                {
+                    if (!(f is FormDialogComboBox)) return false;
+                    TestEnv.Call(f, "btnOk_Click", f, EventArgs.Empty);
+                    return true;
+                }))
+                {
+                    frm.btnSnapshot.PerformClick();
+                    Assert.True(TestEnv.WaitFor(() => Directory.GetFiles(GlobalWeb.sCurrentFolderScreenShot, "*.png").Length == 1 && frm.btnSnapshot.Enabled, 60000));
+                }
+                string[] sFiles = Directory.GetFiles(GlobalWeb.sCurrentFolderScreenShot).Select(Path.GetFileName).OrderBy(x => x).ToArray();
+                Assert.Equal(5, sFiles.Length);
+                Assert.Single(sFiles, x => x.Contains("_Screen_") && x.EndsWith("_s_0.jpg"));
+                Assert.Single(sFiles, x => x.EndsWith("_Source.html"));
+                Assert.Single(sFiles, x => x.Contains("_Pags_s_1_px_0.bmp"));
+                Assert.Single(sFiles, x => x.Contains("_Pags_s_1_px_0_src.html"));
+                Assert.Single(sFiles, x => x.Contains("_Browser_") && x.EndsWith(".png"));
+                foreach (string sName in sFiles)
+                    Assert.Contains(sName + ", MD5=" + Md5Hex(Path.Combine(GlobalWeb.sCurrentFolderScreenShot, sName)), GlobalWeb.sStrFileHash);
+                // The full page: the PNG header's height covers the 2500 px block.
+                byte[] arrPngFull = File.ReadAllBytes(Path.Combine(GlobalWeb.sCurrentFolderScreenShot, sFiles.Single(x => x.EndsWith(".png"))));
+                Assert.True((arrPngFull[22] << 8 | arrPngFull[23]) >= 2500);
+                Assert.Contains("<div style=\"height:2500px\">A</div>", File.ReadAllText(Path.Combine(GlobalWeb.sCurrentFolderScreenShot, sFiles.Single(x => x.EndsWith("_Source.html")))));
+            }
+            finally
+            {
+                UtilLic.Active = bActive;
+                if (Directory.Exists(sCaseDir)) Directory.Delete(sCaseDir, true);
+            }
+        });
     }
 }

@@ -468,7 +468,9 @@ namespace ForBrowser
             {
                 // Each monitor gets its own suffix: _s_0.jpg, _s_1.jpg and so on.
                 string sFilename = sSaveFile.Replace(".jpg", "_s_" + i.ToString() + ".jpg");
-                bmps[i].Save(Path.Combine(sSaveFolder, sFilename));
+                // GDI+ takes the path as given (MONO_IOMAP does not reach it), so the capture
+                // folder's backslashes become separators.
+                bmps[i].Save(Path.Combine(sSaveFolder, sFilename).Replace('\\', Path.DirectorySeparatorChar));
                 GlobalWeb.sStrFileHash += UtilString.AddHashes(Path.Combine(sSaveFolder, sFilename));
             }
 
@@ -592,7 +594,7 @@ namespace ForBrowser
                         // Names hold step and pixel offset. Step 2, viewport 800, start at 0 gives
                         // "_s_2_px_800.bmp".
                         string sFilename = sSaveFile.Replace(".bmp", "_s_" + iStep.ToString() + "_px_" + (iHeight + iCurrentScrollPos).ToString() + ".bmp");
-                        bmp.Save(Path.Combine(sSaveFolder, sFilename));
+                        bmp.Save(Path.Combine(sSaveFolder, sFilename).Replace('\\', Path.DirectorySeparatorChar));
                         GlobalWeb.sStrFileHash += UtilString.AddHashes(Path.Combine(sSaveFolder, sFilename));
 
                         string sSourceHTMLFile = sSaveFile.Replace(".bmp", "_s_" + iStep.ToString() + "_px_" + (iHeight + iCurrentScrollPos).ToString() + "_src.html");                        
