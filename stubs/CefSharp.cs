@@ -213,8 +213,8 @@ namespace CefSharp
         void OnResourceLoadComplete(IWebBrowser chromiumWebBrowser, IBrowser browser, IFrame frame, IRequest request, IResponse response, UrlRequestStatus status, long receivedContentLength);
     }
 
-    // The page context menu. src/ has no implementation yet (CustomContextMenuHandler is missing),
-    // so this set is the stand-in's own; it follows CefSharp's four members, with reduced
+    // The page context menu, called on right-click. The set is the stand-in's own (src/ uses
+    // only CustomContextMenuHandler); it follows CefSharp's four members, with reduced
     // parameter types.
     public interface IContextMenuHandler
     {
