@@ -34,6 +34,7 @@ namespace CefSharp
                     if (kv.Key == "ssl-key-log-file" || kv.Key == "proxy-server")
                     {
                         if (!string.IsNullOrEmpty(kv.Value)) lstArgs.Add("--" + kv.Key + "=" + kv.Value);
+                        if (kv.Key == "proxy-server" && !string.IsNullOrEmpty(kv.Value)) lstArgs.Add("--proxy-bypass-list=<-loopback>"); // chromium would skip the proxy for 127.0.0.1 pages
                     }
                 }
                 try

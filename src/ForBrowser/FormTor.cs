@@ -20,7 +20,7 @@ namespace ForBrowser
         /// This path is resolved from the working directory once, when the form is built. A later
         /// change of directory does not move it.
         /// </summary>
-        private string _DirectoryExtracted = Directory.GetCurrentDirectory().ToString() + "\\ToolsExtracted";
+        private string _DirectoryExtracted = Path.Combine(Directory.GetCurrentDirectory(), "ToolsExtracted");
         #region [ Properties ]
         public TorSharpProxy proxy;
         List<Process> lstProc;
@@ -189,9 +189,10 @@ namespace ForBrowser
             {
                 for (int i = 0; i < lstProc.Count; i++)
                 {
-                    // Only the first process named "tor" is stopped. The loop breaks right after
+                    // Only the first process started from tor.exe is stopped (by file, since a
+                    // managed tor.exe runs under the name of mono). The loop breaks right after
                     // RemoveAt, so the shifted indexes are never visited.
-                    if (lstProc[i].ProcessName == "tor")
+                    if (lstProc[i].StartInfo.FileName.EndsWith("tor.exe"))
                     {
                         lstProc[i].Kill();
                         lstProc.RemoveAt(i);
@@ -243,10 +244,11 @@ namespace ForBrowser
         private void ExtractToolsZipped()
         {
             // 실행된 tor.exe 와 privoxy.exe 가 있다면 종료시키고, 압축풀기후 dll 사용에 문제가 없도록 함
-            Process[] processes = Process.GetProcesses();
-            foreach (Process p in processes)
-                if (p.ProcessName.ToLower().Equals("tor") || p.ProcessName.ToLower().Equals("privoxy"))
-                    p.Kill();
+            // Only the ones this form started: other programs' tor and privoxy are left alone.
+            if (lstProc != null)
+                foreach (Process p in lstProc)
+                    if (!p.HasExited)
+                        p.Kill();
 
             // Extracting into a fresh folder is required because ZipFile.ExtractToDirectory throws
             // if a target file already exists.
@@ -262,7 +264,8 @@ namespace ForBrowser
         #region [ Cmd Start Tor ]
         private void StartPrivoxy(string sDirExtracted)
         {
-            string DirectoryTools = sDirExtracted + "\\privoxy_4.1.0\\";
+            // The separators are the system's: a trailing backslash is no folder off Windows.
+            string DirectoryTools = Path.Combine(sDirExtracted, "privoxy_4.1.0") + Path.DirectorySeparatorChar;
             String TOOLPATH = DirectoryTools + "privoxy.exe";
             String CONFIGPATH = Path.Combine(DirectoryTools, "config.txt");
             String CONFIGPATHBAK = Path.Combine(DirectoryTools, "config.txt.bak");
@@ -315,7 +318,7 @@ namespace ForBrowser
             "GeoIPv6File {3}\r\n" +
             "HashedControlPassword {4}\r\n" +
             "SocksPort {5}";
-            string DirectoryTools = sDirExtracted + "\\" + _TorName + "\\";
+            string DirectoryTools = Path.Combine(sDirExtracted, _TorName) + Path.DirectorySeparatorChar;
             string cmdPath = DirectoryTools + "tor\\tor.exe";
             var torDataDirectoryPath = DirectoryTools + "data" + "\\tor";
             var geoIPFilePath = DirectoryTools + "data" + "\\geoip";
