@@ -26,6 +26,9 @@ namespace Cdp
 
         public CdpConnection Connection { get; private set; }
 
+        /// <summary>The remote debugging port (the DevTools front end is served there).</summary>
+        public int Port { get; private set; }
+
         public static string sChromiumPath = "/usr/bin/chromium";
 
         /// <summary>
@@ -40,6 +43,7 @@ namespace Cdp
             Directory.CreateDirectory(sUserDataDir);
 
             int iPort = FreePort();
+            b.Port = iPort;
             StringBuilder sbArgs = new StringBuilder();
             sbArgs.Append("--headless=new --remote-debugging-port=" + iPort);
             sbArgs.Append(" --remote-debugging-address=127.0.0.1");

@@ -62,8 +62,9 @@ namespace ForBrowser
             if (_webView2Environment == null)
             {
                 // The WebView2 profile folder sits at the root of the drive holding the
-                // executable. For example, an exe in C:\Tools\ForBrowser uses C:\FBWV2E.
-                FileInfo f = new FileInfo(IOPath.GetDirectoryName(Assembly.GetEntryAssembly().Location));
+                // executable. For example, an exe in C:\Tools\ForBrowser uses C:\FBWV2E. This
+                // assembly is the executable; the entry assembly is null in a second AppDomain.
+                FileInfo f = new FileInfo(IOPath.GetDirectoryName(Assembly.GetExecutingAssembly().Location));
                 string drive = IOPath.GetPathRoot(f.FullName);
                 string sPathWebView2Exe = drive + "FBWV2E";
 
@@ -377,8 +378,8 @@ namespace ForBrowser
             // Valid, parse url
             if (Uri.TryCreate(request.Uri, UriKind.RelativeOrAbsolute, out Uri uri))
             {
-                // Get mimeType
-                string mimeType = System.Web.MimeMapping.GetMimeMapping(uri.ToString());
+                // Get mimeType (from the path: a query would hide the extension)
+                string mimeType = System.Web.MimeMapping.GetMimeMapping(uri.GetLeftPart(UriPartial.Path));
                 // Invalid characters for file name and path - remove all for local filename
                 string regexSearch = new string(Path.GetInvalidFileNameChars()) + new string(Path.GetInvalidPathChars());
                 // Characters that are invalid in file names or paths are stripped, so a URL path
@@ -709,7 +710,7 @@ namespace ForBrowser
             for (int i = 0; i < bmps.Count; i++)
             {
                 string sFilename = sSaveFile.Replace(".jpg", "_s_" + i.ToString() + ".jpg");
-                bmps[i].Save(Path.Combine(sSaveFolder, sFilename));
+                bmps[i].Save(Path.Combine(sSaveFolder, sFilename).Replace('\\', Path.DirectorySeparatorChar));
                 GlobalWeb.sStrFileHash += UtilString.AddHashes(Path.Combine(sSaveFolder, sFilename));
             }
 
@@ -812,7 +813,7 @@ namespace ForBrowser
                         // File names carry the step number and the pixel offset. For example, step
                         // 2 with a 700 px view from offset 0 gives "_s_2_px_700".
                         string sFilename = sSaveFile.Replace(".bmp", "_s_" + iStep.ToString() + "_px_" + (iHeight + iCurrentScrollPos).ToString() + ".bmp");
-                        bmp.Save(Path.Combine(sSaveFolder, sFilename));
+                        bmp.Save(Path.Combine(sSaveFolder, sFilename).Replace('\\', Path.DirectorySeparatorChar));
                         GlobalWeb.sStrFileHash += UtilString.AddHashes(Path.Combine(sSaveFolder, sFilename));
                         // Save source
                         string sSourceHTMLFile = sSaveFile.Replace(".bmp", "_s_" + iStep.ToString() + "_px_" + (iHeight + iCurrentScrollPos).ToString() + "_src.html");
@@ -912,7 +913,7 @@ namespace ForBrowser
                 var webView = tabControl1.SelectedTab.Controls[0] as WebView2;
 
                 if (webView != null)
-                    webView.Refresh();
+                    webView.CoreWebView2.Reload();
             }
         }
         private void tabControl1_SelectedIndexChanged(object sender, EventArgs e)
