@@ -383,6 +383,8 @@ namespace ForBrowser.Tests
         {
             using (HttpsServer https = new HttpsServer())
             {
+                // The key log is shared by every capture: this one must add keys of its own.
+                string[] sKeysBefore = File.Exists(GlobalWeb.sCurrentFileSSLKeys) ? File.ReadAllLines(GlobalWeb.sCurrentFileSSLKeys) : new string[0];
                 Open();
                 StartCapture();
                 string sCapt = Unix(GlobalWeb.sCurrentFolderSave);
@@ -418,7 +420,7 @@ namespace ForBrowser.Tests
                 Assert.Equal(GlobalWeb.MyCapt.Md5, Md5Hex(File.ReadAllBytes(Path.Combine(sCapt, "MD5_" + sDt + ".txt"))), StringComparer.OrdinalIgnoreCase);
 
                 string[] sKeys = File.ReadAllLines(Path.Combine(sCapt, "Log_SSLKeys_" + sDt + ".txt"));
-                Assert.Contains(sKeys, l => Regex.IsMatch(l, "^[A-Z_0-9]+ [0-9a-f]{64} [0-9a-f]{64,}$"));
+                Assert.Contains(sKeys, l => Regex.IsMatch(l, "^[A-Z_0-9]+ [0-9a-f]{64} [0-9a-f]{64,}$") && !sKeysBefore.Contains(l));
                 Assert.Contains("MD5_" + sDt + ".txt, MD5=", File.ReadAllText(Path.Combine(sCapt, "Log_ForBrowser_" + sDt + ".txt")));
                 Assert.Contains("\"CaptureDateTime\": \"" + sDt + "\"", File.ReadAllText(Path.Combine(Path.GetDirectoryName(sCapt), GlobalWeb.sParamCase + ".json")));
                 Assert.True(File.Exists(GlobalVar.Glb_JsonCase));
