@@ -183,6 +183,8 @@ namespace ForBrowser.Tests
         {
             Open();
             Go(sBase + "a.html");
+            // The form titles the selected tab: page A's title comes first.
+            Assert.True(TestEnv.WaitFor(() => Tabs.SelectedTab.Text == "Page A", 10000));
             Browser.ExecuteScriptAsync("window.open('/d.html');");
             Assert.True(TestEnv.WaitFor(() => Tabs.TabCount == 2 && Tabs.SelectedTab.Text == "Page D", 20000), Tabs.TabCount + " " + frm.txtURL.Text);
             Assert.Equal(sBase + "d.html", frm.txtURL.Text);

@@ -96,23 +96,28 @@ namespace ForBrowser.Tests
             if (File.Exists(sLog)) File.Delete(sLog);
             Process wm = Process.Start(new ProcessStartInfo("openbox") { UseShellExecute = false });
             Thread.Sleep(1000);
-            var psi = new ProcessStartInfo("mono", "\"" + Path.Combine(sBin, "ForBrowser.exe") + "\"") { UseShellExecute = false, WorkingDirectory = Path.GetTempPath() };
+            var psi = new ProcessStartInfo("mono", "\"" + Path.Combine(sBin, "ForBrowser.exe") + "\"") { UseShellExecute = false, WorkingDirectory = Path.GetTempPath(), RedirectStandardOutput = true, RedirectStandardError = true };
             psi.EnvironmentVariables["MONO_IOMAP"] = "all";
+            System.Text.StringBuilder sbOut = new System.Text.StringBuilder();
             using (Process app = Process.Start(psi))
             {
+                app.OutputDataReceived += (o, e) => { lock (sbOut) sbOut.AppendLine(e.Data); };
+                app.ErrorDataReceived += (o, e) => { lock (sbOut) sbOut.AppendLine(e.Data); };
+                app.BeginOutputReadLine();
+                app.BeginErrorReadLine();
                 try
                 {
-                    Func<string> newLog = () => File.Exists(sLog) ? File.ReadAllText(sLog) : string.Empty;
+                    Func<string> newLog = () => (File.Exists(sLog) ? File.ReadAllText(sLog) : string.Empty) + sbOut;
                     Assert.True(TestEnv.WaitFor(() => newLog().Contains("Lic_UpdInfo: Fail, wrong Response"), 60000), newLog());
                     Assert.Contains("INFO: ForBrowser start", newLog());
                     // The refusal box holds the process until OK: it is still running.
                     Thread.Sleep(1000);
-                    Assert.False(app.HasExited);
+                    Assert.False(app.HasExited, newLog());
                     Assert.True(File.Exists(Path.Combine(sBin, UtilLic.sFile)));
                 }
                 finally
                 {
-                    app.Kill();
+                    if (!app.HasExited) app.Kill();
                     wm.Kill();
                 }
             }
