@@ -89,7 +89,7 @@ namespace ForBrowser.Tests
 
                     fb.StopCapture();
                     string sJson = GlobalWeb.sCurrentFolderCase + "\\" + sCase + ".json";
-                    Assert.True(TestEnv.WaitFor(() => File.Exists(sJson), 60000));
+                    Assert.True(TestEnv.WaitFor(() => File.Exists(sJson) && UtilForm.IsFormOpen("FormSplash") == null, 60000));
                     double dElapsed = sw.Elapsed.TotalSeconds;
 
                     string sAvi = Path.Combine(sCaseDir, GlobalWeb.sCurrentDateTime, "ForVideo", "ForVideo.avi");

@@ -59,6 +59,8 @@ namespace ForBrowser.Tests
             using (FormBrowserBase fb = new FormBrowserBase())
             {
                 fb.StopCapture();
+                // StopCapture goes on after its awaits; its splash closes when it ends.
+                Assert.True(TestEnv.WaitFor(() => UtilForm.IsFormOpen("FormSplash") == null, 30000));
             }
             Assert.True(File.Exists(GlobalWeb.sCurrentFileLog));
             return capt;

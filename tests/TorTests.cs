@@ -67,6 +67,8 @@ namespace ForBrowser.Tests
                         if (!p.HasExited) p.Kill();
                 if (frm != null && !frm.IsDisposed)
                 {
+                    // An open splash (another test's capture stop) also holds the form open.
+                    UtilForm.IsFormOpen("FormSplash")?.Close();
                     frm.bCaptureActive = false;
                     // With a proxy set, closing relaunches ForBrowser.exe and kills this process.
                     frm.sActiveProxy = string.Empty;

@@ -149,6 +149,8 @@ namespace ForBrowser.Tests
                 }
                 finally
                 {
+                    // The form is gone before StopCapture's end, which would close its splash.
+                    UtilForm.IsFormOpen("FormSplash")?.Close();
                     frm.Close();
                     if (Directory.Exists(sCaseDir)) Directory.Delete(sCaseDir, true);
                 }
