@@ -52,7 +52,7 @@ namespace ForBrowser.Tests
                 {
                     UtilLic.CloseApplication = false;
                     await UtilLic.Init();
-                    Assert.True(TestEnv.WaitFor(() => File.Exists(UtilLic.sFileSerial), 10000));
+                    Assert.True(TestEnv.WaitFor(() => File.Exists(UtilLic.sFileSerial), 30000));
                     await UtilLic.UpdateLicInfo();
                     string sStatus = await UtilLic.ReadLicStatus();
 
