@@ -152,6 +152,47 @@ namespace Cdp
         }
     }
 
+    /// <summary>
+    /// The DevTools input values of WinForms mouse buttons, keys and modifier keys, for the
+    /// controls that pass input on to a page.
+    /// </summary>
+    public static class CdpInput
+    {
+        public static int Modifiers()
+        {
+            System.Windows.Forms.Keys k = System.Windows.Forms.Control.ModifierKeys;
+            return ((k & System.Windows.Forms.Keys.Alt) != 0 ? 1 : 0) | ((k & System.Windows.Forms.Keys.Control) != 0 ? 2 : 0) | ((k & System.Windows.Forms.Keys.Shift) != 0 ? 8 : 0);
+        }
+
+        public static string ButtonName(System.Windows.Forms.MouseButtons b)
+        {
+            switch (b)
+            {
+                case System.Windows.Forms.MouseButtons.Left: return "left";
+                case System.Windows.Forms.MouseButtons.Right: return "right";
+                case System.Windows.Forms.MouseButtons.Middle: return "middle";
+                default: return "none";
+            }
+        }
+
+        public static string KeyName(System.Windows.Forms.Keys k)
+        {
+            switch (k)
+            {
+                case System.Windows.Forms.Keys.Return: return "Enter";
+                case System.Windows.Forms.Keys.Back: return "Backspace";
+                case System.Windows.Forms.Keys.Escape: return "Escape";
+                case System.Windows.Forms.Keys.Left: return "ArrowLeft";
+                case System.Windows.Forms.Keys.Right: return "ArrowRight";
+                case System.Windows.Forms.Keys.Up: return "ArrowUp";
+                case System.Windows.Forms.Keys.Down: return "ArrowDown";
+                case System.Windows.Forms.Keys.PageUp: return "PageUp";
+                case System.Windows.Forms.Keys.PageDown: return "PageDown";
+                default: return k.ToString();
+            }
+        }
+    }
+
     public class CdpException : Exception
     {
         public CdpException(string sMessage) : base(sMessage)

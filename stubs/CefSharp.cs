@@ -959,27 +959,12 @@ namespace CefSharp.WinForms
             if (bReady) SetViewport(ClientSize);
         }
 
-        private static int Modifiers()
-        {
-            Keys k = Control.ModifierKeys;
-            return ((k & Keys.Alt) != 0 ? 1 : 0) | ((k & Keys.Control) != 0 ? 2 : 0) | ((k & Keys.Shift) != 0 ? 8 : 0);
-        }
 
-        private static string ButtonName(MouseButtons b)
-        {
-            switch (b)
-            {
-                case MouseButtons.Left: return "left";
-                case MouseButtons.Right: return "right";
-                case MouseButtons.Middle: return "middle";
-                default: return "none";
-            }
-        }
 
         private void SendMouse(string sType, int iX, int iY, MouseButtons b, int iClicks)
         {
             if (bReady)
-                conn.SendAsync("Input.dispatchMouseEvent", new { type = sType, x = iX, y = iY, button = ButtonName(b), clickCount = iClicks, modifiers = Modifiers() }, sSessionId);
+                conn.SendAsync("Input.dispatchMouseEvent", new { type = sType, x = iX, y = iY, button = Cdp.CdpInput.ButtonName(b), clickCount = iClicks, modifiers = Cdp.CdpInput.Modifiers() }, sSessionId);
         }
 
         protected override void OnMouseDown(MouseEventArgs e)
@@ -1011,7 +996,7 @@ namespace CefSharp.WinForms
         {
             base.OnMouseWheel(e);
             if (bReady)
-                conn.SendAsync("Input.dispatchMouseEvent", new { type = "mouseWheel", x = e.X, y = e.Y, deltaX = 0, deltaY = -e.Delta, modifiers = Modifiers() }, sSessionId);
+                conn.SendAsync("Input.dispatchMouseEvent", new { type = "mouseWheel", x = e.X, y = e.Y, deltaX = 0, deltaY = -e.Delta, modifiers = Cdp.CdpInput.Modifiers() }, sSessionId);
         }
 
         private static string LinkAtScript(int iX, int iY)
@@ -1045,46 +1030,26 @@ namespace CefSharp.WinForms
             return true;
         }
 
-        private static string KeyName(Keys k)
-        {
-            switch (k)
-            {
-                case Keys.Return: return "Enter";
-                case Keys.Back: return "Backspace";
-                case Keys.Tab: return "Tab";
-                case Keys.Escape: return "Escape";
-                case Keys.Delete: return "Delete";
-                case Keys.Left: return "ArrowLeft";
-                case Keys.Right: return "ArrowRight";
-                case Keys.Up: return "ArrowUp";
-                case Keys.Down: return "ArrowDown";
-                case Keys.Home: return "Home";
-                case Keys.End: return "End";
-                case Keys.PageUp: return "PageUp";
-                case Keys.PageDown: return "PageDown";
-                default: return k.ToString();
-            }
-        }
 
         protected override void OnKeyDown(KeyEventArgs e)
         {
             base.OnKeyDown(e);
             if (bReady)
-                conn.SendAsync("Input.dispatchKeyEvent", new { type = "rawKeyDown", windowsVirtualKeyCode = (int)e.KeyCode, nativeVirtualKeyCode = (int)e.KeyCode, key = KeyName(e.KeyCode), modifiers = Modifiers() }, sSessionId);
+                conn.SendAsync("Input.dispatchKeyEvent", new { type = "rawKeyDown", windowsVirtualKeyCode = (int)e.KeyCode, nativeVirtualKeyCode = (int)e.KeyCode, key = Cdp.CdpInput.KeyName(e.KeyCode), modifiers = Cdp.CdpInput.Modifiers() }, sSessionId);
         }
 
         protected override void OnKeyPress(KeyPressEventArgs e)
         {
             base.OnKeyPress(e);
             if (bReady && (!char.IsControl(e.KeyChar) || e.KeyChar == '\r'))
-                conn.SendAsync("Input.dispatchKeyEvent", new { type = "char", text = e.KeyChar.ToString(), unmodifiedText = e.KeyChar.ToString(), modifiers = Modifiers() }, sSessionId);
+                conn.SendAsync("Input.dispatchKeyEvent", new { type = "char", text = e.KeyChar.ToString(), unmodifiedText = e.KeyChar.ToString(), modifiers = Cdp.CdpInput.Modifiers() }, sSessionId);
         }
 
         protected override void OnKeyUp(KeyEventArgs e)
         {
             base.OnKeyUp(e);
             if (bReady)
-                conn.SendAsync("Input.dispatchKeyEvent", new { type = "keyUp", windowsVirtualKeyCode = (int)e.KeyCode, nativeVirtualKeyCode = (int)e.KeyCode, key = KeyName(e.KeyCode), modifiers = Modifiers() }, sSessionId);
+                conn.SendAsync("Input.dispatchKeyEvent", new { type = "keyUp", windowsVirtualKeyCode = (int)e.KeyCode, nativeVirtualKeyCode = (int)e.KeyCode, key = Cdp.CdpInput.KeyName(e.KeyCode), modifiers = Cdp.CdpInput.Modifiers() }, sSessionId);
         }
 
         #endregion

@@ -874,11 +874,6 @@ namespace Microsoft.Web.WebView2.WinForms
             CoreWebView2?.SetViewport(ClientSize.Width, ClientSize.Height);
         }
 
-        private static int Modifiers()
-        {
-            Keys k = Control.ModifierKeys;
-            return ((k & Keys.Alt) != 0 ? 1 : 0) | ((k & Keys.Control) != 0 ? 2 : 0) | ((k & Keys.Shift) != 0 ? 8 : 0);
-        }
 
         private void Send(string sMethod, object oParams)
         {
@@ -888,8 +883,7 @@ namespace Microsoft.Web.WebView2.WinForms
 
         private void SendMouse(string sType, int iX, int iY, MouseButtons b, int iClicks)
         {
-            string sButton = b == MouseButtons.Left ? "left" : b == MouseButtons.Right ? "right" : b == MouseButtons.Middle ? "middle" : "none";
-            Send("Input.dispatchMouseEvent", new { type = sType, x = iX, y = iY, button = sButton, clickCount = iClicks, modifiers = Modifiers() });
+            Send("Input.dispatchMouseEvent", new { type = sType, x = iX, y = iY, button = Cdp.CdpInput.ButtonName(b), clickCount = iClicks, modifiers = Cdp.CdpInput.Modifiers() });
         }
 
         protected override void OnMouseDown(MouseEventArgs e)
@@ -919,7 +913,7 @@ namespace Microsoft.Web.WebView2.WinForms
         protected override void OnMouseWheel(MouseEventArgs e)
         {
             base.OnMouseWheel(e);
-            Send("Input.dispatchMouseEvent", new { type = "mouseWheel", x = e.X, y = e.Y, deltaX = 0, deltaY = -e.Delta, modifiers = Modifiers() });
+            Send("Input.dispatchMouseEvent", new { type = "mouseWheel", x = e.X, y = e.Y, deltaX = 0, deltaY = -e.Delta, modifiers = Cdp.CdpInput.Modifiers() });
         }
 
         protected override bool IsInputKey(Keys keyData)
@@ -927,40 +921,24 @@ namespace Microsoft.Web.WebView2.WinForms
             return true;
         }
 
-        private static string KeyName(Keys k)
-        {
-            switch (k)
-            {
-                case Keys.Return: return "Enter";
-                case Keys.Back: return "Backspace";
-                case Keys.Escape: return "Escape";
-                case Keys.Left: return "ArrowLeft";
-                case Keys.Right: return "ArrowRight";
-                case Keys.Up: return "ArrowUp";
-                case Keys.Down: return "ArrowDown";
-                case Keys.PageUp: return "PageUp";
-                case Keys.PageDown: return "PageDown";
-                default: return k.ToString();
-            }
-        }
 
         protected override void OnKeyDown(KeyEventArgs e)
         {
             base.OnKeyDown(e);
-            Send("Input.dispatchKeyEvent", new { type = "rawKeyDown", windowsVirtualKeyCode = (int)e.KeyCode, nativeVirtualKeyCode = (int)e.KeyCode, key = KeyName(e.KeyCode), modifiers = Modifiers() });
+            Send("Input.dispatchKeyEvent", new { type = "rawKeyDown", windowsVirtualKeyCode = (int)e.KeyCode, nativeVirtualKeyCode = (int)e.KeyCode, key = Cdp.CdpInput.KeyName(e.KeyCode), modifiers = Cdp.CdpInput.Modifiers() });
         }
 
         protected override void OnKeyPress(KeyPressEventArgs e)
         {
             base.OnKeyPress(e);
             if (!char.IsControl(e.KeyChar) || e.KeyChar == '\r')
-                Send("Input.dispatchKeyEvent", new { type = "char", text = e.KeyChar.ToString(), unmodifiedText = e.KeyChar.ToString(), modifiers = Modifiers() });
+                Send("Input.dispatchKeyEvent", new { type = "char", text = e.KeyChar.ToString(), unmodifiedText = e.KeyChar.ToString(), modifiers = Cdp.CdpInput.Modifiers() });
         }
 
         protected override void OnKeyUp(KeyEventArgs e)
         {
             base.OnKeyUp(e);
-            Send("Input.dispatchKeyEvent", new { type = "keyUp", windowsVirtualKeyCode = (int)e.KeyCode, nativeVirtualKeyCode = (int)e.KeyCode, key = KeyName(e.KeyCode), modifiers = Modifiers() });
+            Send("Input.dispatchKeyEvent", new { type = "keyUp", windowsVirtualKeyCode = (int)e.KeyCode, nativeVirtualKeyCode = (int)e.KeyCode, key = Cdp.CdpInput.KeyName(e.KeyCode), modifiers = Cdp.CdpInput.Modifiers() });
         }
 
         #endregion
