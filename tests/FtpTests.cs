@@ -61,28 +61,13 @@ namespace ForBrowser.Tests
                 tl.Stop();
                 string sArgs = string.Join(" ", new[] { Path.Combine(sDir, "server.py"), iPort.ToString(), sHome, sUser, sPass, sCert, Path.Combine(sDir, "server.log") }.Select(s => "\"" + s + "\""));
                 p = Process.Start(new ProcessStartInfo("/usr/bin/python3", sArgs) { UseShellExecute = false });
-                if (!TestEnv.WaitFor(() => Listening(iPort) || p.HasExited, 10000) || p.HasExited)
+                if (!TestEnv.WaitFor(() => TestEnv.Listening(iPort) || p.HasExited, 10000) || p.HasExited)
                 {
                     Dispose();
                     Assert.Fail("pyftpdlib did not start (Debian's python3-pyftpdlib and python3-openssl)");
                 }
             }
 
-            private static bool Listening(int iPort)
-            {
-                try
-                {
-                    using (TcpClient tc = new TcpClient())
-                    {
-                        tc.Connect("127.0.0.1", iPort);
-                        return true;
-                    }
-                }
-                catch (SocketException)
-                {
-                    return false;
-                }
-            }
 
             /// <summary>
             /// Puts the server's certificate into this user's Mono trust store, named by its

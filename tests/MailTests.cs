@@ -23,28 +23,13 @@ namespace ForBrowser.Tests
         private const int iPortSsl = 10993;
         private const string sPass = "fbtest-pass";
 
-        private static bool Listening(int iPort)
-        {
-            try
-            {
-                using (TcpClient tc = new TcpClient())
-                {
-                    tc.Connect("127.0.0.1", iPort);
-                    return true;
-                }
-            }
-            catch (SocketException)
-            {
-                return false;
-            }
-        }
 
         /// <summary>
         /// Starts the test IMAP server with the repository's script unless it is already running.
         /// </summary>
         private static void EnsureServer()
         {
-            if (Listening(iPortPlain) && Listening(iPortSsl)) return;
+            if (TestEnv.Listening(iPortPlain) && TestEnv.Listening(iPortSsl)) return;
             DirectoryInfo di = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
             while (di != null && !File.Exists(Path.Combine(di.FullName, ".ci", "dovecot-test.sh"))) di = di.Parent;
             Assert.True(di != null, ".ci/dovecot-test.sh not found");
@@ -55,7 +40,7 @@ namespace ForBrowser.Tests
                 p.WaitForExit();
                 Assert.True(p.ExitCode == 0, sOut);
             }
-            Assert.True(Listening(iPortPlain) && Listening(iPortSsl), "dovecot is not listening");
+            Assert.True(TestEnv.Listening(iPortPlain) && TestEnv.Listening(iPortSsl), "dovecot is not listening");
         }
 
         private static string NewUser()

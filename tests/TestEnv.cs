@@ -66,6 +66,25 @@ namespace ForBrowser.Tests
         }
 
         /// <summary>
+        /// Whether a server accepts connections on the port of 127.0.0.1.
+        /// </summary>
+        public static bool Listening(int iPort)
+        {
+            try
+            {
+                using (System.Net.Sockets.TcpClient tc = new System.Net.Sockets.TcpClient())
+                {
+                    tc.Connect("127.0.0.1", iPort);
+                    return true;
+                }
+            }
+            catch (System.Net.Sockets.SocketException)
+            {
+                return false;
+            }
+        }
+
+        /// <summary>
         /// Runs a tool (ffprobe, chmod...) and returns what it printed.
         /// </summary>
         public static string Run(string sFile, string sArgs)

@@ -117,21 +117,6 @@ namespace ForBrowser.Tests
             Assert.True(TestEnv.WaitFor(() => tabs.SelectedTab != null && tabs.SelectedTab.Text == sTitle, 30000), sUrl);
         }
 
-        static bool Listening(int iPort)
-        {
-            try
-            {
-                using (TcpClient c = new TcpClient())
-                {
-                    c.Connect("127.0.0.1", iPort);
-                    return true;
-                }
-            }
-            catch (SocketException)
-            {
-                return false;
-            }
-        }
 
         /// <summary>
         /// Tor on before the first tab: connected, and the captured page and its certificate
@@ -196,7 +181,7 @@ namespace ForBrowser.Tests
             Assert.Equal(2, lstProc.Count);
 
             typeof(FormBrowserBase).GetMethod("StopTor", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(frm, null);
-            Assert.True(TestEnv.WaitFor(() => lstProc.TrueForAll(p => p.HasExited) && !Listening(1337) && !Listening(1338), 10000));
+            Assert.True(TestEnv.WaitFor(() => lstProc.TrueForAll(p => p.HasExited) && !TestEnv.Listening(1337) && !TestEnv.Listening(1338), 10000));
         });
     }
 }
