@@ -286,6 +286,46 @@ namespace ForBrowser.Tests
         });
 
         /// <summary>
+        /// "At capture end" set to ask, answered Yes: the capture stop finishes its work (case
+        /// JSON, case store) and the desktop's opener is asked for the capture folder.
+        /// </summary>
+        [Fact]
+        public void CaptureStopOpensTheCaptureFolderWhenAsked() => TestEnv.OnUi(() =>
+        {
+            using (FtpServer srv = new FtpServer())
+            {
+                FormFtp frm = OpenFtp(true);
+                string sWork = Directory.GetCurrentDirectory();
+                string sOpened = Path.Combine(sWork, "opened.txt");
+                File.WriteAllText(Path.Combine(sWork, "xdg-open"), "#!/bin/sh\necho \"$1\" >> \"" + sOpened + "\"\n");
+                TestEnv.Run("chmod", "+x \"" + Path.Combine(sWork, "xdg-open") + "\"");
+                string sPath = Environment.GetEnvironmentVariable("PATH");
+                Environment.SetEnvironmentVariable("PATH", sWork + ":" + sPath);
+                GlobalVar.Prop_Gen_AtCaptureEnd = "2";
+                try
+                {
+                    Connect(frm, sPass, srv.iPort, false);
+                    Assert.True(TestEnv.WaitFor(() => GlobalWeb.sStrFileHash.Contains("Start System Date: "), 10000));
+                    string sCapt = GlobalWeb.sCurrentFolderSave.Replace('\\', '/');
+                    using (DialogDriver dd = new DialogDriver(f => { if (TestEnv.MessageBoxText(f) == null) return false; f.DialogResult = DialogResult.Yes; return true; }))
+                    {
+                        TestEnv.Call(frm, "btnCaptureStop_Click", frm, EventArgs.Empty);
+                        Assert.True(TestEnv.WaitFor(() => frm.btnCaptureStart.Enabled && File.Exists(GlobalVar.Glb_JsonCase), 20000));
+                        Assert.Equal(new[] { "The capture is complete. Do you want to open the capture folder?" }, dd.lstSeen);
+                    }
+                    Assert.True(File.Exists(Path.Combine(Path.GetDirectoryName(sCapt), GlobalWeb.sParamCase + ".json")));
+                    Assert.True(TestEnv.WaitFor(() => File.Exists(sOpened), 5000));
+                    Assert.Equal(new[] { sCapt }, File.ReadAllLines(sOpened));
+                }
+                finally
+                {
+                    Environment.SetEnvironmentVariable("PATH", sPath);
+                    CloseFtp(frm);
+                }
+            }
+        });
+
+        /// <summary>
         /// Capture start (with the connection) and stop, behind the licence set active by the test:
         /// the hash log with the MD5 shown, the log, the case JSON with the Ftp fields and the
         /// encrypted password, the case store; the report made afterwards holds the FtpRoot rows;

@@ -481,12 +481,12 @@ namespace ForBrowser
                 // The value "1" or "-1" always opens the folder, and "2" asks first. Any other
                 // value does nothing.
                 if (GlobalVar.Prop_Gen_AtCaptureEnd.Equals("1") || GlobalVar.Prop_Gen_AtCaptureEnd.Equals("-1"))
-                    Process.Start(GlobalWeb.sCurrentFolderSave);
+                    UtilWin.ShellOpen(GlobalWeb.sCurrentFolderSave);
 
                 if (GlobalVar.Prop_Gen_AtCaptureEnd.Equals("2"))
                 {
                     if (MessageBox.Show(LocRM.GetString("OpenCaptureFolderQuestion.Msg"), LocRM.GetString("OpenCaptureFolderQuestion.Title"), MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
-                        Process.Start(GlobalWeb.sCurrentFolderSave);
+                        UtilWin.ShellOpen(GlobalWeb.sCurrentFolderSave);
                 }
             }
 

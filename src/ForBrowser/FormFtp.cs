@@ -514,10 +514,10 @@ namespace ForBrowser
 
             if (!String.IsNullOrEmpty(GlobalVar.Prop_Gen_AtCaptureEnd))
             {
-                if (GlobalVar.Prop_Gen_AtCaptureEnd.Equals("1") || GlobalVar.Prop_Gen_AtCaptureEnd.Equals("-1")) Process.Start(GlobalWeb.sCurrentFolderSave);
+                if (GlobalVar.Prop_Gen_AtCaptureEnd.Equals("1") || GlobalVar.Prop_Gen_AtCaptureEnd.Equals("-1")) UtilWin.ShellOpen(GlobalWeb.sCurrentFolderSave);
                 if (GlobalVar.Prop_Gen_AtCaptureEnd.Equals("2"))
                 {
-                    if (MessageBox.Show(LocRM.GetString("OpenCaptureFolderQuestion.Msg"), LocRM.GetString("OpenCaptureFolderQuestion.Title"), MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes) Process.Start(GlobalWeb.sCurrentFolderSave);
+                    if (MessageBox.Show(LocRM.GetString("OpenCaptureFolderQuestion.Msg"), LocRM.GetString("OpenCaptureFolderQuestion.Title"), MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes) UtilWin.ShellOpen(GlobalWeb.sCurrentFolderSave);
                 }
             }
 

@@ -796,10 +796,10 @@ namespace ForBrowser
             {
                 // "1" and "-1" always open the capture folder, and "2" asks first. Any other value
                 // does nothing.
-                if (GlobalVar.Prop_Gen_AtCaptureEnd.Equals("1") || GlobalVar.Prop_Gen_AtCaptureEnd.Equals("-1")) Process.Start(GlobalWeb.sCurrentFolderSave);
+                if (GlobalVar.Prop_Gen_AtCaptureEnd.Equals("1") || GlobalVar.Prop_Gen_AtCaptureEnd.Equals("-1")) UtilWin.ShellOpen(GlobalWeb.sCurrentFolderSave);
                 if (GlobalVar.Prop_Gen_AtCaptureEnd.Equals("2"))
                 {
-                    if (MessageBox.Show(LocRM.GetString("OpenCaptureFolderQuestion.Msg"), LocRM.GetString("OpenCaptureFolderQuestion.Title"), MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes) Process.Start(GlobalWeb.sCurrentFolderSave);
+                    if (MessageBox.Show(LocRM.GetString("OpenCaptureFolderQuestion.Msg"), LocRM.GetString("OpenCaptureFolderQuestion.Title"), MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes) UtilWin.ShellOpen(GlobalWeb.sCurrentFolderSave);
                 }
             }
 
