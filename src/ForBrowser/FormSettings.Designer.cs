@@ -163,6 +163,49 @@ namespace ForBrowser
                 this.cboTheme_.Items.Add(sSettThemes[i]);
             }
 
+            // The lists are filled before the configuration is written or read, so a saved item
+            // can be selected.
+            this.cboWtm_Font_ = UtilControl.ComboBoxFont(this.cboWtm_Font_);
+            // Sizes from 1: a font of size 0 can't be made.
+            for (int i = this.cboWtm_FontSize_.Items.Count + 1; i < 31; i++)
+            {
+                this.cboWtm_FontSize_.Items.Add(i);
+            }
+
+            this.cboGen_Interface_.Items.Clear();
+            string[] inters = FormPacketSniffer.GetInterfacesList();
+            for (int i = 0; i < inters.Length; i++)
+            {
+                this.cboGen_Interface_.Items.Add(inters[i]);
+            }
+
+            SharpAvi.Codecs.CodecInfo[] infos = SharpAvi.Codecs.Mpeg4VcmVideoEncoder.GetAvailableCodecs();
+
+            this.cboGen_VideoCodec_.Items.Clear();
+            this.cboGen_VideoCodec_.Items.Add("MotionJpeg");
+            for (int i = 0; i < infos.Length; i++)
+            {
+                this.cboGen_VideoCodec_.Items.Add(infos[i].Name);
+            }
+
+            if (GlobalVar.Prop_Gen_VideoCodec.Equals("x264vfw - H.264/MPEG-4 AVC codec"))
+            {   // Fix the MPEG-4 AVC support for mp4 file.
+                this.ckGen_AviToMov_.Enabled = false;
+            }
+
+            if (this.cboGen_PageSourceEvery_.Items.Count == 0)
+            {
+            this.cboGen_PageSourceEvery_.Items.Add("0.5");
+            this.cboGen_PageSourceEvery_.Items.Add("1");
+            this.cboGen_PageSourceEvery_.Items.Add("2");
+            this.cboGen_PageSourceEvery_.Items.Add("5");
+            this.cboGen_PageSourceEvery_.Items.Add("10");
+            this.cboGen_PageSourceEvery_.Items.Add("20");
+            this.cboGen_PageSourceEvery_.Items.Add("30");
+            this.cboGen_PageSourceEvery_.Items.Add("45");
+            this.cboGen_PageSourceEvery_.Items.Add("60");
+            }
+
             if (this.bGenerateDefault)
             {   // This is a point which will generate the default configuration file.
                 ALConf.fileName = GlobalVar.Glb_AssemblyName + "Config_Def.txt";
@@ -205,48 +248,7 @@ namespace ForBrowser
                 this.tabControl1.TabPages.Add(this.tpCurrent);
             }
 
-            this.cboWtm_Font_ = UtilControl.ComboBoxFont(this.cboWtm_Font_);
-            for (int i = this.cboWtm_FontSize_.Items.Count; i < 31; i++)
-            {
-                this.cboWtm_FontSize_.Items.Add(i);
-            }
-
             this.SetColors(this.btnWtm_Color, this.txtWtm_Color_);
-
-
-            this.cboGen_Interface_.Items.Clear();
-            string[] inters = FormPacketSniffer.GetInterfacesList();
-            for (int i = 0; i < inters.Length; i++)
-            {
-                this.cboGen_Interface_.Items.Add(inters[i]);
-            }
-
-            SharpAvi.Codecs.CodecInfo[] infos = SharpAvi.Codecs.Mpeg4VcmVideoEncoder.GetAvailableCodecs();
-
-            this.cboGen_VideoCodec_.Items.Clear();
-            this.cboGen_VideoCodec_.Items.Add("MotionJpeg");
-            for (int i = 0; i < infos.Length; i++)
-            {
-                this.cboGen_VideoCodec_.Items.Add(infos[i].Name);
-            }
-
-            if (GlobalVar.Prop_Gen_VideoCodec.Equals("x264vfw - H.264/MPEG-4 AVC codec"))
-            {   // Fix the MPEG-4 AVC support for mp4 file.
-                this.ckGen_AviToMov_.Enabled = false;
-            }
-
-            if (this.cboGen_PageSourceEvery_.Items.Count == 0)
-            {
-            this.cboGen_PageSourceEvery_.Items.Add("0.5");
-            this.cboGen_PageSourceEvery_.Items.Add("1");
-            this.cboGen_PageSourceEvery_.Items.Add("2");
-            this.cboGen_PageSourceEvery_.Items.Add("5");
-            this.cboGen_PageSourceEvery_.Items.Add("10");
-            this.cboGen_PageSourceEvery_.Items.Add("20");
-            this.cboGen_PageSourceEvery_.Items.Add("30");
-            this.cboGen_PageSourceEvery_.Items.Add("45");
-            this.cboGen_PageSourceEvery_.Items.Add("60");
-            }
         }
 
         /// <summary>

@@ -45,7 +45,7 @@ namespace ForBrowser
         {
             if (!string.IsNullOrEmpty(GlobalVar.Prop_Wtm_Color))
                 label1.ForeColor = ColorTranslator.FromHtml(GlobalVar.Prop_Wtm_Color);
-            if (string.IsNullOrEmpty(GlobalVar.Prop_Wtm_Font))
+            if (string.IsNullOrEmpty(GlobalVar.Prop_Wtm_Font) || string.IsNullOrEmpty(GlobalVar.Prop_Wtm_FontSize))
                 label1.Font = new Font("Segoe UI", 40f, FontStyle.Regular, GraphicsUnit.Pixel);
             else
                 label1.Font = new Font(GlobalVar.Prop_Wtm_Font, float.Parse(GlobalVar.Prop_Wtm_FontSize), FontStyle.Regular, GraphicsUnit.Pixel);

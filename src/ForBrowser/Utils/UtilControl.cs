@@ -35,7 +35,9 @@ namespace ForBrowser.Utils
         {
             ComboBoxFonts.DrawMode = DrawMode.OwnerDrawFixed;
             ComboBoxFonts.DrawItem += ComboBoxFonts_DrawItem;
-            ComboBoxFonts.DataSource = FontFamily.Families.Select((FontFamily f) => f.Name).ToList();
+            // Sorted and once each, as Windows lists the families; Mono gives them unsorted and
+            // repeated, with a symbol font first that the watermark would take by default.
+            ComboBoxFonts.DataSource = FontFamily.Families.Select((FontFamily f) => f.Name).Distinct().OrderBy(s => s).ToList();
 
             return ComboBoxFonts;
         }
