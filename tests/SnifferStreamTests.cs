@@ -64,6 +64,34 @@ namespace ForBrowser.Tests
             return string.Concat(MD5.Create().ComputeHash(File.ReadAllBytes(sFile)).Select(b => b.ToString("x2")));
         }
 
+        /// <summary>
+        /// The first licence check's software check finds the system's libpcap in Npcap's place
+        /// (no box), so StartNavigation opens the packet sniffer, hidden.
+        /// </summary>
+        [Fact]
+        public void CheckSoftwareFindsLibpcapAndStartNavigationOpensTheSniffer() => TestEnv.OnUi(() =>
+        {
+            TestEnv.NewWorkDir();
+            GlobalVar.Glb_NpcapInstalled = false;
+            using (FormMain frm = new FormMain())
+            using (DialogDriver dd = new DialogDriver(f => { if (TestEnv.MessageBoxText(f) == null) return false; f.DialogResult = DialogResult.No; return true; }))
+            {
+                try
+                {
+                    TestEnv.Call(frm, "CheckSoftware");
+                    Assert.Empty(dd.lstSeen);
+                    TestEnv.Call(frm, "StartNavigation");
+                    Form fps = UtilForm.IsFormOpen("FormPacketSniffer");
+                    Assert.NotNull(fps);
+                    Assert.False(fps.Visible);
+                }
+                finally
+                {
+                    UtilForm.CloseForm(new[] { "FormRecorder", "FormPacketSniffer", "FormTor", "FormStreamCapture" });
+                }
+            }
+        });
+
         [Fact]
         public void SnifferOnTheLoopbackChosenInSettingsFilesThePcapWithItsHashLine() => TestEnv.OnUi(() =>
         {
