@@ -344,6 +344,52 @@ namespace Cdp
     }
 
     /// <summary>
+    /// The response bodies of one page target as the server sent them. Network.getResponseBody
+    /// gives text decoded by its charset; so each response stops at Fetch's response stage, where
+    /// its body is read (base64-encoded bytes), and then goes on.
+    /// </summary>
+    public sealed class CdpRawBodies
+    {
+        private readonly ConcurrentDictionary<string, Task<byte[]>> dicBodies = new ConcurrentDictionary<string, Task<byte[]>>();
+
+        public static Task Enable(CdpConnection conn, string sSessionId)
+        {
+            return conn.SendAsync("Fetch.enable", JObject.Parse("{\"patterns\":[{\"urlPattern\":\"*\",\"requestStage\":\"Response\"}]}"), sSessionId);
+        }
+
+        /// <summary>
+        /// For Fetch.requestPaused: reads the body (not of an endless event stream; a redirect has
+        /// none), then lets the response go on.
+        /// </summary>
+        public void OnPaused(CdpConnection conn, JObject p, string sSessionId)
+        {
+            string sFetchId = (string)p["requestId"];
+            Task<byte[]> tBody = Task.FromResult<byte[]>(null);
+            if ((string)p["resourceType"] != "EventSource")
+            {
+                tBody = conn.SendAsync("Fetch.getResponseBody", new { requestId = sFetchId }, sSessionId).ContinueWith(t =>
+                {
+                    if (t.IsFaulted) return null;
+                    string sBody = (string)t.Result["body"] ?? string.Empty;
+                    return (bool?)t.Result["base64Encoded"] == true ? Convert.FromBase64String(sBody) : Encoding.UTF8.GetBytes(sBody);
+                });
+            }
+            if (p["networkId"] != null) dicBodies[(string)p["networkId"]] = tBody;
+            tBody.ContinueWith(t => conn.SendAsync("Fetch.continueRequest", new { requestId = sFetchId }, sSessionId));
+        }
+
+        /// <summary>
+        /// The body read for the network request, or null (none read: from the cache, failed, or
+        /// still reading when the request was cancelled); it is forgotten here. A finished
+        /// response went on only after its body was read.
+        /// </summary>
+        public byte[] Take(string sRequestId)
+        {
+            return dicBodies.TryRemove(sRequestId, out Task<byte[]> t) && t.Status == TaskStatus.RanToCompletion ? t.Result : null;
+        }
+    }
+
+    /// <summary>
     /// One thread that runs posted work in order, so slow event handlers never hold the receive
     /// thread.
     /// </summary>

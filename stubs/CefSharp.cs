@@ -465,6 +465,7 @@ namespace CefSharp.WinForms
         private int iStatusBusy;
         private int iLastClicks = 1;
         private readonly Dictionary<string, CdpResource> dicResources = new Dictionary<string, CdpResource>();
+        private readonly Cdp.CdpRawBodies rawBodies = new Cdp.CdpRawBodies();
         private ContextMenuStrip cmsMenu;
 
         public ChromiumWebBrowser(string address, IRequestContext requestContext = null)
@@ -525,6 +526,7 @@ namespace CefSharp.WinForms
                 sSessionId = sSession;
                 conn.Send("Page.enable", null, sSession);
                 conn.Send("Network.enable", new { maxTotalBufferSize = 200000000, maxResourceBufferSize = 100000000 }, sSession);
+                Cdp.CdpRawBodies.Enable(conn, sSession).Wait(30000);
                 sMainFrameId = (string)conn.Send("Page.getFrameTree", null, sSession)["frameTree"]["frame"]["id"];
                 SetViewport(szView);
                 bReady = true;
@@ -554,7 +556,10 @@ namespace CefSharp.WinForms
         {
             if (sSession != null)
             {
-                if (dicSessions.TryGetValue(sSession, out ChromiumWebBrowser b))
+                // A stopped response goes on at once, not behind the page's slower events.
+                if (dicSessions.TryGetValue(sSession, out ChromiumWebBrowser b) && sMethod == "Fetch.requestPaused")
+                    b.rawBodies.OnPaused(b.conn, jParams, sSession);
+                else if (b != null)
                     b.queue.Post(() => b.OnCdpEvent(sMethod, jParams));
                 return;
             }
@@ -745,6 +750,7 @@ namespace CefSharp.WinForms
 
         private void FinishResource(string sId, UrlRequestStatus status, bool bBody = true)
         {
+            byte[] arrRaw = bBody ? rawBodies.Take(sId) : null;
             if (!dicResources.TryGetValue(sId, out CdpResource res)) return;
             dicResources.Remove(sId);
             if (res.Handler == null) return;
@@ -752,11 +758,16 @@ namespace CefSharp.WinForms
             long lLength = 0;
             if (bBody && status == UrlRequestStatus.Success)
             {
-                byte[] arrBody = new byte[0];
+                // The bytes as received; a response from the cache was not stopped, so its body
+                // comes from Network.getResponseBody.
+                byte[] arrBody = arrRaw ?? new byte[0];
                 try
                 {
-                    JObject b = conn.Send("Network.getResponseBody", new { requestId = sId }, sSessionId);
-                    arrBody = (bool)b["base64Encoded"] ? Convert.FromBase64String((string)b["body"]) : System.Text.Encoding.UTF8.GetBytes((string)b["body"]);
+                    if (arrRaw == null)
+                    {
+                        JObject b = conn.Send("Network.getResponseBody", new { requestId = sId }, sSessionId);
+                        arrBody = (bool)b["base64Encoded"] ? Convert.FromBase64String((string)b["body"]) : System.Text.Encoding.UTF8.GetBytes((string)b["body"]);
+                    }
                 }
                 catch (Exception)
                 {

@@ -109,7 +109,10 @@ namespace Microsoft.Web.WebView2.Core
         {
             if (sSession != null)
             {
-                if (dicSessions.TryGetValue(sSession, out CoreWebView2 core))
+                // A stopped response goes on at once, not behind the page's slower events.
+                if (dicSessions.TryGetValue(sSession, out CoreWebView2 core) && sMethod == "Fetch.requestPaused")
+                    core.rawBodies.OnPaused(core.Connection, p, sSession);
+                else if (core != null)
                     core.Post(() => core.OnCdpEvent(sMethod, p));
                 return;
             }
@@ -130,6 +133,7 @@ namespace Microsoft.Web.WebView2.Core
         // Requests in flight, by DevTools request id (DevTools thread only).
         private readonly Dictionary<string, CoreWebView2WebResourceResponseView> dicLoading = new Dictionary<string, CoreWebView2WebResourceResponseView>();
         private readonly Dictionary<string, CoreWebView2WebResourceRequest> dicRequests = new Dictionary<string, CoreWebView2WebResourceRequest>();
+        internal readonly Cdp.CdpRawBodies rawBodies = new Cdp.CdpRawBodies();
         // Popup targets of this page, and handled popups whose target has not shown up yet.
         private readonly List<string> lstPopups = new List<string>();
         private int iPopupsToClose;
@@ -174,6 +178,7 @@ namespace Microsoft.Web.WebView2.Core
             Environment.dicSessions[SessionId] = this;
             await Connection.SendAsync("Page.enable", null, SessionId).ConfigureAwait(false);
             await Connection.SendAsync("Network.enable", new { maxTotalBufferSize = 200000000, maxResourceBufferSize = 100000000 }, SessionId).ConfigureAwait(false);
+            await Cdp.CdpRawBodies.Enable(Connection, SessionId).ConfigureAwait(false);
             // document.title changes come back through a binding, as chromium raises no event for them.
             await Connection.SendAsync("Runtime.enable", null, SessionId).ConfigureAwait(false);
             await Connection.SendAsync("Runtime.addBinding", new { name = sTitleBinding }, SessionId).ConfigureAwait(false);
@@ -267,10 +272,11 @@ namespace Microsoft.Web.WebView2.Core
                 case "Network.loadingFailed":
                     string sId = (string)p["requestId"];
                     dicRequests.Remove(sId);
+                    byte[] arrRaw = rawBodies.Take(sId);
                     if (dicLoading.TryGetValue(sId, out CoreWebView2WebResourceResponseView view))
                     {
                         dicLoading.Remove(sId);
-                        view.Finish(sMethod == "Network.loadingFinished");
+                        view.Finish(sMethod == "Network.loadingFinished", arrRaw);
                     }
                     break;
             }
@@ -626,6 +632,7 @@ namespace Microsoft.Web.WebView2.Core
         private readonly string sRequestId;
         private readonly bool bNoBody;
         private readonly TaskCompletionSource<bool> tcsLoaded = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+        private byte[] arrBodyRaw;
 
         internal CoreWebView2WebResourceResponseView(CoreWebView2 c, string sId, bool bRedirect)
         {
@@ -637,8 +644,12 @@ namespace Microsoft.Web.WebView2.Core
         public IEnumerable<KeyValuePair<string, string>> Headers { get; set; } = new List<KeyValuePair<string, string>>();
         public int StatusCode { get; set; }
 
-        internal void Finish(bool bLoaded)
+        /// <summary>
+        /// Loading ended; arrRaw is the body as the server sent it, when it was read on its way.
+        /// </summary>
+        internal void Finish(bool bLoaded, byte[] arrRaw = null)
         {
+            arrBodyRaw = arrRaw;
             tcsLoaded.TrySetResult(bLoaded);
         }
 
@@ -654,6 +665,7 @@ namespace Microsoft.Web.WebView2.Core
                 if (string.Equals(kv.Key, "Content-Length", StringComparison.OrdinalIgnoreCase) && kv.Value.Trim() == "0") return null;
             }
             if (!await tcsLoaded.Task) throw new COMException("The response content failed to load");
+            if (arrBodyRaw != null) return arrBodyRaw.Length == 0 ? null : new MemoryStream(arrBodyRaw);
             JObject r;
             try
             {

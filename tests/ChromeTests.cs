@@ -218,8 +218,12 @@ namespace ForBrowser.Tests
             Assert.True(TestEnv.WaitFor(() => Tabs.TabCount == 2 && Tabs.SelectedTab.Text == "Page B", 20000), Tabs.TabCount + " " + frm.txtURL.Text);
         });
 
+        /// <summary>
+        /// The Script button runs ScrollToEnd.js from the Script folder; Stop script stops it
+        /// before the page's end.
+        /// </summary>
         [Fact]
-        public void ScriptFromTheScriptFolderRunsOnThePage() => TestEnv.OnUi(() =>
+        public void ScriptFromTheScriptFolderRunsOnThePageAndStopScriptStopsIt() => TestEnv.OnUi(() =>
         {
             string sDir = Directory.GetCurrentDirectory();
             string sShipped = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Script");
@@ -241,6 +245,13 @@ namespace ForBrowser.Tests
                 TestEnv.Call(frm, "btnScript_Click", frm, EventArgs.Empty);
             Assert.Equal(new[] { "ScrollToEnd.js" }, sOffered);
             Assert.True(TestEnv.WaitFor(() => Convert.ToInt32(Eval("document.documentElement.scrollTop")) > 0, 10000));
+
+            frm.btnScriptStop.PerformClick();
+            TestEnv.WaitFor(() => false, 1000);
+            int iStopped = Convert.ToInt32(Eval("document.documentElement.scrollTop"));
+            TestEnv.WaitFor(() => false, 1000);
+            Assert.Equal(iStopped, Convert.ToInt32(Eval("document.documentElement.scrollTop")));
+            Assert.True(iStopped < Convert.ToInt32(Eval("document.documentElement.scrollHeight - window.innerHeight")));
         });
 
         static string Md5Hex(string sFile)
@@ -314,7 +325,8 @@ namespace ForBrowser.Tests
             string sSite = Path.Combine(sDir, "site");
             Directory.CreateDirectory(Path.Combine(sHome, ".pki", "nssdb"));
             Directory.CreateDirectory(sSite);
-            File.WriteAllText(Path.Combine(sSite, "a.html"), "<!DOCTYPE html><html><head><title>Secure A</title></head><body><img src='logo.png'><p>secure page</p></body></html>");
+            // In Latin-1, as the server declares it.
+            File.WriteAllBytes(Path.Combine(sSite, "a.html"), Encoding.GetEncoding("ISO-8859-1").GetBytes("<!DOCTYPE html><html><head><title>Secure A</title></head><body><img src='logo.png'><p>secure page caf\u00e9</p></body></html>"));
             File.WriteAllBytes(Path.Combine(sSite, "logo.png"), arrPng);
             Directory.SetCurrentDirectory(sSite);
             TestEnv.Run("openssl", "req -x509 -newkey rsa:2048 -nodes -keyout k.pem -out c.pem -days 2 -subj /CN=127.0.0.1 -addext subjectAltName=IP:127.0.0.1 -addext basicConstraints=critical,CA:FALSE");
@@ -332,7 +344,7 @@ namespace ForBrowser.Tests
             Process server = null, child = null, restarted = null;
             try
             {
-                server = Process.Start(new ProcessStartInfo("python3", "-c \"import http.server,ssl;s=http.server.ThreadingHTTPServer(('127.0.0.1',0),http.server.SimpleHTTPRequestHandler);c=ssl.SSLContext(ssl.PROTOCOL_TLS_SERVER);c.load_cert_chain('c.pem','k.pem');s.socket=c.wrap_socket(s.socket,server_side=True);print(s.server_address[1],flush=True);s.serve_forever()\"") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true, WorkingDirectory = sSite });
+                server = Process.Start(new ProcessStartInfo("python3", "-c \"import http.server,ssl;http.server.SimpleHTTPRequestHandler.extensions_map['.html']='text/html; charset=ISO-8859-1';s=http.server.ThreadingHTTPServer(('127.0.0.1',0),http.server.SimpleHTTPRequestHandler);c=ssl.SSLContext(ssl.PROTOCOL_TLS_SERVER);c.load_cert_chain('c.pem','k.pem');s.socket=c.wrap_socket(s.socket,server_side=True);print(s.server_address[1],flush=True);s.serve_forever()\"") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true, WorkingDirectory = sSite });
                 server.ErrorDataReceived += (o, e) => { };
                 server.BeginErrorReadLine();
                 string sUrl = "https://127.0.0.1:" + server.StandardOutput.ReadLine().Trim() + "/a.html";
@@ -358,6 +370,7 @@ namespace ForBrowser.Tests
                 foreach (string sSub in new[] { "media", "PageSource", "ScreenShot" })
                     Assert.True(Directory.Exists(Path.Combine(sCap, sSub)), sSub);
                 Assert.Equal(File.ReadAllBytes(Path.Combine(sSite, "logo.png")), File.ReadAllBytes(Path.Combine(sCap, "media", "logo.png")));
+                Assert.Equal(File.ReadAllBytes(Path.Combine(sSite, "a.html")), File.ReadAllBytes(Path.Combine(sCap, "media", "a.html")));
                 Assert.Contains("secure page", File.ReadAllText(Directory.GetFiles(Path.Combine(sCap, "PageSource"), "*_0_127.0.0.1_Source.html").Single()));
                 using (System.Security.Cryptography.X509Certificates.X509Certificate2 cer = new System.Security.Cryptography.X509Certificates.X509Certificate2(Path.Combine(sCap, "127.0.0.1.cer")))
                     Assert.Equal("CN=127.0.0.1", cer.Subject);

@@ -397,6 +397,7 @@ namespace ForBrowser.Tests
                 Go("https://127.0.0.1/s.html");
                 Assert.True(TestEnv.WaitFor(() => Tabs.SelectedTab.Text == "Secure S", 10000));
                 Assert.True(TestEnv.WaitFor(() => File.Exists(Path.Combine(sCapt, "media", "s.html")), 10000));
+                Assert.Equal(HttpsServer.arrPage, File.ReadAllBytes(Path.Combine(sCapt, "media", "s.html")));
 
                 TestEnv.Call(frm, "btnCaptureStop_Click", frm, EventArgs.Empty);
                 Assert.True(TestEnv.WaitFor(() => frm.btnCaptureStart.Enabled, 30000), string.Join("|", lstBoxes));
@@ -475,6 +476,9 @@ namespace ForBrowser.Tests
         /// </summary>
         sealed class HttpsServer : IDisposable
         {
+            /// <summary>A page in Latin-1, which a capture keeps as sent.</summary>
+            public static readonly byte[] arrPage = Encoding.GetEncoding("ISO-8859-1").GetBytes("<html><head><title>Secure S</title></head><body>secure caf\u00e9</body></html>");
+
             readonly TcpListener tl = new TcpListener(IPAddress.Loopback, 443);
             readonly byte[] arrPfx;
 
@@ -532,8 +536,8 @@ namespace ForBrowser.Tests
                             if (b < 0) return;
                             sHead += (char)b;
                         }
-                        byte[] arrBody = Encoding.UTF8.GetBytes("<html><head><title>Secure S</title></head><body>secure</body></html>");
-                        byte[] arrHead = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Type: text/html; charset=UTF-8\r\nContent-Length: " + arrBody.Length + "\r\nConnection: close\r\n\r\n");
+                        byte[] arrBody = arrPage;
+                        byte[] arrHead = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Type: text/html; charset=ISO-8859-1\r\nContent-Length: " + arrBody.Length + "\r\nConnection: close\r\n\r\n");
                         ssl.Write(arrHead, 0, arrHead.Length);
                         ssl.Write(arrBody, 0, arrBody.Length);
                         ssl.Flush();

@@ -237,6 +237,9 @@ namespace ForBrowser
                 if (lstPageSource.Count > tabControl1.SelectedIndex)
                     lstPageSource.RemoveAt(tabControl1.SelectedIndex);
 
+                // Under Mono, removing the page that holds the focus (after a click in it or a
+                // snapshot) throws; the focus goes to the address box first.
+                txtURL.Focus();
                 tabControl1.TabPages.Remove(tabPage);
                 tabPage.Dispose();
 
@@ -326,6 +329,19 @@ namespace ForBrowser
                     {
                         chrome.ExecuteScriptAsync(sScript);
                     }
+                }
+            }
+        }
+
+        private void btnScriptStop_Click(object sender, EventArgs e)
+        {
+            if (tabControl1.TabCount > 0)
+            {
+                CefSharp.WinForms.ChromiumWebBrowser chrome = tabControl1.SelectedTab.Controls[0] as CefSharp.WinForms.ChromiumWebBrowser;
+                if (chrome != null)
+                {
+                    // Calls the StopScript function that the script run before defines in the page.
+                    chrome.ExecuteScriptAsync("StopScript();");
                 }
             }
         }
@@ -586,6 +602,8 @@ namespace ForBrowser
                         await Task.Delay(500);
                         // The splash is hidden so it is not in the component screenshot.
                         fs.Hide();
+                        // The grab waits until the screen is painted again without the splash.
+                        await Task.Delay(500);
 
                         chrome.Focus();
 
@@ -794,6 +812,10 @@ namespace ForBrowser
             // btnScript
             // 
             this.btnScript.Click += new System.EventHandler(this.btnScript_Click);
+            // 
+            // btnScriptStop
+            // 
+            this.btnScriptStop.Click += new System.EventHandler(this.btnScriptStop_Click);
             // 
             // btnCaptureStart
             // 

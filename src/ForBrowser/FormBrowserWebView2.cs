@@ -808,6 +808,8 @@ namespace ForBrowser
                         // The capture grabs what is on screen, so the splash is hidden and the
                         // view focused before each one.
                         fs.Hide();
+                        // The grab waits until the screen is painted again without the splash.
+                        await Task.Delay(500);
                         webView.Focus();
                         Bitmap bmp = UtilWin.TakeComponentScreenShot(webView);
                         // File names carry the step number and the pixel offset. For example, step

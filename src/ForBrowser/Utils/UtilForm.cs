@@ -75,6 +75,9 @@ namespace ForBrowser.Utils
                 fNew.StartPosition = FormStartPosition.Manual;
                 fNew.Location = new System.Drawing.Point(X, Y);
                 fNew.Show();
+                // The pending events run first: under Mono a hide sent before the window manager has
+                // mapped the window does nothing, and the window stays on screen.
+                Application.DoEvents();
                 // Shown first so the handle exists, then hidden if Visible is false.
                 fNew.Visible = Visible;
             }
