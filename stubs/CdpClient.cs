@@ -354,7 +354,16 @@ namespace Cdp
 
         public static Task Enable(CdpConnection conn, string sSessionId)
         {
-            return conn.SendAsync("Fetch.enable", JObject.Parse("{\"patterns\":[{\"urlPattern\":\"*\",\"requestStage\":\"Response\"}]}"), sSessionId);
+            return conn.SendAsync("Fetch.enable", new { patterns = new[] { new { urlPattern = "*", requestStage = "Response" } } }, sSessionId);
+        }
+
+        /// <summary>
+        /// The bytes of a getResponseBody answer (Fetch's or Network's): base64 or text.
+        /// </summary>
+        public static byte[] BodyBytes(JObject r)
+        {
+            string sBody = (string)r["body"] ?? string.Empty;
+            return (bool?)r["base64Encoded"] == true ? Convert.FromBase64String(sBody) : Encoding.UTF8.GetBytes(sBody);
         }
 
         /// <summary>
@@ -367,12 +376,7 @@ namespace Cdp
             Task<byte[]> tBody = Task.FromResult<byte[]>(null);
             if ((string)p["resourceType"] != "EventSource")
             {
-                tBody = conn.SendAsync("Fetch.getResponseBody", new { requestId = sFetchId }, sSessionId).ContinueWith(t =>
-                {
-                    if (t.IsFaulted) return null;
-                    string sBody = (string)t.Result["body"] ?? string.Empty;
-                    return (bool?)t.Result["base64Encoded"] == true ? Convert.FromBase64String(sBody) : Encoding.UTF8.GetBytes(sBody);
-                });
+                tBody = conn.SendAsync("Fetch.getResponseBody", new { requestId = sFetchId }, sSessionId).ContinueWith(t => t.IsFaulted ? null : BodyBytes(t.Result));
             }
             if (p["networkId"] != null) dicBodies[(string)p["networkId"]] = tBody;
             tBody.ContinueWith(t => conn.SendAsync("Fetch.continueRequest", new { requestId = sFetchId }, sSessionId));

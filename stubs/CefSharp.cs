@@ -765,8 +765,7 @@ namespace CefSharp.WinForms
                 {
                     if (arrRaw == null)
                     {
-                        JObject b = conn.Send("Network.getResponseBody", new { requestId = sId }, sSessionId);
-                        arrBody = (bool)b["base64Encoded"] ? Convert.FromBase64String((string)b["body"]) : System.Text.Encoding.UTF8.GetBytes((string)b["body"]);
+                        arrBody = Cdp.CdpRawBodies.BodyBytes(conn.Send("Network.getResponseBody", new { requestId = sId }, sSessionId));
                     }
                 }
                 catch (Exception)

@@ -675,8 +675,7 @@ namespace Microsoft.Web.WebView2.Core
             {
                 throw new COMException("The response content is not available: " + ex.Message);
             }
-            string sBody = (string)r["body"] ?? string.Empty;
-            byte[] arrBody = (bool?)r["base64Encoded"] == true ? Convert.FromBase64String(sBody) : Encoding.UTF8.GetBytes(sBody);
+            byte[] arrBody = Cdp.CdpRawBodies.BodyBytes(r);
             return arrBody.Length == 0 ? null : new MemoryStream(arrBody);
         }
     }

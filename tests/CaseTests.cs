@@ -51,12 +51,8 @@ namespace ForBrowser.Tests
         public void OpenCaseFolderOpensTheCaseFolderOrTheRoot() => TestEnv.OnUi(() =>
         {
             string sDir = TestEnv.NewWorkDir();
-            // A stand-in for the desktop's opener records what it was asked to open.
-            string sOpened = Path.Combine(sDir, "opened.txt");
-            File.WriteAllText(Path.Combine(sDir, "xdg-open"), "#!/bin/sh\necho \"$1\" >> \"" + sOpened + "\"\n");
-            System.Diagnostics.Process.Start("chmod", "+x \"" + Path.Combine(sDir, "xdg-open") + "\"").WaitForExit();
             string sPath = Environment.GetEnvironmentVariable("PATH");
-            Environment.SetEnvironmentVariable("PATH", sDir + ":" + sPath);
+            string sOpened = TestEnv.FakeOpener(sDir);
             string sRoot = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "/ForBrowser";
             try
             {

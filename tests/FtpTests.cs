@@ -296,11 +296,8 @@ namespace ForBrowser.Tests
             {
                 FormFtp frm = OpenFtp(true);
                 string sWork = Directory.GetCurrentDirectory();
-                string sOpened = Path.Combine(sWork, "opened.txt");
-                File.WriteAllText(Path.Combine(sWork, "xdg-open"), "#!/bin/sh\necho \"$1\" >> \"" + sOpened + "\"\n");
-                TestEnv.Run("chmod", "+x \"" + Path.Combine(sWork, "xdg-open") + "\"");
                 string sPath = Environment.GetEnvironmentVariable("PATH");
-                Environment.SetEnvironmentVariable("PATH", sWork + ":" + sPath);
+                string sOpened = TestEnv.FakeOpener(sWork);
                 GlobalVar.Prop_Gen_AtCaptureEnd = "2";
                 try
                 {
@@ -383,9 +380,7 @@ namespace ForBrowser.Tests
                     Directory.CreateDirectory(Path.Combine(sWork, "img"));
                     foreach (string sFile in Directory.GetFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "img")))
                         File.Copy(sFile, Path.Combine(sWork, "img", Path.GetFileName(sFile)));
-                    File.WriteAllText(Path.Combine(sWork, "xdg-open"), "#!/bin/sh\nexit 0\n");
-                    TestEnv.Run("chmod", "+x \"" + Path.Combine(sWork, "xdg-open") + "\"");
-                    Environment.SetEnvironmentVariable("PATH", sWork + ":" + sPath);
+                    TestEnv.FakeOpener(sWork);
                     GlobalWeb.sReportCase = GlobalWeb.sParamCase;
                     GlobalWeb.sReportCaseDesc = GlobalWeb.sParamCaseDesc;
                     using (FormMain frmMain = new FormMain())

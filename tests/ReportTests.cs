@@ -27,19 +27,6 @@ namespace ForBrowser.Tests
         }
 
         /// <summary>
-        /// A stand-in for the desktop's opener, first on PATH, that records what it was asked to
-        /// open. Returns the record file; the caller restores PATH.
-        /// </summary>
-        private static string FakeOpener(string sDir)
-        {
-            string sOpened = Path.Combine(sDir, "opened.txt");
-            File.WriteAllText(Path.Combine(sDir, "xdg-open"), "#!/bin/sh\necho \"$1\" >> \"" + sOpened + "\"\n");
-            System.Diagnostics.Process.Start("chmod", "+x \"" + Path.Combine(sDir, "xdg-open") + "\"").WaitForExit();
-            Environment.SetEnvironmentVariable("PATH", sDir + ":" + Environment.GetEnvironmentVariable("PATH"));
-            return sOpened;
-        }
-
-        /// <summary>
         /// One capture as the capture forms make it: Reset, the files and hash lines written
         /// during it, then the browser's StopCapture (hash log, file log, case store).
         /// </summary>
@@ -224,7 +211,7 @@ namespace ForBrowser.Tests
                     GlobalWeb.sStrFileHash += UtilString.AddHashes(sFtpFile);
                 });
 
-                string sOpened = FakeOpener(sDir);
+                string sOpened = TestEnv.FakeOpener(sDir);
                 GlobalWeb.sReportCase = sCase;
                 GlobalWeb.sReportCaseDesc = "Report case";
                 frm = OpenReportForm();
@@ -310,7 +297,7 @@ namespace ForBrowser.Tests
             FormGenerateReport frm = null;
             try
             {
-                string sOpened = FakeOpener(sDir);
+                string sOpened = TestEnv.FakeOpener(sDir);
                 frm = OpenReportForm();
                 TestEnv.Call(frm, "btnOpenCaseFolder_Click", frm, EventArgs.Empty);
                 Assert.True(TestEnv.WaitFor(() => File.Exists(sOpened), 5000));

@@ -85,6 +85,19 @@ namespace ForBrowser.Tests
         }
 
         /// <summary>
+        /// A stand-in for the desktop's opener, first on PATH, that records what it was asked to
+        /// open. Returns the record file; the caller restores PATH.
+        /// </summary>
+        public static string FakeOpener(string sDir)
+        {
+            string sOpened = Path.Combine(sDir, "opened.txt");
+            File.WriteAllText(Path.Combine(sDir, "xdg-open"), "#!/bin/sh\necho \"$1\" >> \"" + sOpened + "\"\n");
+            Run("chmod", "+x \"" + Path.Combine(sDir, "xdg-open") + "\"");
+            Environment.SetEnvironmentVariable("PATH", sDir + ":" + Environment.GetEnvironmentVariable("PATH"));
+            return sOpened;
+        }
+
+        /// <summary>
         /// Runs a tool (ffprobe, chmod...) and returns what it printed.
         /// </summary>
         public static string Run(string sFile, string sArgs)
