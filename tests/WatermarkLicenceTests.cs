@@ -1,9 +1,11 @@
 using System;
+using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using ForBrowser.Utils;
@@ -101,6 +103,9 @@ namespace ForBrowser.Tests
             TestEnv.NewWorkDir();
             string sCase = "WtmTest_" + Guid.NewGuid().ToString("N");
             string sCaseDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "ForBrowser", sCase);
+            // A window manager, which keeps a topmost window above the others.
+            Process wm = Process.Start(new ProcessStartInfo("openbox") { UseShellExecute = false });
+            Thread.Sleep(1000);
             using (NtpResponder ntp = new NtpResponder())
             {
                 // Start-up with a server that does not answer.
@@ -126,6 +131,17 @@ namespace ForBrowser.Tests
                     DateTime dtLocal = dtNtp.ToLocalTime();
                     Assert.True(TestEnv.WaitFor(() => frm.label1.Text.StartsWith(dtLocal.ToString("yyyy-MM-dd HH:mm")), 5000), frm.label1.Text);
                     Assert.InRange(frm.dtWebDate, dtLocal, dtLocal.AddSeconds(10));
+
+                    // Shown again, it stays over a maximized window opened after it (where OpenForm put
+                    // it: Location may read 0,0 once openbox has framed it).
+                    using (Form frmCover = new Form { WindowState = FormWindowState.Maximized, BackColor = Color.White })
+                    using (Bitmap bmp = new Bitmap(frm.Width, frm.Height))
+                    {
+                        frmCover.Show();
+                        TestEnv.WaitFor(() => false, 1500);
+                        using (Graphics g = Graphics.FromImage(bmp)) g.CopyFromScreen(new Point(100, 100), Point.Empty, frm.Size);
+                        Assert.Contains(Enumerable.Range(0, bmp.Width * bmp.Height), i => bmp.GetPixel(i % bmp.Width, i / bmp.Width).ToArgb() == frm.label1.ForeColor.ToArgb());
+                    }
 
                     // Capture start and stop.
                     GlobalWeb.sParamCase = sCase;
@@ -153,6 +169,7 @@ namespace ForBrowser.Tests
                     UtilForm.IsFormOpen("FormSplash")?.Close();
                     frm.Close();
                     if (Directory.Exists(sCaseDir)) Directory.Delete(sCaseDir, true);
+                    wm.Kill();
                 }
             }
         });

@@ -56,7 +56,11 @@ namespace ForBrowser
         private void FormWatermark_VisibleChanged(object sender, EventArgs e)
         {
             if (this.Visible)
+            {
+                // Shown again, the window has lost its keep-above state under Mono (set only when TopMost changes).
+                BeginInvoke((Action)(() => { this.TopMost = false; this.TopMost = true; }));
                 ReadNetworkTime();
+            }
         }
 
         private async void ReadNetworkTime()
