@@ -57,7 +57,8 @@ namespace ForBrowser
         {
             if (this.Visible)
             {
-                // Shown again, the window has lost its keep-above state under Mono (set only when TopMost changes).
+                // Shown again, the window has lost its keep-above state under Mono, which sets it only when
+                // TopMost changes: set it again once the window is mapped.
                 BeginInvoke((Action)(() => { this.TopMost = false; this.TopMost = true; }));
                 ReadNetworkTime();
             }
