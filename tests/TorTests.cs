@@ -157,6 +157,9 @@ namespace ForBrowser.Tests
         [Fact]
         public void NewIdentityRestartsTorAndReconnects() => TestEnv.OnUi(() =>
         {
+            // Before any start there is no tor to renew.
+            using (FormTor ftIdle = new FormTor())
+                ftIdle.btnNewIdentity_Click(null, null);
             OpenAndConnect();
             Process pTor = TorProcesses.Find(p => p.StartInfo.FileName.EndsWith("tor.exe"));
 
@@ -179,9 +182,12 @@ namespace ForBrowser.Tests
             OpenAndConnect();
             List<Process> lstProc = new List<Process>(TorProcesses);
             Assert.Equal(2, lstProc.Count);
+            FormTor ft = (FormTor)UtilForm.IsFormOpen("FormTor");
 
             typeof(FormBrowserBase).GetMethod("StopTor", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(frm, null);
             Assert.True(TestEnv.WaitFor(() => lstProc.TrueForAll(p => p.HasExited) && !TestEnv.Listening(1337) && !TestEnv.Listening(1338), 10000));
+            // A second stop passes over the processes that have ended.
+            ft.btnStopCmd_Click(null, null);
         });
     }
 }

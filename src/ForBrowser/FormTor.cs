@@ -177,8 +177,9 @@ namespace ForBrowser
                 for (int i = 0; i < lstProc.Count; i++)
                 {
                     // Only processes started by this form are stopped. lstProc stays filled, so a
-                    // later stop also touches processes that have already exited.
-                    lstProc[i].Kill();
+                    // later stop skips those that have already exited.
+                    if (!lstProc[i].HasExited)
+                        lstProc[i].Kill();
                 }
             }
         }
@@ -195,14 +196,17 @@ namespace ForBrowser
                     if (lstProc[i].StartInfo.FileName.EndsWith("tor.exe"))
                     {
                         lstProc[i].Kill();
+                        // The new tor uses the same ports and data directory.
+                        lstProc[i].WaitForExit();
                         lstProc.RemoveAt(i);
                         break;
                     }
                 }
+                // Starting a new tor makes it build fresh circuits, which is how a new identity is
+                // obtained here. The torrc file is rewritten with a new salt each time. Before
+                // any Cmd start there is no tor to renew.
+                StartTor(this._DirectoryExtracted);
             }
-            // Starting a new tor makes it build fresh circuits, which is how a new identity is
-            // obtained here. The torrc file is rewritten with a new salt each time.
-            StartTor(this._DirectoryExtracted);
         }
 
         private async void btnStartCmdAsync_Click(object sender, EventArgs e)
@@ -502,6 +506,9 @@ namespace ForBrowser
 
         protected override void Dispose(bool disposing)
         {
+            // Tor and privoxy started through the Cmd path end with the form.
+            if (disposing)
+                btnStopCmd_Click(null, null);
             if (disposing && (components != null))
             {
                 components.Dispose();
