@@ -15,8 +15,8 @@ internal class ALConf
     public static string fileName =  ForBrowser.GlobalVar.Glb_AssemblyName +   "Config.txt";
     private static readonly bool bBackup = true;
     /// <summary>
-    /// Each call first copies the existing file to a name with a per-second timestamp; two calls
-    /// within the same second make File.Copy throw because the target exists.
+    /// Each call first copies the existing file to a name with a per-second timestamp; of two calls
+    /// within the same second the later backup replaces the earlier one.
     /// </summary>
     public static void ConfWrite(string sConf)
     {
@@ -24,7 +24,7 @@ internal class ALConf
         if (bBackup)
             if (File.Exists(fileName))
                 File.Copy(fileName, fileName.Replace(".txt", DateTime.Now.ToString("_yyyy-MM-dd_HH-mm-ss") 
-                    + ".txt"));
+                    + ".txt"), true);
 
         File.WriteAllText(fileName, sConf);
     }
@@ -41,9 +41,8 @@ internal class ALConf
                 // missing file or key yields an empty string.
                 if (f[t].StartsWith(sKey + "="))
                 {
-                    // Replace removes every occurrence of "key=", not just the prefix, so a value
-                    // that itself contains "key=" loses that text.
-                    sVal = f[t].Replace(sKey + "=", "");
+                    // Only the "key=" prefix is removed, so a value may itself contain "key=".
+                    sVal = f[t].Substring(sKey.Length + 1);
                 }
             }
         }
@@ -157,8 +156,8 @@ internal class ALConf
                         ((System.Windows.Forms.ComboBox)c).Text = sVal;
                         string sIndex = ConfRead(c.Name + ".SelectedIndex");
                         // An empty or non-numeric stored index makes Convert.ToInt32 throw. A
-                        // stored -1 passes the check and clears the selection.
-                        if (((System.Windows.Forms.ComboBox)c).Items.Count > 0
+                        // stored -1 (typed text not in the list) keeps the text set above.
+                        if (Convert.ToInt32(sIndex) >= 0 && ((System.Windows.Forms.ComboBox)c).Items.Count > 0
                             && ((System.Windows.Forms.ComboBox)c).Items.Count > Convert.ToInt32(sIndex))
                         {
                             ((System.Windows.Forms.ComboBox)c).SelectedIndex = Convert.ToInt32(sIndex);
@@ -169,7 +168,8 @@ internal class ALConf
                 if (c is System.Windows.Forms.ListBox)
                 {
                     string sValue = ConfRead(c.Name);
-                    // Items are appended, not replaced, so calling this twice duplicates the list.
+                    // The stored items replace the list, so calling this twice keeps it as saved.
+                    ((System.Windows.Forms.ListBox)c).Items.Clear();
                     string[] items = sValue.Split(new string[] { ";;" }, StringSplitOptions.RemoveEmptyEntries);
                     for (int i = 0; i < items.Length; i++)
                         ((System.Windows.Forms.ListBox)c).Items.Add(items[i]);
@@ -195,8 +195,7 @@ internal class ALConf
                 if (!string.IsNullOrEmpty(f[t]))
                 {
                     // Splitting on "=" with empty entries removed means a line starting with "="
-                    // takes its value part as the key, and a value containing "=" is cut at the
-                    // first one when read.
+                    // takes its value part as the key.
                     string[] fVal = f[t].Split(new string[] { "=" }, StringSplitOptions.RemoveEmptyEntries);
                     if (fVal[0].Equals(Name))
                     {
@@ -231,11 +230,11 @@ internal class ALConf
             {
                 if (!string.IsNullOrEmpty(f[t]))
                 {
-                    string[] fVal = f[t].Split(new string[] { "=" }, StringSplitOptions.RemoveEmptyEntries);
+                    string[] fVal = f[t].Split(new string[] { "=" }, 2, StringSplitOptions.RemoveEmptyEntries);
                     if (fVal[0].Equals(Name))
                     {
-                        // Returns only the text between the first and second "=", and the first
-                        // match wins, unlike ConfRead where the last match wins.
+                        // Returns all the text after the first "=", and the first match wins,
+                        // unlike ConfRead where the last match wins.
                         sVal = fVal.Length > 1 ? fVal[1] : string.Empty;
                         break;
                     }

@@ -164,6 +164,7 @@ public static class OLog
     private static readonly BlockingCollection<(LogTarget target, string message, bool stackTrace)> logQueue
         = new BlockingCollection<(LogTarget, string, bool)>();
     private static readonly CancellationTokenSource cts = new CancellationTokenSource();
+    private static readonly Task taskConsumer;
 
 
     private static readonly LogBase fileLogger = new FileLogger();
@@ -171,7 +172,7 @@ public static class OLog
 
     static OLog()
     {
-        Task.Factory.StartNew(ProcessQueue, TaskCreationOptions.LongRunning);
+        taskConsumer = Task.Factory.StartNew(ProcessQueue, TaskCreationOptions.LongRunning);
     }
 
     public static void Log(LogTarget target, string message, bool includeStackTrace = false)
@@ -208,12 +209,13 @@ public static class OLog
         }
     }
     /// <summary>
-    /// Cancelling right after CompleteAdding stops the consumer, so entries still queued may never
-    /// be written. Log after Shutdown throws because adding is complete.
+    /// The consumer writes the entries still queued before it is cancelled. Log after Shutdown
+    /// throws because adding is complete.
     /// </summary>
     public static void Shutdown()
     {
         logQueue.CompleteAdding();
+        taskConsumer.Wait();
         cts.Cancel();
     }
 

@@ -672,8 +672,9 @@ class OOpenOffice
     {
         using (Image testImage = Image.FromFile(sPath))
         {
-            double dMaxWidth = 600;
-            double dWidth = 0;
+            // Images no wider than the limit keep their own size, as in AddImage.
+            double dMaxWidth = Math.Min(600, testImage.Width);
+            double dWidth = testImage.Height;
             if (testImage.Width > dMaxWidth)
             {
                 // For images wider than the limit, the height is scaled by the same ratio as the

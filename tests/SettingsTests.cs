@@ -41,8 +41,13 @@ namespace ForBrowser.Tests
                 TestEnv.Call(frm, "btnSave_Click", frm, EventArgs.Empty);
                 Assert.Equal(new Font(sFont, 40f, FontStyle.Regular, GraphicsUnit.Pixel), frmWm.label1.Font);
 
-                // A backup of the file is named by the second, so the next Save waits for another.
-                TestEnv.WaitFor(() => false, 1100);
+                // A colour code typed in part leaves the button as it was, and the next Save follows
+                // within the same second.
+                TextBox txtColor = TestEnv.Field<TextBox>(frm, "txtWtm_Color_");
+                txtColor.Text = "#";
+                txtColor.Text = "#00FF00";
+                Assert.Equal(Color.FromArgb(0, 255, 0).ToArgb(), TestEnv.Field<Button>(frm, "btnWtm_Color").BackColor.ToArgb());
+                txtColor.Text = "#FF0000";
                 cbo(frm, "cboTheme_").SelectedItem = "Dark";
                 TestEnv.Field<TextBox>(frm, "txtGen_Url_").Text = "http://127.0.0.1/start";
                 cbo(frm, "cboGen_Interface_").SelectedIndex = cbo(frm, "cboGen_Interface_").Items.Count - 1;
@@ -61,7 +66,6 @@ namespace ForBrowser.Tests
                 Assert.Equal(ColorTranslator.FromHtml("#212121"), frm.BackColor);
                 // A second save keeps the lists as they were.
                 int iSizes = cbo(frm, "cboWtm_FontSize_").Items.Count;
-                TestEnv.WaitFor(() => false, 1100);
                 TestEnv.Call(frm, "btnSave_Click", frm, EventArgs.Empty);
                 Assert.Equal(iSizes, cbo(frm, "cboWtm_FontSize_").Items.Count);
 

@@ -569,7 +569,7 @@ namespace ForBrowser
         /// example ab"c becomes "ab\"c", and C:\dir\ becomes "C:\dir\\" so its last backslash does
         /// not escape the closing quote.
         /// </summary>
-        static string QuoteArg(string sValue)
+        internal static string QuoteArg(string sValue)
         {
             string s = sValue ?? string.Empty;
             // Each run of backslashes before an embedded quote is doubled and the quote itself is

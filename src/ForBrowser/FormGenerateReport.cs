@@ -143,6 +143,7 @@ namespace ForBrowser
             string sMessage = LocRM.GetString("CaseSelect.Msg");
             FormDialogComboBox dlgCb = new FormDialogComboBox(sTitle, sMessage, listCaseName.ToArray<string>());
             dlgCb.ShowDialog();
+            dlgCb.Dispose();
             if (!String.IsNullOrEmpty(dlgCb.sRet))
             {
                 // Cases are chosen by description, so if two cases share one description, the

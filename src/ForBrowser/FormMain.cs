@@ -139,6 +139,7 @@ namespace ForBrowser
                 // Places the watermark at the bottom-right of the primary screen, 20 px from the
                 // right edge and 50 px from the bottom.
                 UtilForm.OpenForm("FormWatermark", rs.Width - frm.Width - 20, rs.Height - frm.Height - 50, false);
+                frm.Dispose();
 
                 clsCases.LoadCases();
 
@@ -182,14 +183,14 @@ namespace ForBrowser
                     // current case. The arguments are quoted in the order btnCaseStart_Click
                     // expects, and the running instance is killed without running closing
                     // handlers.
-                    if (iCnt >= iCntmax)
+                    if (iCnt > iCntmax)
                     {
                         bCheckKey = false;
                         string sParams = String.Empty;
                         // Arguments are passed only when both case and investigator are set;
                         // otherwise the new instance starts with case selection.
                         if (!String.IsNullOrEmpty(GlobalWeb.sParamCase) && !String.IsNullOrEmpty(GlobalWeb.sParamInvestigaor))
-                            sParams = "\"" + GlobalWeb.sParamCase + "\" \"" + GlobalWeb.sParamCaseDesc + "\" \"" + GlobalWeb.sParamInvestigaor + "\"";
+                            sParams = FormBrowserBase.QuoteArg(GlobalWeb.sParamCase) + " " + FormBrowserBase.QuoteArg(GlobalWeb.sParamCaseDesc) + " " + FormBrowserBase.QuoteArg(GlobalWeb.sParamInvestigaor);
                         Process.Start("ForBrowser.exe", sParams);
                         Process.GetCurrentProcess().Kill();
                     }
@@ -234,7 +235,7 @@ namespace ForBrowser
                         Thread.Sleep(1000);
                         iCnt++;
                     }
-                    if (iCnt >= iCntmax)
+                    if (iCnt > iCntmax)
                     {
                         // Clears the variable for this process and machine-wide before the
                         // restart, so the new instance starts with no key log path inherited.
@@ -243,7 +244,7 @@ namespace ForBrowser
 
                         string sParams = String.Empty;
                         if (!String.IsNullOrEmpty(GlobalWeb.sParamCase) && !String.IsNullOrEmpty(GlobalWeb.sParamInvestigaor))
-                            sParams = "\"" + GlobalWeb.sParamCase + "\" \"" + GlobalWeb.sParamCaseDesc + "\" \"" + GlobalWeb.sParamInvestigaor + "\"";
+                            sParams = FormBrowserBase.QuoteArg(GlobalWeb.sParamCase) + " " + FormBrowserBase.QuoteArg(GlobalWeb.sParamCaseDesc) + " " + FormBrowserBase.QuoteArg(GlobalWeb.sParamInvestigaor);
                         Process.Start("ForBrowser.exe", sParams);
                         Process.GetCurrentProcess().Kill();
                     }
@@ -624,7 +625,7 @@ namespace ForBrowser
             string[] args = Environment.GetCommandLineArgs();
             // The dialogs are used for a normal start, or after the command-line arguments have
             // already been applied once.
-            if ((args.Length == 1) || (!bArgumentManage))
+            if ((args.Length < 4) || (!bArgumentManage))
             {
                 // Case choices are shown once per description, even if several cases share one.
                 List<string> uniqueCaseDescr =

@@ -94,6 +94,7 @@ namespace ForBrowser
                 // The watermark is placed bottom-right, 50 px above the screen edge. For example,
                 // on a 1920x1080 screen with a 200x100 form it lands at (1720, 930).
                 UtilForm.OpenForm("FormWatermark", screen.Width - fwm.Width, screen.Height - fwm.Height - 50, false);
+                fwm.Dispose();
 
                 clsCases.LoadCases();
                 string[] arguments = Environment.GetCommandLineArgs();
@@ -387,7 +388,7 @@ namespace ForBrowser
             string[] arguments = Environment.GetCommandLineArgs();
             // Command-line values are used only on the first call. After that, bArgumentManage is
             // false and clicks show the dialogs.
-            if (arguments.Length == 1 || bArgumentManage == false)
+            if (arguments.Length < 4 || bArgumentManage == false)
             {
                 var CasesDesc = GlobalWeb.lstCases.Select(cas => cas.CaseNameDescr).Distinct().ToList();
                 string sTitle = LocRM.GetString("CaseSelect.Title");

@@ -389,7 +389,14 @@ namespace ForBrowser
         {
             if (!string.IsNullOrEmpty(txt.Text))
             {
-                btn.BackColor = ColorTranslator.FromHtml(txt.Text);
+                // A colour code typed in part does not convert yet; the button keeps its colour.
+                try
+                {
+                    btn.BackColor = ColorTranslator.FromHtml(txt.Text);
+                }
+                catch (Exception)
+                {
+                }
             }
         }
 
@@ -458,7 +465,7 @@ namespace ForBrowser
                 string item = conflectDef[i];
                 if (!string.IsNullOrEmpty(item))
                 {
-                    string[] q = item.Split(new string[] { "=" }, StringSplitOptions.RemoveEmptyEntries);
+                    string[] q = item.Split(new string[] { "=" }, 2, StringSplitOptions.RemoveEmptyEntries);
                     string key = q[0];
                     string val = string.Empty;
                     if (q.Length.Equals(2))

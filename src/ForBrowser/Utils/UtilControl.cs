@@ -48,24 +48,28 @@ namespace ForBrowser.Utils
             if (e.Index < 0) return;
             ComboBox comboBoxFonts = (ComboBox)sender;
             Object itemObj = comboBoxFonts.Items[e.Index];
-            // Created per draw call and not disposed.
-            Font font = new Font(itemObj.ToString(), comboBoxFonts.Font.SizeInPoints);
-            e.DrawBackground();
-            // Throws if Prop_s_Theme is null, i.e. before ReadConfig.
-            if(GlobalVar.Prop_s_Theme.Equals("Dark"))
-                e.Graphics.DrawString(font.Name, font, Brushes.White, e.Bounds.X, e.Bounds.Y);
-            else
-                e.Graphics.DrawString(font.Name, font, Brushes.Black, e.Bounds.X, e.Bounds.Y);
+            // Created per draw call and disposed after it.
+            using (Font font = new Font(itemObj.ToString(), comboBoxFonts.Font.SizeInPoints))
+            {
+                e.DrawBackground();
+                // Throws if Prop_s_Theme is null, i.e. before ReadConfig.
+                if(GlobalVar.Prop_s_Theme.Equals("Dark"))
+                    e.Graphics.DrawString(font.Name, font, Brushes.White, e.Bounds.X, e.Bounds.Y);
+                else
+                    e.Graphics.DrawString(font.Name, font, Brushes.Black, e.Bounds.X, e.Bounds.Y);
+            }
         }
 
         public static void ColorDialog(Button btn, TextBox txt)
         {
-            ColorDialog cli0 = new ColorDialog();
-            if (cli0.ShowDialog() == DialogResult.OK)
+            using (ColorDialog cli0 = new ColorDialog())
             {
-                // Stored as an HTML colour string, e.g. "#FF0000", or a name for known colours.
-                txt.Text = System.Drawing.ColorTranslator.ToHtml(cli0.Color);
-                btn.BackColor = cli0.Color;
+                if (cli0.ShowDialog() == DialogResult.OK)
+                {
+                    // Stored as an HTML colour string, e.g. "#FF0000", or a name for known colours.
+                    txt.Text = System.Drawing.ColorTranslator.ToHtml(cli0.Color);
+                    btn.BackColor = cli0.Color;
+                }
             }
         }
 

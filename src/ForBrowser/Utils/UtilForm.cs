@@ -30,6 +30,7 @@ namespace ForBrowser.Utils
                 Form fNew = Activator.CreateInstance(Type.GetType("ForBrowser." + sFrmName)) as Form;
                 fNew.StartPosition = FormStartPosition.CenterScreen;
                 fNew.ShowDialog();
+                fNew.Dispose();
             }
         }
 
