@@ -26,10 +26,13 @@ public static class OpenWindowGetter
     {
         IntPtr shellWindow = GetShellWindow();
         Dictionary<IntPtr, string> windows = new Dictionary<IntPtr, string>();
-        // Returning true keeps the enumeration going; every top-level window is recorded, untitled
-        // ones as an empty string.
+        // Returning true keeps the enumeration going; the shell window and the hidden and
+        // untitled windows are passed over.
         EnumWindows(delegate (IntPtr hWnd, int lParam) {
+            if (hWnd == shellWindow) return true;
+            if (!IsWindowVisible(hWnd)) return true;
             int length = GetWindowTextLength(hWnd);
+            if (length == 0) return true;
             var sb = new StringBuilder(length);
             // The count includes the terminating null, so length + 1 is needed to keep the title's
             // last character.

@@ -12,9 +12,10 @@ internal class UtilFileSystemWatcher
 
     public void Start(string sFilePath)
     {
-        tFMonitor = new Timer(TimerCallback, null, 0, 250);
+        // The path and its first hash are set before the timer can fire.
         _sFilePath = sFilePath;
         _sLastMD5 = UtilString.CalculateMD5(_sFilePath);
+        tFMonitor = new Timer(TimerCallback, null, 0, 250);
     }
     private void TimerCallback(Object o)
     {

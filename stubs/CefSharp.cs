@@ -387,6 +387,7 @@ namespace CefSharp.DevTools.Page
     {
         public double Width { get; set; }
         public double Height { get; set; }
+        public double Scale { get; set; }
     }
 }
 
@@ -897,7 +898,7 @@ namespace CefSharp.WinForms
             };
             if (quality.HasValue) jParams["quality"] = quality.Value;
             if (viewport != null)
-                jParams["clip"] = new JObject { ["x"] = 0, ["y"] = 0, ["width"] = viewport.Width, ["height"] = viewport.Height, ["scale"] = 1 };
+                jParams["clip"] = new JObject { ["x"] = 0, ["y"] = 0, ["width"] = viewport.Width, ["height"] = viewport.Height, ["scale"] = viewport.Scale };
             JObject r = await conn.SendAsync("Page.captureScreenshot", jParams, sSessionId);
             return Convert.FromBase64String((string)r["data"]);
         }

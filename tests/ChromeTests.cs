@@ -153,9 +153,15 @@ namespace ForBrowser.Tests
             Tabs.SelectedIndex = 1;
             Assert.Equal(sBase + "b.html", frm.txtURL.Text);
 
+            // A page loaded in the tab behind retitles that tab and leaves the address box alone.
+            ((CefSharp.WinForms.ChromiumWebBrowser)Tabs.TabPages[0].Controls[0]).ExecuteScriptAsync("location = '/c.html';");
+            Assert.True(TestEnv.WaitFor(() => Tabs.TabPages[0].Text == "Page C", 20000), Tabs.TabPages[0].Text);
+            Assert.Equal("Page B", Tabs.TabPages[1].Text);
+            Assert.Equal(sBase + "b.html", frm.txtURL.Text);
+
             frm.btnCloseTab_Click(frm, EventArgs.Empty);
             Assert.Equal(1, Tabs.TabCount);
-            Assert.Equal(sBase + "a.html", frm.txtURL.Text);
+            Assert.Equal(sBase + "c.html", frm.txtURL.Text);
         });
 
         [Fact]
@@ -303,6 +309,16 @@ namespace ForBrowser.Tests
                 byte[] arrPngFull = File.ReadAllBytes(Path.Combine(GlobalWeb.sCurrentFolderScreenShot, sFiles.Single(x => x.EndsWith(".png"))));
                 Assert.True((arrPngFull[22] << 8 | arrPngFull[23]) >= 2500);
                 Assert.Contains("<div style=\"height:2500px\">A</div>", File.ReadAllText(Path.Combine(GlobalWeb.sCurrentFolderScreenShot, sFiles.Single(x => x.EndsWith("_Source.html")))));
+
+                // The highest height offered: the scrolled grabs reach the bottom of the page.
+                using (TestEnv.HighestSnapshotHeight())
+                {
+                    frm.btnSnapshot.PerformClick();
+                    Assert.True(TestEnv.WaitFor(() => Directory.GetFiles(GlobalWeb.sCurrentFolderScreenShot, "*.png").Length == 2 && frm.btnSnapshot.Enabled, 90000));
+                }
+                int iGrabs = Directory.GetFiles(GlobalWeb.sCurrentFolderScreenShot, "*_Pags_s_*.bmp").Length - 1;
+                double dView = Convert.ToDouble(Eval("window.innerHeight"));
+                Assert.True((iGrabs - 1) * (dView - 115) + dView >= Convert.ToDouble(Eval("document.documentElement.scrollHeight")), iGrabs + " grabs");
             }
             finally
             {

@@ -110,7 +110,7 @@ namespace ForBrowser.Tests
                     "<script>fetch('/form', {method:'POST', body:'q=edge+body'}); fetch('/v/clip.mp4?id=7'); fetch('/empty');</script>";
             if (sQuery.Contains("retitle"))
                 sScript += "<script>setTimeout(function(){document.title='Retitled';document.body.insertAdjacentHTML('beforeend','<p>more</p>');},1500);</script>";
-            return "<html><head><title>Page " + sName + "</title></head><body style='margin:0'>" +
+            return "<!DOCTYPE html><html><head><title>Page " + sName + "</title></head><body style='margin:0'>" +
                 "<a id='b' href='/b.html' style='display:block;height:40px'>to b</a>" +
                 "<a id='c' href='/c.html' target='_blank' style='display:block;height:40px'>c in a new tab</a>" +
                 "<img src='/img/logo.png'>" + sScript + "<div style='height:2500px'>" + sName + "</div></body></html>";
@@ -174,8 +174,9 @@ namespace ForBrowser.Tests
         {
             UtilLic.Active = true;
             frm.btnCaptureStart.PerformClick();
-            Assert.True(frm.bCaptureActive);
-            Assert.True(TestEnv.WaitFor(() => (GlobalWeb.sStrFileHash ?? string.Empty).Contains("Start System Date: "), 10000));
+            // Once the capture is active, its hash text holds the header.
+            Assert.True(TestEnv.WaitFor(() => frm.bCaptureActive, 10000));
+            Assert.Contains("Start System Date: ", GlobalWeb.sStrFileHash);
         }
 
         static string HashLines(string sNamePart)
@@ -215,9 +216,15 @@ namespace ForBrowser.Tests
             Tabs.SelectedIndex = 1;
             Assert.Equal(sBase + "b.html", frm.txtURL.Text);
 
+            // A page loaded in the tab behind retitles that tab and leaves the address box alone.
+            ((WebView2)Tabs.TabPages[0].Controls[0]).CoreWebView2.ExecuteScriptAsync("location = '/c.html';");
+            Assert.True(TestEnv.WaitFor(() => Tabs.TabPages[0].Text == "Page C", 20000), Tabs.TabPages[0].Text);
+            Assert.Equal("Page B", Tabs.TabPages[1].Text);
+            Assert.Equal(sBase + "b.html", frm.txtURL.Text);
+
             TestEnv.Call(frm, "btnCloseTab_Click", frm, EventArgs.Empty);
             Assert.Equal(1, Tabs.TabCount);
-            Assert.Equal(sBase + "a.html", frm.txtURL.Text);
+            Assert.Equal(sBase + "c.html", frm.txtURL.Text);
         });
 
         [Fact]
@@ -286,6 +293,16 @@ namespace ForBrowser.Tests
             sFiles = Directory.GetFiles(sDir).OrderBy(f => f).ToArray();
             Assert.Equal(sFiles.Length, HashLines("_Source.html").Split('\n').Length);
             Assert.Contains("Url: " + sBase + "a.html?retitle", GlobalWeb.sStrFileHash);
+
+            // The next capture, its tabs closed at stop, saves the same page's source again.
+            Go(sBase + "b.html");
+            Assert.True(TestEnv.WaitFor(() => Directory.GetFiles(sDir).Any(f => File.ReadAllText(f).Contains(">B</div>")), 15000));
+            TestEnv.Call(frm, "btnCaptureStop_Click", frm, EventArgs.Empty);
+            Assert.True(TestEnv.WaitFor(() => frm.btnCaptureStart.Enabled, 30000));
+            StartCapture();
+            Go(sBase + "b.html");
+            sDir = Unix(GlobalWeb.sCurrentFolderPageSource);
+            Assert.True(TestEnv.WaitFor(() => Directory.GetFiles(sDir).Length > 0, 15000));
         });
         [Fact]
         public void SnapshotSavesScreenViewsSourcesAndTheFullPageWithHashes() => TestEnv.OnUi(() =>
@@ -321,6 +338,17 @@ namespace ForBrowser.Tests
             // The view grab shows the painted page, not a blank control.
             using (System.Drawing.Bitmap bmp = new System.Drawing.Bitmap(Path.Combine(sDir, sFiles.Single(f => f.EndsWith(".bmp")))))
                 Assert.Contains(Enumerable.Range(0, 40).Select(x => bmp.GetPixel(x, 10)), c => c.R < 200 || c.G < 200);
+
+            // The highest height offered: the scrolled grabs reach the bottom of the page.
+            using (TestEnv.HighestSnapshotHeight())
+            {
+                frm.btnSnapshot.PerformClick();
+                Assert.True(TestEnv.WaitFor(() => !frm.btnSnapshot.Enabled, 5000));
+                Assert.True(TestEnv.WaitFor(() => frm.btnSnapshot.Enabled, 90000));
+            }
+            int iGrabs = Directory.GetFiles(sDir, "*_Pags_s_*.bmp").Length - 1;
+            double dView = double.Parse(Eval("window.innerHeight"));
+            Assert.True((iGrabs - 1) * (dView - 115) + dView >= double.Parse(Eval("document.documentElement.scrollHeight")), iGrabs + " grabs");
         });
 
         [Fact]
@@ -423,9 +451,12 @@ namespace ForBrowser.Tests
                 string[] sKeys = File.ReadAllLines(Path.Combine(sCapt, "Log_SSLKeys_" + sDt + ".txt"));
                 Assert.Contains(sKeys, l => Regex.IsMatch(l, "^[A-Z_0-9]+ [0-9a-f]{64} [0-9a-f]{64,}$") && !sKeysBefore.Contains(l));
                 Assert.Contains("MD5_" + sDt + ".txt, MD5=", File.ReadAllText(Path.Combine(sCapt, "Log_ForBrowser_" + sDt + ".txt")));
-                Assert.Contains("\"CaptureDateTime\": \"" + sDt + "\"", File.ReadAllText(Path.Combine(Path.GetDirectoryName(sCapt), GlobalWeb.sParamCase + ".json")));
+                string sJson = File.ReadAllText(Path.Combine(Path.GetDirectoryName(sCapt), GlobalWeb.sParamCase + ".json"));
+                Assert.Contains("\"CaptureDateTime\": \"" + sDt + "\"", sJson);
+                Assert.Equal(sCapt, System.Text.Json.JsonDocument.Parse(sJson).RootElement[0].GetProperty("LstCaptures")[0].GetProperty("CaptureFolder").GetString());
                 Assert.True(File.Exists(GlobalVar.Glb_JsonCase));
                 Assert.Equal(0, Tabs.TabCount);
+
             }
         });
 

@@ -84,8 +84,9 @@ namespace ForBrowser.Tests
                 {
                     Stopwatch sw = Stopwatch.StartNew();
                     TestEnv.Call(fb, "btnCaptureStart_Click", fb, EventArgs.Empty);
+                    // The recorder starts once the capture's folders and hash text are ready.
+                    Assert.True(TestEnv.WaitFor(() => TestEnv.Field<Button>(fr, "btnStop").Enabled, 10000));
                     Assert.Contains(driver.lstSeen, s => s.StartsWith("Audio capture could not be started."));
-                    Assert.True(TestEnv.Field<Button>(fr, "btnStop").Enabled);
 
                     fb.StopCapture();
                     string sJson = GlobalWeb.sCurrentFolderCase + "\\" + sCase + ".json";
@@ -144,21 +145,22 @@ namespace ForBrowser.Tests
         });
 
         /// <summary>
-        /// The correction is the measured offset plus the manual delay: audio ahead of the video
-        /// loses its head (atrim), and a sum within 20 ms copies it as it is.
+        /// The correction is the manual delay less the measured offset (video start minus audio
+        /// start): audio that started before the video loses that head (atrim), and a result
+        /// within 20 ms copies it as it is.
         /// </summary>
         [Fact]
-        public void MergeCorrectionIsTheMeasuredOffsetPlusTheManualDelay() => TestEnv.OnUi(() =>
+        public void MergeCorrectionIsTheManualDelayLessTheMeasuredOffset() => TestEnv.OnUi(() =>
         {
             string sDir = TestEnv.NewWorkDir();
             MakeVideoAndAudio(sDir, out string sVideo, out string sAudio);
             string sOut = sDir + "\\ForVideo\\ForVideoAndAudio.avi";
 
-            GlobalVar.Prop_Gen_MergeManualDelay = "-1000";
+            GlobalVar.Prop_Gen_MergeManualDelay = "0";
             FormRecorder.FFMPEG_MergeVideoAndAudio(sVideo, sAudio, sOut, 300);
-            Assert.InRange(Length(Path.Combine(sDir, "ForVideo", "ForVideoAndAudio.avi"), "a"), 2.25, 2.35);
+            Assert.InRange(Length(Path.Combine(sDir, "ForVideo", "ForVideoAndAudio.avi"), "a"), 2.65, 2.75);
 
-            GlobalVar.Prop_Gen_MergeManualDelay = "-290";
+            GlobalVar.Prop_Gen_MergeManualDelay = "290";
             FormRecorder.FFMPEG_MergeVideoAndAudio(sVideo, sAudio, sOut, 300);
             Assert.InRange(Length(Path.Combine(sDir, "ForVideo", "ForVideoAndAudio.avi"), "a"), 2.95, 3.05);
         });
@@ -190,6 +192,8 @@ namespace ForBrowser.Tests
                 Stopwatch sw = Stopwatch.StartNew();
                 fr.btnRec_Click(fr, EventArgs.Empty);
                 Assert.True(TestEnv.Field<Button>(fr, "btnStop").Enabled);
+                // The screens' choice stays as recorded until the stop.
+                Assert.False(TestEnv.Field<CheckBox>(fr, "ckAllScreen").Enabled);
                 TestEnv.WaitFor(() => false, 1000);
                 fr.btnStop_Click(fr, EventArgs.Empty);
                 dElapsed = sw.Elapsed.TotalSeconds;
@@ -201,6 +205,14 @@ namespace ForBrowser.Tests
             string sVideo = Path.Combine(sDir, GlobalVar.Glb_CaptVideo);
             Assert.Equal(new[] { "mjpeg,video" }, Probe(sVideo));
             Assert.InRange(Length(sVideo, "v"), 0.9, dElapsed + 0.1);
+
+            // Closed while recording, the recorder closes its video file.
+            fr = OpenRecorder();
+            TestEnv.Field<CheckBox>(fr, "ckAudio").Checked = false;
+            fr.btnRec_Click(fr, EventArgs.Empty);
+            TestEnv.WaitFor(() => false, 1000);
+            UtilForm.CloseForm("FormRecorder");
+            Assert.InRange(Length(sVideo, "v"), 0.9, 3.0);
         });
     }
 }

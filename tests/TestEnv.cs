@@ -131,6 +131,21 @@ namespace ForBrowser.Tests
         }
 
         /// <summary>
+        /// Answers a snapshot's height dialog with the highest height it offers.
+        /// </summary>
+        public static DialogDriver HighestSnapshotHeight()
+        {
+            return new DialogDriver(f =>
+            {
+                if (!(f is FormDialogComboBox)) return false;
+                ComboBox cbo = Field<ComboBox>(f, "cboValue");
+                cbo.SelectedIndex = cbo.Items.Count - 1;
+                Call(f, "btnOk_Click", f, EventArgs.Empty);
+                return true;
+            });
+        }
+
+        /// <summary>
         /// Pumps the UI until the condition holds or the time runs out.
         /// </summary>
         public static bool WaitFor(Func<bool> cond, int iMs)

@@ -135,7 +135,7 @@ namespace ForBrowser.Tests
             {
                 OpenAndConnect();
                 frm.btnCaptureStart.PerformClick();
-                Assert.True(frm.bCaptureActive);
+                Assert.True(TestEnv.WaitFor(() => frm.bCaptureActive, 10000));
                 Go(sBase + "a.html", "Page A");
 
                 string sLog = Path.Combine(sDir, "ToolsExtracted", "privoxy_4.1.0", "privoxy.log");

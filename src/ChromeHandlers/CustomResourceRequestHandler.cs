@@ -80,7 +80,7 @@ namespace ChromeHandlers
                     GlobalWeb.iFileCntResp++;
                     String sFileWithotNameExtension = Path.GetFileNameWithoutExtension(sFileName);
                     if (String.IsNullOrEmpty(sFileWithotNameExtension)) sFileWithotNameExtension = "NoName";
-                    sFileName = sFileName.Replace(sFileWithotNameExtension, sFileWithotNameExtension + '_' + (GlobalWeb.iFileCntResp).ToString());
+                    sFileName = sFileWithotNameExtension + '_' + (GlobalWeb.iFileCntResp).ToString() + Path.GetExtension(sFileName);
 
                     sFilePath = GlobalWeb.sCurrentFolderMedia + "\\" + sFileName;
                 }

@@ -79,7 +79,7 @@ namespace ForBrowser
                 btnCaptureStop.Enabled = true;
                 btnSnapshot.Enabled = true;
 
-                GlobalWeb.Reset();
+                await GlobalWeb.Reset();
                 bCaptureActive = true;
 
                 //minimize all
@@ -201,7 +201,7 @@ namespace ForBrowser
                 btnCaptureStop.Enabled = true;
                 btnSnapshot.Enabled = true;
 
-                GlobalWeb.Reset();
+                await GlobalWeb.Reset();
                 bCaptureActive = true;
 
                 
@@ -526,9 +526,9 @@ namespace ForBrowser
                 DefaultIgnoreCondition = System.Text.Json.Serialization.JsonIgnoreCondition.WhenWritingNull
             };
             string sJsonCase = JsonSerializer.Serialize(caseToPrint, options);
-            // Collapses the escaped backslashes so paths read as single backslashes in the
-            // exported file.
-            sJsonCase = sJsonCase.Replace(@"\\", @"\");
+            // Turns the escaped backslashes into single slashes, so paths read as single
+            // separators and the exported file stays valid JSON.
+            sJsonCase = sJsonCase.Replace(@"\\", "/");
             File.WriteAllText(GlobalWeb.sCurrentFolderCase + "\\" + GlobalWeb.MyCase.CaseName + ".json", sJsonCase);
 
             

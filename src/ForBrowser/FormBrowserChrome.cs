@@ -45,20 +45,22 @@ namespace ForBrowser
             // Invoke.
             this.Invoke(new MethodInvoker(() =>
             {
-                if (tabControl1.SelectedTab != null)
+                // The tab is the one that holds the browser raising the event.
+                TabPage tabPage = ((Control)sender).Parent as TabPage;
+                if (tabPage != null)
                 {
                     // Titles longer than 20 characters are cut to 20 plus "..." on the tab; the
                     // full title stays in the tooltip.
                     if (e.Title.Length > 20)
-                        tabControl1.SelectedTab.Text = e.Title.Substring(0, 20) +"...";
+                        tabPage.Text = e.Title.Substring(0, 20) +"...";
                     else
-                        tabControl1.SelectedTab.Text = e.Title;
+                        tabPage.Text = e.Title;
 
-                    tabControl1.SelectedTab.ToolTipText = e.Title;
+                    tabPage.ToolTipText = e.Title;
 
                     // Tabs whose title changed during a capture are shown in bold.
                     if (bCaptureActive)
-                        tabControl1.SelectedTab.Font = new Font(tabControl1.SelectedTab.Font, FontStyle.Bold);
+                        tabPage.Font = new Font(tabPage.Font, FontStyle.Bold);
                 }
             }
             ));
@@ -66,62 +68,63 @@ namespace ForBrowser
 
         private void Chrome_AddressChanged(object sender, CefSharp.AddressChangedEventArgs e)
         {
-            // Invoke blocks until the UI thread has set txtURL, so the capture steps below read
-            // the new address.
+            // The capture steps run on the UI thread, as the page source timer does, so the tabs,
+            // the source list and the hash log are touched from one thread. They use the address
+            // of the browser raising the event; the URL box follows the selected tab only.
             this.Invoke(new MethodInvoker(() =>
             {
-                txtURL.Text = e.Address;
+                if (tabControl1.SelectedTab == ((Control)sender).Parent)
+                    txtURL.Text = e.Address;
+
+                if (bCaptureActive)
+                {
+                    // Every address change during a capture is appended to the hash log.
+                    GlobalWeb.sStrFileHash += string.Format(GlobalWeb.sSplitUrl, e.Address);
+
+                    // The certificate is fetched once per host per capture folder; the file's presence
+                    // marks that host as done.
+                    if (!File.Exists(GlobalWeb.sCurrentFolderSave + "\\" + new Uri(e.Address).Host + ".cer"))
+                    {
+                        UtilWeb.SaveWebsiteCertificate(GlobalWeb.sCurrentFolderSave + "\\" + new Uri(e.Address).Host + ".cer", e.Address, sActiveProxy);
+                        GlobalWeb.sStrFileHash += UtilString.AddHashes(GlobalWeb.sCurrentFolderSave + "\\" + new Uri(e.Address).Host + ".cer");
+                    }
+
+                    // Hosts are looked up once each.
+                    if (!GlobalWeb.sHosts.Contains(new Uri(e.Address).Host))
+                    {
+                        GlobalWeb.sHosts.Add(new Uri(e.Address).Host);
+
+                        string sTmp = "nslookup " + GlobalWeb.sHosts[GlobalWeb.sHosts.Count - 1];
+
+                        string sRet = UtilWin.ExecuteCommandWithRet(sTmp, false);
+                        GlobalWeb.sStrFileHash += string.Format(GlobalWeb.sSplitGeneric, DateTime.Now.ToString() + ": " + sTmp + "\r\n" + sRet);
+
+                        using (WhoisLookup lookup = new Whois.WhoisLookup())
+                        {
+                            // These are library-wide defaults and apply to every later WhoisLookup as
+                            // well.
+                            WhoisOptions.Defaults.Encoding = Encoding.UTF8;
+                            WhoisOptions.Defaults.TimeoutSeconds = 15;
+
+                            try
+                            {
+                                WhoisResponse response = lookup.Lookup(GlobalWeb.sHosts[GlobalWeb.sHosts.Count - 1].Replace("www.", ""));
+                                GlobalWeb.sStrFileHash += string.Format(GlobalWeb.sSplitGeneric, DateTime.Now.ToString() + ": whois " + GlobalWeb.sHosts[GlobalWeb.sHosts.Count - 1].Replace("www.", "") + "\r\n" + response.Content);
+                            }
+                            catch (Exception ex)
+                            {
+                                // A failed whois is logged with its message instead of ending the
+                                // address handling.
+                                GlobalWeb.sStrFileHash += string.Format(GlobalWeb.sSplitGeneric, DateTime.Now.ToString() + ": whois Exception " + GlobalWeb.sHosts[GlobalWeb.sHosts.Count - 1].Replace("www.", "") + "\r\n" + ex.Message);
+                            }
+                        }   
+                    }
+
+                    // Takes a source snapshot right away, without waiting for the timer.
+                    TPageSource_Tick(null, null);
+                }
             }
             ));
-
-            if (bCaptureActive)
-            {
-                // Every address change during a capture is appended to the hash log.
-                GlobalWeb.sStrFileHash += string.Format(GlobalWeb.sSplitUrl, txtURL.Text);
-
-                // The certificate is fetched once per host per capture folder; the file's presence
-                // marks that host as done.
-                if (!File.Exists(GlobalWeb.sCurrentFolderSave + "\\" + new Uri(txtURL.Text).Host + ".cer"))
-                {
-                    UtilWeb.SaveWebsiteCertificate(GlobalWeb.sCurrentFolderSave + "\\" + new Uri(txtURL.Text).Host + ".cer", txtURL.Text, sActiveProxy);
-                    GlobalWeb.sStrFileHash += UtilString.AddHashes(GlobalWeb.sCurrentFolderSave + "\\" + new Uri(txtURL.Text).Host + ".cer");
-                }
-
-                // Hosts are looked up once each. The check is by substring, so a host contained in
-                // an already listed entry is not looked up again.
-                if (!GlobalWeb.sHosts.Any(s => s.Contains(new Uri(txtURL.Text).Host)))
-                {
-                    GlobalWeb.sHosts.Add(new Uri(txtURL.Text).Host);
-
-                    string sTmp = "nslookup " + GlobalWeb.sHosts[GlobalWeb.sHosts.Count - 1];
-
-                    string sRet = UtilWin.ExecuteCommandWithRet(sTmp, false);
-                    GlobalWeb.sStrFileHash += string.Format(GlobalWeb.sSplitGeneric, DateTime.Now.ToString() + ": " + sTmp + "\r\n" + sRet);
-
-                    using (WhoisLookup lookup = new Whois.WhoisLookup())
-                    {
-                        // These are library-wide defaults and apply to every later WhoisLookup as
-                        // well.
-                        WhoisOptions.Defaults.Encoding = Encoding.UTF8;
-                        WhoisOptions.Defaults.TimeoutSeconds = 15;
-
-                        try
-                        {
-                            WhoisResponse response = lookup.Lookup(GlobalWeb.sHosts[GlobalWeb.sHosts.Count - 1].Replace("www.", ""));
-                            GlobalWeb.sStrFileHash += string.Format(GlobalWeb.sSplitGeneric, DateTime.Now.ToString() + ": whois " + GlobalWeb.sHosts[GlobalWeb.sHosts.Count - 1].Replace("www.", "") + "\r\n" + response.Content);
-                        }
-                        catch (Exception ex)
-                        {
-                            // A failed whois is logged with its message instead of ending the
-                            // address handling.
-                            GlobalWeb.sStrFileHash += string.Format(GlobalWeb.sSplitGeneric, DateTime.Now.ToString() + ": whois Exception " + GlobalWeb.sHosts[GlobalWeb.sHosts.Count - 1].Replace("www.", "") + "\r\n" + ex.Message);
-                        }
-                    }   
-                }
-
-                // Takes a source snapshot right away, without waiting for the timer.
-                TPageSource_Tick(null, null);
-            }
         }
                 
         /// <summary>
@@ -487,6 +490,7 @@ namespace ForBrowser
                 // GDI+ takes the path as given (MONO_IOMAP does not reach it), so the capture
                 // folder's backslashes become separators.
                 bmps[i].Save(Path.Combine(sSaveFolder, sFilename).Replace('\\', Path.DirectorySeparatorChar));
+                bmps[i].Dispose();
                 GlobalWeb.sStrFileHash += UtilString.AddHashes(Path.Combine(sSaveFolder, sFilename));
             }
 
@@ -594,11 +598,13 @@ namespace ForBrowser
 
                     fs.SetMessage(LocRM.GetString("SnapshotSaving.Splash").Replace("...", " " + iStep.ToString() + "/" + iTotalStep.ToString() + "..."));
                     int iHeight = 0;
-                    // Capture pass: one bitmap and one source file per step until page end or the
-                    // height limit. iTotalStep > 0 skips pages that did not scroll in the first
-                    // pass.
-                    while (sResultDocEnd.ToLower().Equals("false") && iHeight < iMaxHeight && iTotalStep > 0)
+                    bool bDocEndSaved = false;
+                    // Capture pass: one bitmap and one source file per step until the step at the
+                    // page end is saved, or the height limit. iTotalStep > 0 skips pages that did
+                    // not scroll in the first pass.
+                    while ((sResultDocEnd.ToLower().Equals("false") || !bDocEndSaved) && iHeight < iMaxHeight && iTotalStep > 0)
                     {                        
+                        bDocEndSaved = sResultDocEnd.ToLower().Equals("true");
                         await Task.Delay(500);
                         // The splash is hidden so it is not in the component screenshot.
                         fs.Hide();
@@ -613,6 +619,7 @@ namespace ForBrowser
                         // "_s_2_px_800.bmp".
                         string sFilename = sSaveFile.Replace(".bmp", "_s_" + iStep.ToString() + "_px_" + (iHeight + iCurrentScrollPos).ToString() + ".bmp");
                         bmp.Save(Path.Combine(sSaveFolder, sFilename).Replace('\\', Path.DirectorySeparatorChar));
+                        bmp.Dispose();
                         GlobalWeb.sStrFileHash += UtilString.AddHashes(Path.Combine(sSaveFolder, sFilename));
 
                         string sSourceHTMLFile = sSaveFile.Replace(".bmp", "_s_" + iStep.ToString() + "_px_" + (iHeight + iCurrentScrollPos).ToString() + "_src.html");                        
@@ -687,7 +694,8 @@ namespace ForBrowser
                         Viewport viewPort = new Viewport
                         {
                             Width = contentSize.Width,
-                            Height = contentSize.Height
+                            Height = contentSize.Height,
+                            Scale = 1
                         };
                         // The viewport is set to the full content size with captureBeyondViewport,
                         // so the whole page is rendered into one PNG.
@@ -752,6 +760,9 @@ namespace ForBrowser
 
         protected override void Dispose(bool disposing)
         {            
+            // The page source timer is made in Shown, outside the components.
+            if (disposing && tPageSource != null)
+                tPageSource.Dispose();
             if (disposing && (components != null))
             {
                 components.Dispose();

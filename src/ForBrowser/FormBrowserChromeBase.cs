@@ -33,38 +33,39 @@ namespace ForBrowser
         private void Chrome_TitleChanged(object sender, TitleChangedEventArgs e)
         {
             // Browser events arrive off the UI thread, so tab controls are touched only through
-            // Invoke. The title is applied to whichever tab is selected, not necessarily the tab
-            // that raised the event.
+            // Invoke. The title is applied to the tab that holds the browser raising the event.
             this.Invoke((MethodInvoker)delegate
             {
-                if(tabControl1.SelectedTab != null)
+                TabPage tabPage = ((Control)sender).Parent as TabPage;
+                if(tabPage != null)
                 {
                     // Titles over 20 characters are cut for the tab caption, e.g. a 30-character
                     // title shows its first 20 plus "...", while the tooltip keeps the full text.
                     if(e.Title.Length > 20) 
-                        tabControl1.SelectedTab.Text = e.Title.Substring(0, 20)+"...";
+                        tabPage.Text = e.Title.Substring(0, 20)+"...";
                     else
-                        tabControl1.SelectedTab.Text = e.Title;
-                    tabControl1.SelectedTab.ToolTipText = e.Title;
+                        tabPage.Text = e.Title;
+                    tabPage.ToolTipText = e.Title;
                     // Bold marks tabs visited while a capture session is active.
-                    if (bCaptureActive) tabControl1.SelectedTab.Font = new Font(tabControl1.SelectedTab.Font, FontStyle.Bold);
+                    if (bCaptureActive) tabPage.Font = new Font(tabPage.Font, FontStyle.Bold);
                 }
             });
         }
 
         private void Chrome_AddressChanged(object sender, AddressChangedEventArgs e)
         {
+            // The URL box follows the selected tab only; the capture step uses the address of the
+            // browser raising the event.
             this.Invoke((MethodInvoker)delegate {
-                txtURL.Text = e.Address;
+                if (tabControl1.SelectedTab == ((Control)sender).Parent)
+                    txtURL.Text = e.Address;
             });
-            // This runs on the event thread right after the blocking Invoke, so txtURL already
-            // holds the new address.
             if (bCaptureActive)
             {
                 // The certificate is saved once per host per session folder; later visits to the
                 // same host find the .cer file and skip the download.
-                if (!File.Exists(GlobalWeb.sCurrentFolderSave + "\\" + new Uri(txtURL.Text).Host + ".cer"))
-                    UtilWeb.SaveWebsiteCertificate(GlobalWeb.sCurrentFolderSave + "\\" + new Uri(txtURL.Text).Host + ".cer", txtURL.Text, sActiveProxy);                
+                if (!File.Exists(GlobalWeb.sCurrentFolderSave + "\\" + new Uri(e.Address).Host + ".cer"))
+                    UtilWeb.SaveWebsiteCertificate(GlobalWeb.sCurrentFolderSave + "\\" + new Uri(e.Address).Host + ".cer", e.Address, sActiveProxy);                
 
             }
         }
@@ -98,7 +99,9 @@ namespace ForBrowser
         {
             if (tabControl1.TabCount > 0)
             {
-                tabControl1.TabPages.Remove(tabControl1.SelectedTab);
+                TabPage tabPage = tabControl1.SelectedTab;
+                tabControl1.TabPages.Remove(tabPage);
+                tabPage.Dispose();
                 if (tabControl1.TabCount > 0)
                 {
                     // After a close the control selects another tab, whose address is copied back
@@ -182,16 +185,17 @@ namespace ForBrowser
             // distinct names.
             bmp.Save(Path.Combine(sSaveFolder,
                 DateTime.Now.ToString(GlobalWeb.sFormatDateTimeStr) + "_Screen_" + DateTime.Now.Ticks.ToString() + ".jpg"));
+            bmp.Dispose();
             await GetScreenShotAsync();
 
             ChromiumWebBrowser oChrome = tabControl1.SelectedTab?.Controls[0] as ChromiumWebBrowser;
             if (oChrome != null)
             {
                 String sHTML = await oChrome.GetSourceAsync();
-                // The source file name has no tick suffix, so a second snapshot within the same
-                // formatted time overwrites it.
+                // Ticks are appended as for the images, so a second snapshot within the same
+                // formatted time does not overwrite the source.
                 File.WriteAllText(Path.Combine(sSaveFolder,
-                    DateTime.Now.ToString(GlobalWeb.sFormatDateTimeStr) + "_Source.html"), sHTML);
+                    DateTime.Now.ToString(GlobalWeb.sFormatDateTimeStr) + "_Source_" + DateTime.Now.Ticks.ToString() + ".html"), sHTML);
             }
             
             fs.Close();
@@ -208,7 +212,8 @@ namespace ForBrowser
                 var viewport = new Viewport
                 {
                     Width = contentSize.Width,
-                    Height = contentSize.Height
+                    Height = contentSize.Height,
+                    Scale = 1
                 };
 
                 var data = await chrome.CaptureScreenshotAsync(CaptureScreenshotFormat.Png, null, viewport, true, true);

@@ -89,36 +89,39 @@ namespace ForBrowser
             // onto it.
             this.Invoke((MethodInvoker)(() =>
             {
-                if (tabControl1.SelectedTab != null)
+                // The tab is the one that holds the browser raising the event.
+                TabPage tabPage = ((Control)sender).Parent as TabPage;
+                if (tabPage != null)
                 {
                     // A 35-character title shows as its first 20 characters plus "...". The
                     // tooltip keeps the full title.
                     if(e.Title.Length > 20 )
-                        tabControl1.SelectedTab.Text = e.Title.Substring(0, 20) + "...";
+                        tabPage.Text = e.Title.Substring(0, 20) + "...";
                     else
-                        tabControl1.SelectedTab.Text = e.Title;
+                        tabPage.Text = e.Title;
 
-                    tabControl1.SelectedTab.ToolTipText = e.Title;
+                    tabPage.ToolTipText = e.Title;
                     if(bCaptureActive)
-                        tabControl1.SelectedTab.Font = new Font(tabControl1.SelectedTab.Font, FontStyle.Bold);
+                        tabPage.Font = new Font(tabPage.Font, FontStyle.Bold);
                 }
 
             }));
         }
         private void Chrome_AddressChanged(object sender, AddressChangedEventArgs e)
         {
-            // Invoke blocks until txtURL is updated, so the certificate check below reads the new
-            // address.
+            // The address bar follows the selected tab only; the certificate check uses the address
+            // of the browser raising the event.
             this.Invoke((MethodInvoker)(() =>
             {
-                txtURL.Text = e.Address;
+                if (tabControl1.SelectedTab == ((Control)sender).Parent)
+                    txtURL.Text = e.Address;
             }));
             if (bCaptureActive)
             {
                 // A host's certificate is saved once per save folder. Later navigations to the
                 // same host find the .cer file and skip it.
-                if(!File.Exists(GlobalWeb.sCurrentFolderSave +@"\"+ new Uri(txtURL.Text).Host + ".cer"))
-                    UtilWeb.SaveWebsiteCertificate(GlobalWeb.sCurrentFolderSave + @"\" + new Uri(txtURL.Text).Host + ".cer", txtURL.Text, string.Empty);
+                if(!File.Exists(GlobalWeb.sCurrentFolderSave +@"\"+ new Uri(e.Address).Host + ".cer"))
+                    UtilWeb.SaveWebsiteCertificate(GlobalWeb.sCurrentFolderSave + @"\" + new Uri(e.Address).Host + ".cer", e.Address, string.Empty);
             }
         }
         private void btnGo_Click(object sender, EventArgs e)
@@ -172,7 +175,9 @@ namespace ForBrowser
             { 
                 // After the removal the TabControl selects another tab, so the address bar is
                 // refilled from that tab.
-                tabControl1.TabPages.Remove(tabControl1.SelectedTab);
+                TabPage tabPage = tabControl1.SelectedTab;
+                tabControl1.TabPages.Remove(tabPage);
+                tabPage.Dispose();
                 if (tabControl1.TabCount > 0)
                 {
                     ChromiumWebBrowser chrome = tabControl1.SelectedTab.Controls[0] as ChromiumWebBrowser;
@@ -182,11 +187,11 @@ namespace ForBrowser
             }
         }
 
-        private void btnCaptureStart_Click(object sender, EventArgs e)
+        private async void btnCaptureStart_Click(object sender, EventArgs e)
         {
             btnCaptureStart.Enabled = false;
             btnCaptureStop.Enabled = true;
-            GlobalWeb.Reset();
+            await GlobalWeb.Reset();
 
             bCaptureActive = true;
 
@@ -302,6 +307,7 @@ namespace ForBrowser
             // Ticks are appended so that two snapshots with the same formatted time get different
             // names.
             bmp.Save(Path.Combine(sSaveFolder ,DateTime.Now.ToString(GlobalWeb.sFormatDateTimeStr)+"_Screen_"+DateTime.Now.Ticks.ToString()+ ".jpg"));
+            bmp.Dispose();
 
             ChromiumWebBrowser chrome = tabControl1.SelectedTab?.Controls[0] as ChromiumWebBrowser;
             if (chrome != null)
@@ -327,7 +333,8 @@ namespace ForBrowser
                 var viewport = new Viewport
                 {
                     Width = contentSize.Width,
-                    Height = contentSize.Height
+                    Height = contentSize.Height,
+                    Scale = 1
                 };
 
                 // Capture the screenshot
@@ -379,15 +386,22 @@ namespace ForBrowser
             Font defFont = new Font(e.Font.FontFamily, e.Font.Size,
                FontStyle.Regular, GraphicsUnit.Pixel);
             if(bCaptureTab)
+            {
+                defFont.Dispose();
                 defFont = new Font(e.Font.FontFamily, e.Font.Size,
                FontStyle.Bold, GraphicsUnit.Pixel);
+            }
 
             StringFormat sf = new StringFormat();
             sf.Alignment = StringAlignment.Center;
             sf.LineAlignment = StringAlignment.Center;
             g.SmoothingMode = SmoothingMode.AntiAlias;
 
-            g.DrawString(tabControl1.TabPages[e.Index].Text, defFont, br, r, new StringFormat(sf));
+            g.DrawString(tabControl1.TabPages[e.Index].Text, defFont, br, r, sf);
+            // The brush, font and format are made per paint.
+            br.Dispose();
+            defFont.Dispose();
+            sf.Dispose();
         }
 
         /// <summary>

@@ -278,7 +278,7 @@ namespace ForBrowser
                             GlobalWeb.sStrFileHash += UtilString.AddHashes(GlobalWeb.sCurrentFolderSave + "\\" + new Uri(webView.CoreWebView2.Source).Host + ".cer");
                         }
                         // Make host resolution if not already resolved
-                        if (!GlobalWeb.sHosts.Any(s => s.Contains(new Uri(webView.CoreWebView2.Source).Host)))
+                        if (!GlobalWeb.sHosts.Contains(new Uri(webView.CoreWebView2.Source).Host))
                         {
                             GlobalWeb.sHosts.Add(new Uri(webView.CoreWebView2.Source).Host);
                             string sCmd = "nslookup " + GlobalWeb.sHosts[GlobalWeb.sHosts.Count - 1];
@@ -317,21 +317,25 @@ namespace ForBrowser
         {
             if (tabControl1.TabCount > 0)
             {
-                var webView = tabControl1.SelectedTab.Controls[0] as WebView2;
+                // The tab is the one whose browser raised the event; the address box follows the
+                // selected tab only.
+                TabPage tabPage = tabControl1.TabPages.Cast<TabPage>().FirstOrDefault(t => (t.Controls[0] as WebView2)?.CoreWebView2 == sender);
+                var webView = tabPage?.Controls[0] as WebView2;
 
                 if (webView != null)
                 {
                     // Tab captions are capped at 20 characters plus "...". For example, a
                     // 30-character title shows its first 20 characters.
                     if (webView.CoreWebView2.DocumentTitle.Length > 20)
-                        tabControl1.SelectedTab.Text = webView.CoreWebView2.DocumentTitle.Substring(0, 20) + "...";
-                    else tabControl1.SelectedTab.Text = webView.CoreWebView2.DocumentTitle;
-                    txtURL.Text = webView.CoreWebView2.Source;
+                        tabPage.Text = webView.CoreWebView2.DocumentTitle.Substring(0, 20) + "...";
+                    else tabPage.Text = webView.CoreWebView2.DocumentTitle;
+                    if (tabPage == tabControl1.SelectedTab)
+                        txtURL.Text = webView.CoreWebView2.Source;
                     if (bCaptureActive)
                     {
                         // Each title change in capture mode adds a URL separator to the hash log
                         // before the page source is saved.
-                        GlobalWeb.sStrFileHash += string.Format(GlobalWeb.sSplitUrl, txtURL.Text);
+                        GlobalWeb.sStrFileHash += string.Format(GlobalWeb.sSplitUrl, webView.CoreWebView2.Source);
                         // Alla prima acquisizione attendere qualche secondo prima di prelevare page source
                         await Task.Delay(500);
                         // Launch async when change page url
@@ -597,13 +601,17 @@ namespace ForBrowser
                             // tick.
                             string sSaveFile = DateTime.Now.ToString("yyyy-dd-MM_HH-mm-ss.ffff") + "_" + i.ToString() + "_" + myUri.Host + "_Source.html";
                             // Save last pagesource to avoid save no differences in tab
-                            if (lstPageSource.Count < i + 1) lstPageSource.Add(string.Empty);
+                            // An earlier tab still initializing added no entry, so this adds up to i.
+                            while (lstPageSource.Count < i + 1) lstPageSource.Add(string.Empty);
                             // ExecuteScriptAsync returns JSON. A missing body comes back as the
                             // literal "null", and a string comes back quoted and escaped, so it is
                             // deserialized before comparing or saving.
                             string html = await webView.CoreWebView2.ExecuteScriptAsync("document.body.outerHTML"); // get html without evil scripts
+                            // A tab closed during the call moves the later tabs; the next tick
+                            // takes them.
+                            if (i >= tabControl1.TabCount || webView.Parent != tabControl1.TabPages[i]) continue;
                             // String di HTML completata e non il body vuoto
-                            if (!string.IsNullOrEmpty(html) && !html.Equals("null") && !html.Equals("<body></body>"))
+                            if (!string.IsNullOrEmpty(html) && !html.Equals("null") && !html.Equals("\"<body></body>\""))
                             {
                                 string sHTML = JsonSerializer.Deserialize(html, typeof(string)).ToString();
                                 if (!string.IsNullOrEmpty(sHTML))
@@ -711,6 +719,7 @@ namespace ForBrowser
             {
                 string sFilename = sSaveFile.Replace(".jpg", "_s_" + i.ToString() + ".jpg");
                 bmps[i].Save(Path.Combine(sSaveFolder, sFilename).Replace('\\', Path.DirectorySeparatorChar));
+                bmps[i].Dispose();
                 GlobalWeb.sStrFileHash += UtilString.AddHashes(Path.Combine(sSaveFolder, sFilename));
             }
 
@@ -799,10 +808,13 @@ namespace ForBrowser
                     resultDocEnd = await webView.CoreWebView2.ExecuteScriptAsync(scriptDocEnd);
                     fs.SetMessage(LocRM.GetString("SnapshotSaving.Splash").Replace("...", " " + iStep.ToString() + "/" + iTotalStep.ToString() + "..."));
                     decimal iHeight = 0;
+                    bool bDocEndSaved = false;
                     // If the first pass counted no steps, for example because the page already fit
-                    // or was already at the end, no per-view captures are taken.
-                    while (resultDocEnd.ToLower().Equals("false") && iHeight < iMaxHeight && iTotalStep > 0)
+                    // or was already at the end, no per-view captures are taken. The step at the
+                    // page end is saved too.
+                    while ((resultDocEnd.ToLower().Equals("false") || !bDocEndSaved) && iHeight < iMaxHeight && iTotalStep > 0)
                     {
+                        bDocEndSaved = resultDocEnd.ToLower().Equals("true");
                         // ^Before screenshot wait
                         await Task.Delay(500);
                         // The capture grabs what is on screen, so the splash is hidden and the
@@ -816,6 +828,7 @@ namespace ForBrowser
                         // 2 with a 700 px view from offset 0 gives "_s_2_px_700".
                         string sFilename = sSaveFile.Replace(".bmp", "_s_" + iStep.ToString() + "_px_" + (iHeight + iCurrentScrollPos).ToString() + ".bmp");
                         bmp.Save(Path.Combine(sSaveFolder, sFilename).Replace('\\', Path.DirectorySeparatorChar));
+                        bmp.Dispose();
                         GlobalWeb.sStrFileHash += UtilString.AddHashes(Path.Combine(sSaveFolder, sFilename));
                         // Save source
                         string sSourceHTMLFile = sSaveFile.Replace(".bmp", "_s_" + iStep.ToString() + "_px_" + (iHeight + iCurrentScrollPos).ToString() + "_src.html");
@@ -1106,6 +1119,8 @@ namespace ForBrowser
                     tabControl1.TabPages.RemoveAt(i); // Rimuove il tab dalla TabControl
                 }
             }
+            // The saved sources went with their tabs.
+            lstPageSource.Clear();
             txtURL.Text = string.Empty;
         }
         #endregion

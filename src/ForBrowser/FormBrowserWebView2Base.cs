@@ -30,17 +30,20 @@ namespace ForBrowser
 
         private void DocumentTitleChanged(object sender, object e)
         {
-            if (tabControl1.TabCount > 0)
+            // The tab is the one whose browser raised the event; the address box follows the
+            // selected tab only.
+            foreach (TabPage tabPage in tabControl1.TabPages)
             {
-                if (tabControl1.SelectedTab.Controls[0] is WebView2 webView2)
+                if (tabPage.Controls[0] is WebView2 webView2 && webView2.CoreWebView2 == sender)
                 {
                     // Long titles are cut to 20 characters plus "...", so a 25-character title
                     // shows its first 20 characters and an ellipsis.
                     if (webView2.CoreWebView2.DocumentTitle.Length > 20)
-                        tabControl1.SelectedTab.Text = webView2.CoreWebView2.DocumentTitle.Substring(0, 20) + "...";
+                        tabPage.Text = webView2.CoreWebView2.DocumentTitle.Substring(0, 20) + "...";
                     else
-                        tabControl1.SelectedTab.Text = webView2.CoreWebView2.DocumentTitle;
-                    txtURL.Text = webView2.CoreWebView2.Source;
+                        tabPage.Text = webView2.CoreWebView2.DocumentTitle;
+                    if (tabPage == tabControl1.SelectedTab)
+                        txtURL.Text = webView2.CoreWebView2.Source;
                 }
             }
         }
@@ -76,7 +79,9 @@ namespace ForBrowser
         {
             if (tabControl1.TabCount > 0)
             {
-                tabControl1.TabPages.Remove(tabControl1.SelectedTab);
+                TabPage tabPage = tabControl1.SelectedTab;
+                tabControl1.TabPages.Remove(tabPage);
+                tabPage.Dispose();
                 // After the removal another tab becomes selected, and the address box follows it
                 // only if a tab remains.
                 if (tabControl1.TabCount > 0)
@@ -105,6 +110,7 @@ namespace ForBrowser
             // The Ticks suffix keeps names apart when two snapshots fall within the same formatted
             // timestamp.
             bmp.Save(Path.Combine(sSaveFolder, DateTime.Now.ToString(GlobalWeb.sFormatDateTimeStr) + "_Screen_" + DateTime.Now.Ticks.ToString() + ".jpg"));
+            bmp.Dispose();
 
             string screenshotPath = Path.Combine(sSaveFolder, DateTime.Now.ToString(GlobalWeb.sFormatDateTimeStr) + "_Browser_" + DateTime.Now.Ticks.ToString() + ".png");
             if (bCaptureActive)
@@ -132,11 +138,13 @@ namespace ForBrowser
                     string imgData = (string)obj["data"];
 
                     // The stream stays open because a Bitmap loaded from a stream needs it for the
-                    // Bitmap's lifetime.
+                    // Bitmap's lifetime; both are released once the image is saved.
                     MemoryStream ms = new MemoryStream(Convert.FromBase64String(imgData));
                     Bitmap bitmap = (Bitmap)Bitmap.FromStream(ms);
 
                     bitmap.Save(screenshotPath);
+                    bitmap.Dispose();
+                    ms.Dispose();
 
                     // Per estrarre il codice HTML.
                     var source = await webView.CoreWebView2.ExecuteScriptAsync($"document.body.outerHTML");
@@ -144,7 +152,7 @@ namespace ForBrowser
                     // quoted, escaped string. Deserializing it to string unescapes it.
                     object htmldecoded = JsonSerializer.Deserialize(source, typeof(string));
 
-                    File.WriteAllText(Path.Combine(sSaveFolder, DateTime.Now.ToString(GlobalWeb.sFormatDateTimeStr) + "_Source.html"), (string)htmldecoded);
+                    File.WriteAllText(Path.Combine(sSaveFolder, DateTime.Now.ToString(GlobalWeb.sFormatDateTimeStr) + "_Source_" + DateTime.Now.Ticks.ToString() + ".html"), (string)htmldecoded);
 
                 }
             }
@@ -179,7 +187,7 @@ namespace ForBrowser
             {
                 if (tabControl1.SelectedTab.Controls[0] is WebView2 webView)
                 {
-                    webView.Refresh();
+                    webView.CoreWebView2.Reload();
                 }
             }
         }

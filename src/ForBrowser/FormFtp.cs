@@ -296,7 +296,7 @@ namespace ForBrowser
                 btnCaptureStart.Enabled = false;
                 btnCaptureStop.Enabled = true;
 
-                GlobalWeb.Reset();
+                await GlobalWeb.Reset();
 
                 bool bHideIcon = (!String.IsNullOrEmpty(GlobalVar.Prop_Gen_MinimizeAllWindows)) && Convert.ToBoolean(GlobalVar.Prop_Gen_MinimizeAllWindows);
                 if (bHideIcon)
@@ -556,7 +556,7 @@ namespace ForBrowser
             JsonSerializerOptions options = new JsonSerializerOptions() { WriteIndented = true, DefaultIgnoreCondition = System.Text.Json.Serialization.JsonIgnoreCondition.WhenWritingNull };
             string sJsonCase = System.Text.Json.JsonSerializer.Serialize<List<clsCases>>(caseToPrint, options);
 
-            sJsonCase = sJsonCase.Replace(@"\\", @"\");
+            sJsonCase = sJsonCase.Replace(@"\\", "/");
             File.WriteAllText(GlobalWeb.sCurrentFolderCase + @"\" + GlobalWeb.MyCase.CaseName + ".json", sJsonCase);
 
             // Clearing this flag here is what allows the form to close again.

@@ -552,7 +552,7 @@ namespace ForBrowser
 
                 // The global capture state is reset before recording starts, so earlier log and
                 // hash text is discarded.
-                GlobalWeb.Reset();
+                await GlobalWeb.Reset();
 
                 // Settings are stored as strings, so an empty value counts as false.
                 bool bHideIcon = (!String.IsNullOrEmpty(GlobalVar.Prop_Gen_MinimizeAllWindows)) && Convert.ToBoolean(GlobalVar.Prop_Gen_MinimizeAllWindows);
@@ -843,9 +843,9 @@ namespace ForBrowser
             JsonSerializerOptions options = new JsonSerializerOptions() { WriteIndented = true, DefaultIgnoreCondition = System.Text.Json.Serialization.JsonIgnoreCondition.WhenWritingNull };
             string sJsonCase = System.Text.Json.JsonSerializer.Serialize<List<clsCases>>(caseToPrint, options);
 
-            // The serializer escapes backslashes in paths. Collapsing "\\" back to "\" makes the
-            // JSON show plain Windows paths.
-            sJsonCase = sJsonCase.Replace(@"\\", @"\");
+            // The serializer escapes backslashes in paths. Turning "\\" into "/" makes the JSON
+            // show plain paths and keeps it valid.
+            sJsonCase = sJsonCase.Replace(@"\\", "/");
             File.WriteAllText(GlobalWeb.sCurrentFolderCase + @"\" + GlobalWeb.MyCase.CaseName + ".json", sJsonCase);
 
             // Clearing this flag here is what allows the form to close again.

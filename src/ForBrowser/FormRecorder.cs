@@ -50,6 +50,9 @@ namespace ForBrowser
         }
         private void FormRecorder_FormClosing(object sender, System.Windows.Forms.FormClosingEventArgs e)
         {
+            // A recording still running is stopped, so its video files are closed too.
+            if (btnStop.Enabled)
+                btnStop_Click(this, EventArgs.Empty);
             try
             {
                 // Capture is released on close so the device and WAV file are freed even if
@@ -110,7 +113,7 @@ namespace ForBrowser
                         }
 
                         if (GlobalVar.Glb_DebugLog)
-                            OLog.Log(LogTarget.File, "DEBUG: DPI - Screen=" + index + ", DpiScale=" + info.DpiScale.ToString("F2") + ", DPI=" + info.Dpi.ToString("F0") + string.Format(",DeviceName={0}, Width={1}, Height={2}, X={3}, Y={4}, IsPrimary={5}", info.DeviceName, info.Width, info.Height, info.X, info.Height, info.IsPrimary), false);
+                            OLog.Log(LogTarget.File, "DEBUG: DPI - Screen=" + index + ", DpiScale=" + info.DpiScale.ToString("F2") + ", DPI=" + info.Dpi.ToString("F0") + string.Format(",DeviceName={0}, Width={1}, Height={2}, X={3}, Y={4}, IsPrimary={5}", info.DeviceName, info.Width, info.Height, info.X, info.Y, info.IsPrimary), false);
 
                         string outputPath = GlobalVar.Glb_CaptVideo;
                         if (!index.Equals(0))
@@ -180,7 +183,8 @@ namespace ForBrowser
                         return;
                     }
 
-                    recNew =  new SharpAvi.Sample.Recorder(GlobalVar.Glb_CaptVideo, SharpAvi.CodecIds.MotionJpeg, 70, -1, NAudio.Wave.SupportedWaveFormat.WAVE_FORMAT_44M16, false, 64,info);
+                    // The codec setting chooses as it does for all screens.
+                    recNew =  new SharpAvi.Sample.Recorder(GlobalVar.Glb_CaptVideo, string.IsNullOrEmpty(GlobalVar.Prop_Gen_VideoCodec) || GlobalVar.Prop_Gen_VideoCodec.Equals("MotionJpeg") ? SharpAvi.CodecIds.MotionJpeg : SharpAvi.CodecIds.X264, 70, -1, NAudio.Wave.SupportedWaveFormat.WAVE_FORMAT_44M16, false, 64,info);
                     recNew.FirstVideoFrameCaptured += () =>
                     {
                         if (videoStartMs < 0)
@@ -193,14 +197,16 @@ namespace ForBrowser
             try
             {
                 string WMIQuery = "SELECT Caption, ConfigManagerErrorCode FROM Win32_SoundDevice";
-                ManagementObjectSearcher managementObjectSearcher = new ManagementObjectSearcher(WMIQuery);
-                ManagementObjectCollection audioCrds = managementObjectSearcher.Get();
-                // Audio capture starts only if at least one sound device reports
-                // ConfigManagerErrorCode 0.
-                foreach (ManagementObject soundDevice in audioCrds)
-                {                
-                    if (soundDevice["ConfigManagerErrorCode"].ToString().Equals("0"))
-                        audioCrdFound = true;
+                using (ManagementObjectSearcher managementObjectSearcher = new ManagementObjectSearcher(WMIQuery))
+                using (ManagementObjectCollection audioCrds = managementObjectSearcher.Get())
+                {
+                    // Audio capture starts only if at least one sound device reports
+                    // ConfigManagerErrorCode 0.
+                    foreach (ManagementObject soundDevice in audioCrds)
+                    {                
+                        if (soundDevice["ConfigManagerErrorCode"].ToString().Equals("0"))
+                            audioCrdFound = true;
+                    }
                 }
             }
             catch (Exception ex)
@@ -218,6 +224,7 @@ namespace ForBrowser
 
             ckVideo.Enabled = false;
             ckAudio.Enabled = false;
+            ckAllScreen.Enabled = false;
             btnRec.Enabled = false;
             btnStop.Enabled = true;
         }
@@ -610,6 +617,7 @@ namespace ForBrowser
             btnRec.Enabled = true;
             ckVideo.Enabled = true;
             ckAudio.Enabled = true;
+            ckAllScreen.Enabled = true;
             btnStop.Enabled = false;
             timer1.Enabled = false;            
         }
@@ -664,9 +672,9 @@ namespace ForBrowser
                 long manualDelayMs = 0;
                 long.TryParse(GlobalVar.Prop_Gen_MergeManualDelay, out manualDelayMs);
 
-                // The manual delay from settings is added to the measured offset. Text that does
-                // not parse counts as 0.
-                long finalOffsetMs = manualDelayMs + audioVideoOffsetMs;
+                // The measured offset (video start minus audio start: the audio's extra head) is
+                // taken from the manual delay from settings. Text that does not parse counts as 0.
+                long finalOffsetMs = manualDelayMs - audioVideoOffsetMs;
 
                 // Offsets within ±20 ms are treated as in sync, and the audio is copied without a
                 // filter.

@@ -83,6 +83,9 @@ namespace ForBrowser
         //----------------------------------------------------------------------
         private void FormRecorder_FormClosing(object sender, System.Windows.Forms.FormClosingEventArgs e)
         {
+            // A recording still running is stopped, so its files are closed.
+            if (btnStop.Enabled)
+                btnStop_Click(this, EventArgs.Empty);
             FormSettingsSave(this);
         }
         #endregion Declaration
@@ -188,14 +191,16 @@ namespace ForBrowser
             // ConfigManagerErrorCode 0 means Windows reports the device as working. Audio starts
             // if at least one sound device reports that code.
             string query = "SELECT Caption, ConfigManagerErrorCode FROM Win32_SoundDevice";
-            ManagementObjectSearcher searcher = new ManagementObjectSearcher(query);
-            ManagementObjectCollection collection = searcher.Get();
-            foreach (ManagementObject queryObj in collection)
+            using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(query))
+            using (ManagementObjectCollection collection = searcher.Get())
             {
-                string myDevId = (queryObj["ConfigManagerErrorCode"].ToString());
-                if (myDevId.Equals("0"))
+                foreach (ManagementObject queryObj in collection)
                 {
-                    PassAudio = true;
+                    string myDevId = (queryObj["ConfigManagerErrorCode"].ToString());
+                    if (myDevId.Equals("0"))
+                    {
+                        PassAudio = true;
+                    }
                 }
             }
 

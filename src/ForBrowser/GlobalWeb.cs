@@ -2,6 +2,7 @@ using ForBrowser.Utils;
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 
 namespace ForBrowser
@@ -83,7 +84,7 @@ namespace ForBrowser
 
         //RESET global vars
         //
-        public static async void Reset()
+        public static async Task Reset()
         {
             //
             //Nuovi parametri
@@ -178,9 +179,8 @@ namespace ForBrowser
             if (Environment.OSVersion.Platform == PlatformID.Unix) hostsFile = "/etc/hosts";
             if (File.Exists(hostsFile))
             {
-                // File.Copy throws if the destination already exists, so a second Reset within the
-                // same timestamp second would fail here.
-                File.Copy(hostsFile, sCurrentFolderSave + "\\hosts");
+                // A second Reset within the same timestamp second copies it again over the first.
+                File.Copy(hostsFile, sCurrentFolderSave + "\\hosts", true);
                 GlobalWeb.sStrFileHash += UtilString.AddHashes(sCurrentFolderSave + "\\hosts");
                 // Watches the system hosts file during the capture.
                 ufsw.Start(hostsFile);
