@@ -177,9 +177,12 @@ namespace ForBrowser
                 for (int i = 0; i < lstProc.Count; i++)
                 {
                     // Only processes started by this form are stopped. lstProc stays filled, so a
-                    // later stop skips those that have already exited.
+                    // later stop skips those that have already exited; each stop waits for the end.
                     if (!lstProc[i].HasExited)
+                    {
                         lstProc[i].Kill();
+                        lstProc[i].WaitForExit();
+                    }
                 }
             }
         }
