@@ -94,6 +94,9 @@ namespace ForBrowser
 
             if (ckVideo.Checked)
             {
+                // An empty codec setting falls back to MotionJpeg. Any other value selects X264,
+                // for all screens and for the primary one.
+                string strCodec = string.IsNullOrEmpty(GlobalVar.Prop_Gen_VideoCodec) ? "MotionJpeg" : GlobalVar.Prop_Gen_VideoCodec;
                 if (ckAllScreen.Checked)
                 {
                     lstRecorders.Clear();
@@ -127,9 +130,6 @@ namespace ForBrowser
                         if (File.Exists(outputPath))
                             File.Delete(outputPath);
 
-                        // An empty codec setting falls back to MotionJpeg. Any other value selects
-                        // X264.
-                        string strCodec = string.IsNullOrEmpty(GlobalVar.Prop_Gen_VideoCodec) ? "MotionJpeg" : GlobalVar.Prop_Gen_VideoCodec;
                         SharpAvi.Sample.Recorder recNew;
                         if (strCodec.Equals("MotionJpeg"))
                             recNew = new SharpAvi.Sample.Recorder(outputPath, SharpAvi.CodecIds.MotionJpeg, 70, -1, NAudio.Wave.SupportedWaveFormat.WAVE_FORMAT_44M16, false, 64, info);
@@ -183,8 +183,7 @@ namespace ForBrowser
                         return;
                     }
 
-                    // The codec setting chooses as it does for all screens.
-                    recNew =  new SharpAvi.Sample.Recorder(GlobalVar.Glb_CaptVideo, string.IsNullOrEmpty(GlobalVar.Prop_Gen_VideoCodec) || GlobalVar.Prop_Gen_VideoCodec.Equals("MotionJpeg") ? SharpAvi.CodecIds.MotionJpeg : SharpAvi.CodecIds.X264, 70, -1, NAudio.Wave.SupportedWaveFormat.WAVE_FORMAT_44M16, false, 64,info);
+                    recNew =  new SharpAvi.Sample.Recorder(GlobalVar.Glb_CaptVideo, strCodec.Equals("MotionJpeg") ? SharpAvi.CodecIds.MotionJpeg : SharpAvi.CodecIds.X264, 70, -1, NAudio.Wave.SupportedWaveFormat.WAVE_FORMAT_44M16, false, 64,info);
                     recNew.FirstVideoFrameCaptured += () =>
                     {
                         if (videoStartMs < 0)
