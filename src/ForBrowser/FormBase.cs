@@ -25,7 +25,7 @@ namespace ForBrowser
 
         Color[] sett_FormBackground = new Color[] { System.Drawing.SystemColors.Control, System.Drawing.ColorTranslator.FromHtml("#212121"), System.Drawing.ColorTranslator.FromHtml("#fafafa") };
         Color[] sett_TextColor = new Color[] { System.Drawing.SystemColors.ControlText, System.Drawing.ColorTranslator.FromHtml("#ffffff"), System.Drawing.ColorTranslator.FromHtml("#000000") };
-        Color[] sett_ButtonForeColor = new Color[] { System.Drawing.SystemColors.ControlText, System.Drawing.ColorTranslator.FromHtml("#262626"), System.Drawing.ColorTranslator.FromHtml("#e6e6e6") };
+        Color[] sett_ButtonBackColor = new Color[] { System.Drawing.SystemColors.ControlText, System.Drawing.ColorTranslator.FromHtml("#262626"), System.Drawing.ColorTranslator.FromHtml("#e6e6e6") };
 
         public FormBase()
         {
@@ -64,8 +64,7 @@ namespace ForBrowser
                         ((Button)control).FlatStyle = FlatStyle.Flat;
                         ((Button)control).FlatAppearance.BorderSize = 0;
                         ((Button)control).FlatAppearance.BorderColor = Color.FromArgb(0, 0, 0, 0);
-                        // sett_ButtonForeColor is applied as the button background.
-                        control.BackColor = sett_ButtonForeColor[GlobalVar.Prop_i_Theme];
+                        control.BackColor = sett_ButtonBackColor[GlobalVar.Prop_i_Theme];
                         // The Default theme undoes the flat look just set and returns buttons to
                         // their standard visual-style appearance.
                         if (GlobalVar.Prop_i_Theme == 0)

@@ -290,9 +290,9 @@ namespace ForBrowser
             // The packet sniffer opens only when CheckSoftware found Npcap installed.
             if (GlobalVar.Glb_NpcapInstalled)
             {
-                FormPacketSniffer frm2 = new FormPacketSniffer();
-                UtilForm.OpenForm("FormPacketSniffer", rs.Width - frm2.Width, rs.Height / 2 - frm2.Height / 2, false);
-                frm2.Dispose();
+                FormPacketSniffer frmSniffer = new FormPacketSniffer();
+                UtilForm.OpenForm("FormPacketSniffer", rs.Width - frmSniffer.Width, rs.Height / 2 - frmSniffer.Height / 2, false);
+                frmSniffer.Dispose();
             }
 
             FormTor frmTor = new FormTor();
@@ -637,12 +637,12 @@ namespace ForBrowser
                 dlgCb.ShowDialog();
                 if ((!string.IsNullOrEmpty(dlgCb.sRet)))
                 {
-                    List<string> sCase = GlobalWeb.lstCases.Where(x => x.CaseNameDescr == dlgCb.sRet).Select(x => x.CaseName).ToList();
+                    List<string> lstCase = GlobalWeb.lstCases.Where(x => x.CaseNameDescr == dlgCb.sRet).Select(x => x.CaseName).ToList();
                     GlobalWeb.sParamCaseDesc = dlgCb.sRet;
                     // An existing case keeps its stored name. Typed text becomes a new case name,
                     // made filename-safe.
-                    if (sCase.Count > 0)
-                        GlobalWeb.sParamCase = sCase[0];
+                    if (lstCase.Count > 0)
+                        GlobalWeb.sParamCase = lstCase[0];
                     else
                         GlobalWeb.sParamCase = UtilString.GetValidFilename(dlgCb.sRet);
 
@@ -657,8 +657,7 @@ namespace ForBrowser
                     {
                         GlobalWeb.sParamInvestigaor = dlgCb.sRet;
 
-                        string sLblMex = string.Format(LocRM.GetString("CaseSelect.Label"), GlobalWeb.sParamCaseDesc, GlobalWeb.sParamInvestigaor);
-                        lblDescription.Text = sLblMex;
+                        lblDescription.Text = string.Format(LocRM.GetString("CaseSelect.Label"), GlobalWeb.sParamCaseDesc, GlobalWeb.sParamInvestigaor);
 
                         if (!string.IsNullOrEmpty(UtilLic.pWebLicFlagWeb) && UtilLic.pWebLicFlagWeb.ToLower() == "true")
                         {
@@ -677,8 +676,7 @@ namespace ForBrowser
                 GlobalWeb.sParamCase = args[1];
                 GlobalWeb.sParamCaseDesc = args[2];
                 GlobalWeb.sParamInvestigaor = args[3];
-                string sLblMex = string.Format(LocRM.GetString("CaseSelect.Label"), GlobalWeb.sParamCaseDesc, GlobalWeb.sParamInvestigaor);
-                lblDescription.Text = sLblMex;
+                lblDescription.Text = string.Format(LocRM.GetString("CaseSelect.Label"), GlobalWeb.sParamCaseDesc, GlobalWeb.sParamInvestigaor);
 
                 int iCntMax = 10;
                 int iCnt = 0;
@@ -710,17 +708,17 @@ namespace ForBrowser
 
         private void btnCaseOpen_Click(object sender, EventArgs e)
         {
-            string FilePath = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "\\ForBrowser";
-            if (!Directory.Exists(FilePath))
+            string sFolderPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "\\ForBrowser";
+            if (!Directory.Exists(sFolderPath))
             {
-                Directory.CreateDirectory(FilePath);
+                Directory.CreateDirectory(sFolderPath);
             }
             // Opens the case's folder when it exists, otherwise the root folder under Documents.
             if (!String.IsNullOrEmpty(GlobalWeb.sParamCase))
-                FilePath = FilePath + "\\" + GlobalWeb.sParamCase;
+                sFolderPath = sFolderPath + "\\" + GlobalWeb.sParamCase;
 
-            if (Directory.Exists(FilePath))
-                UtilWin.ShellOpen(FilePath);
+            if (Directory.Exists(sFolderPath))
+                UtilWin.ShellOpen(sFolderPath);
             else
                 UtilWin.ShellOpen(Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "\\ForBrowser");
         }

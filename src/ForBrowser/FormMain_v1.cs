@@ -110,8 +110,8 @@ namespace ForBrowser
         {
             // Only one browser form may be open at a time, so each button checks for the other
             // browser's form first.
-            Form fChrome = UtilForm.IsFormOpen("FormBrowserWebView2");
-            if (fChrome == null)
+            Form fEdge = UtilForm.IsFormOpen("FormBrowserWebView2");
+            if (fEdge == null)
             {
                 StartNavigation();
                 UtilForm.OpenForm("FormBrowserChrome");   
@@ -169,9 +169,9 @@ namespace ForBrowser
                 fps.Dispose();   
             }
 
-            FormTor fr2 = new FormTor();
-            UtilForm.OpenForm("FormTor", screen.Width - fr2.Width, 50, false);
-            fr2.Dispose();
+            FormTor frTor = new FormTor();
+            UtilForm.OpenForm("FormTor", screen.Width - frTor.Width, 50, false);
+            frTor.Dispose();
         }
 
         private void FormMain_FormClosed(object sender, FormClosedEventArgs e)
@@ -238,18 +238,18 @@ namespace ForBrowser
             bool ret = UtilWin.checkInstalled_v0("Npcap");
             if (ret == false)
             {
-                string sCaption = LocRM.GetString("Npcap.notInstalled.Msg");
+                string sMsg = LocRM.GetString("Npcap.notInstalled.Msg");
                 string sTitle = LocRM.GetString("Npcap.notInstalled.Title");
-                MessageBox.Show(sCaption, sTitle, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                MessageBox.Show(sMsg, sTitle, MessageBoxButtons.OK, MessageBoxIcon.Warning);
 
                 string sDirToolPak = Directory.GetCurrentDirectory() + "\\Tools\\";
                 string sCmd = "cd /d \"{0}\"" + "\r\n";
                 sCmd += "npcap-1.72.exe";
                 sCmd = string.Format(sCmd, sDirToolPak);
                 UtilWin.ExecuteCommandBat(sCmd);
-                sCaption = LocRM.GetString("Application.Restart.Msg");
+                sMsg = LocRM.GetString("Application.Restart.Msg");
                 sTitle = LocRM.GetString("Application.Restart.Title");
-                DialogResult dResp = MessageBox.Show(sCaption, sTitle, MessageBoxButtons.YesNo, MessageBoxIcon.Question);
+                DialogResult dResp = MessageBox.Show(sMsg, sTitle, MessageBoxButtons.YesNo, MessageBoxIcon.Question);
                 if (dResp == DialogResult.Yes) Application.Restart();
             }
             else GlobalVar.Glb_NpcapInstalled = true;
@@ -408,16 +408,15 @@ namespace ForBrowser
                     sMessagge = LocRM.GetString("CaseSelect.Investigator.Msg");
                     // The investigator list is gathered across all cases' captures, not just the
                     // selected case.
-                    var casesIvestig = GlobalWeb.lstCases.SelectMany(x => x.LstCaptures.Select(z => z.Investigator)).Distinct().ToList();
+                    var casesInvestig = GlobalWeb.lstCases.SelectMany(x => x.LstCaptures.Select(z => z.Investigator)).Distinct().ToList();
 
-                    dlgCb = new FormDialogComboBox(sTitle, sMessagge, casesIvestig.Distinct().ToArray());
+                    dlgCb = new FormDialogComboBox(sTitle, sMessagge, casesInvestig.Distinct().ToArray());
                     dlgCb.ShowDialog();
                     if (!string.IsNullOrEmpty(dlgCb.sRet))
                     {
                         GlobalWeb.sParamInvestigaor = dlgCb.sRet;
 
-                        string text = string.Format(LocRM.GetString("CaseSelect.Label"), GlobalWeb.sParamCaseDesc, GlobalWeb.sParamInvestigaor);
-                        lblDescription.Text = text;
+                        lblDescription.Text = string.Format(LocRM.GetString("CaseSelect.Label"), GlobalWeb.sParamCaseDesc, GlobalWeb.sParamInvestigaor);
                         btnBrowse.Visible = true;
                         btnBrowseEdge.Visible = true;
                     }   
@@ -431,8 +430,7 @@ namespace ForBrowser
                 GlobalWeb.sParamCaseDesc = arguments[2];
                 GlobalWeb.sParamInvestigaor = arguments[3];
 
-                string text = string.Format(LocRM.GetString("CaseSelect.Label"), GlobalWeb.sParamCaseDesc, GlobalWeb.sParamInvestigaor);
-                lblDescription.Text = text;
+                lblDescription.Text = string.Format(LocRM.GetString("CaseSelect.Label"), GlobalWeb.sParamCaseDesc, GlobalWeb.sParamInvestigaor);
                 btnBrowse.Visible = true;
                 btnBrowseEdge.Visible = true;
 

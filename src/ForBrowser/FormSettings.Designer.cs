@@ -457,12 +457,12 @@ namespace ForBrowser
         {
             System.IO.File.Copy(GlobalVar.Glb_AssemblyName + "Config.txt", GlobalVar.Glb_AssemblyName + "Config-" + DateTime.Now.ToString(GlobalWeb.sFormatDateTimeStr) + ".txt");
 
-            string[] conflectDef = System.IO.File.ReadAllLines(GlobalVar.Glb_AssemblyName + "Config_Def.txt");
-            string[] conflect = System.IO.File.ReadAllLines(GlobalVar.Glb_AssemblyName + "Config.txt");
+            string[] confDefLines = System.IO.File.ReadAllLines(GlobalVar.Glb_AssemblyName + "Config_Def.txt");
+            string[] confLines = System.IO.File.ReadAllLines(GlobalVar.Glb_AssemblyName + "Config.txt");
 
-            for (int i = 0; i < conflectDef.Length; i++)
+            for (int i = 0; i < confDefLines.Length; i++)
             {
-                string item = conflectDef[i];
+                string item = confDefLines[i];
                 if (!string.IsNullOrEmpty(item))
                 {
                     string[] q = item.Split(new string[] { "=" }, 2, StringSplitOptions.RemoveEmptyEntries);
@@ -474,9 +474,9 @@ namespace ForBrowser
                     }
 
                     bool bFlagIfContains = false;
-                    for (int j = 0; j < conflect.Length; j++)
+                    for (int j = 0; j < confLines.Length; j++)
                     {
-                        string compr = conflect[j];
+                        string compr = confLines[j];
                         string[] comprStr = compr.Split(new string[] { "=" }, StringSplitOptions.RemoveEmptyEntries);
                         if (comprStr.Length.Equals(0))
                         {   // Skip empty lines

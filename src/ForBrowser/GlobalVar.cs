@@ -116,12 +116,12 @@ namespace ForBrowser {
             Glb_FormSettingsFile = "FormSettingsFile.txt";
 
             //THEME
-            string sSetts = ALConf.ConfRead("cboTheme_");
-            Prop_s_Theme = sSetts;
+            string sTheme = ALConf.ConfRead("cboTheme_");
+            Prop_s_Theme = sTheme;
             Prop_i_Theme = 0;
             // The assignment of 0 above is always overwritten here, so a missing theme yields -1,
             // not 0.
-            Prop_i_Theme = Array.IndexOf(FormBase.sSettThemes, sSetts);
+            Prop_i_Theme = Array.IndexOf(FormBase.sSettThemes, sTheme);
 
             //WATERMARK
             Prop_Wtm_Show = ALConf.ConfRead("ckWtm_Show_"); //False o True

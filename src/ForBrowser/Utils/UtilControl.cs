@@ -62,13 +62,13 @@ namespace ForBrowser.Utils
 
         public static void ColorDialog(Button btn, TextBox txt)
         {
-            using (ColorDialog cli0 = new ColorDialog())
+            using (ColorDialog dlgColor = new ColorDialog())
             {
-                if (cli0.ShowDialog() == DialogResult.OK)
+                if (dlgColor.ShowDialog() == DialogResult.OK)
                 {
                     // Stored as an HTML colour string, e.g. "#FF0000", or a name for known colours.
-                    txt.Text = System.Drawing.ColorTranslator.ToHtml(cli0.Color);
-                    btn.BackColor = cli0.Color;
+                    txt.Text = System.Drawing.ColorTranslator.ToHtml(dlgColor.Color);
+                    btn.BackColor = dlgColor.Color;
                 }
             }
         }

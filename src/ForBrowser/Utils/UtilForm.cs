@@ -96,15 +96,15 @@ namespace ForBrowser.Utils
             return null;
         }
 
-        /// <summary>
-        /// Closes at most one form per name, the first found; break leaves the enumeration before
-        /// the closed form changes OpenForms.
-        /// </summary>
         public static void CloseForm(string sFrmName)
         {
             CloseForm(new string[] { sFrmName });
         }
 
+        /// <summary>
+        /// Closes at most one form per name, the first found; break leaves the enumeration before
+        /// the closed form changes OpenForms.
+        /// </summary>
         public static void CloseForm(string[] sFrmName)
         {
             for (int i = 0; i < sFrmName.Length; i++)
