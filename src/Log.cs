@@ -35,7 +35,7 @@ public class FileLogger : LogBase
     {
         // The name is computed before taking the lock, so an entry written across midnight goes to
         // the day it was issued.
-        string baseName = Path.Combine(baseLogDirectory,  DateTime.Now.ToString("yyyy-MM-dd") + "_" +  sBaseName);
+        string logFilePath = Path.Combine(baseLogDirectory,  DateTime.Now.ToString("yyyy-MM-dd") + "_" +  sBaseName);
         lock (fileLock)
         {
             if (!Directory.Exists(baseLogDirectory))
@@ -45,9 +45,9 @@ public class FileLogger : LogBase
             // maxLogFiles + 1 until the next call.
             FileCheckRotation();
 
-            if (!File.Exists(baseName))
+            if (!File.Exists(logFilePath))
             {
-                using (StreamWriter sw = File.CreateText(baseName))
+                using (StreamWriter sw = File.CreateText(logFilePath))
                 {
                     sw.WriteLine(DateTime.Now.ToString("HH:mm:ss") + " Log init");
                 }
@@ -57,10 +57,10 @@ public class FileLogger : LogBase
             if (includeStackTrace)
                 logEntry += "\nST:\n" + new StackTrace(fNeedFileInfo: true)?.ToString();
 
-            string html = File.ReadAllText(baseName);
+            string oldEntries = File.ReadAllText(logFilePath);
             // Newest entries go first, which means rereading and rewriting the whole file on every
             // entry; the cost grows with file size.
-            File.WriteAllText(baseName, logEntry + Environment.NewLine + html);
+            File.WriteAllText(logFilePath, logEntry + Environment.NewLine + oldEntries);
         }
     }
 
@@ -223,9 +223,8 @@ public static class OLog
     {
         // Whole milliseconds only. Hours wrap at 24, e.g. 25 hours prints as "01:…".
         TimeSpan elapsedTime = TimeSpan.FromMilliseconds(stopwatch.ElapsedMilliseconds);
-        string formattedTime = string.Format("{0:D2}:{1:D2}:{2:D2}:{3:D3}",
+        return string.Format("{0:D2}:{1:D2}:{2:D2}:{3:D3}",
             elapsedTime.Hours, elapsedTime.Minutes, elapsedTime.Seconds, elapsedTime.Milliseconds);
-        return formattedTime; 
     }
 
 

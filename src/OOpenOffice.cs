@@ -137,7 +137,7 @@ class OOpenOffice
 
         // The capture layout text goes between the case block and the body paragraph, so it always
         // comes before any capture detail.
-        AddCaptureScructure();
+        AddCaptureStructure();
 
         // Every later AddText, AddPageBreak and AddImage call appends runs to this single
         // paragraph. Capture details therefore form one paragraph separated by line and page
@@ -150,9 +150,9 @@ class OOpenOffice
     /// </summary>
     public void DocWrite(string sFile)
     {
-        using (FileStream mem = new FileStream(sFile, FileMode.Create))
+        using (FileStream fs = new FileStream(sFile, FileMode.Create))
         {
-            _doc.Write(mem);
+            _doc.Write(fs);
         }
     }
     /// <summary>
@@ -181,13 +181,13 @@ class OOpenOffice
         //create header end
 
         //create footer start
-        XWPFHeaderFooterPolicy footerFooterPolicy = _doc.CreateHeaderFooterPolicy();
+        XWPFHeaderFooterPolicy footerPolicy = _doc.CreateHeaderFooterPolicy();
         // Reuses an existing default footer when the policy already has one. Otherwise it creates
         // a new one.
-        XWPFFooter footerDefault = footerFooterPolicy.GetFooter(1);
+        XWPFFooter footerDefault = footerPolicy.GetFooter(1);
 
         if (footerDefault == null)
-            footerDefault = footerFooterPolicy.CreateFooter(XWPFHeaderFooterPolicy.DEFAULT);
+            footerDefault = footerPolicy.CreateFooter(XWPFHeaderFooterPolicy.DEFAULT);
         Paragraph footerParagraph = footerDefault.CreateParagraph();
         footerParagraph.Alignment = ParagraphAlignment.CENTER;
         // Word fields need the sequence begin, instruction text, separate, end in separate runs.
@@ -223,52 +223,52 @@ class OOpenOffice
     /// </summary>
     public void AddCaptureDetail(int iRptIndex, string sPath, bool bNavigationDetail, bool bMainFiles, bool bMediaFiles, bool bSHA256, bool bScreenshot, bool bEMail, bool bFtp)
     {
-        List<ForBrowser.Utils.clsCases> iFilteredCase = GlobalWeb.lstCases.Where(x => x.CaseName == GlobalWeb.sReportCase).ToList();
-        for (int f = 0; f < iFilteredCase[0].LstCaptures.Count; f++)
+        List<ForBrowser.Utils.clsCases> lstFilteredCase = GlobalWeb.lstCases.Where(x => x.CaseName == GlobalWeb.sReportCase).ToList();
+        for (int f = 0; f < lstFilteredCase[0].LstCaptures.Count; f++)
         {
-            if (Directory.Exists(iFilteredCase[0].LstCaptures[f].CaptureFolder) && iFilteredCase[0].LstCaptures[f].CaptureFolder.ToLower().Equals(sPath.ToLower()))
+            if (Directory.Exists(lstFilteredCase[0].LstCaptures[f].CaptureFolder) && lstFilteredCase[0].LstCaptures[f].CaptureFolder.ToLower().Equals(sPath.ToLower()))
             {
                 // CaptureDateTime is the stem of the capture's log file names, for example
                 // Log_ForBrowser_<stem>.txt and MD5_<stem>.txt.
-                string sFile = iFilteredCase[0].LstCaptures[f].CaptureDateTime;
+                string sFile = lstFilteredCase[0].LstCaptures[f].CaptureDateTime;
                 AddText("\r\n\r\n", false);
                 AddText(lblDetail[iLang], true);
                 AddText("[" + iRptIndex.ToString() + "] " + sPath.Replace(sRootFolder, string.Empty) + "\r\n", false);
 
                 AddText(lblInvestigator[iLang], true);
-                AddText(iFilteredCase[0].LstCaptures[f].Investigator + "\r\n", false);
+                AddText(lstFilteredCase[0].LstCaptures[f].Investigator + "\r\n", false);
 
                 AddText(lblDate[iLang] + " " + lblStart[iLang] + ": ", true);
-                AddText(iFilteredCase[0].LstCaptures[f].dtCaptureStart.ToString() + "\r\n", false);
+                AddText(lstFilteredCase[0].LstCaptures[f].dtCaptureStart.ToString() + "\r\n", false);
 
                 AddText(lblDate[iLang] + " " + lblEnd[iLang] + ": ", true);
-                AddText(iFilteredCase[0].LstCaptures[f].dtCaptureEnd.ToString() + "\r\n", false);
+                AddText(lstFilteredCase[0].LstCaptures[f].dtCaptureEnd.ToString() + "\r\n", false);
 
                 AddText(lblDate[iLang] + " " + lblStart[iLang] + " Web: ", true);
-                AddText(iFilteredCase[0].LstCaptures[f].dtWebCaptureStart.ToString() + "\r\n", false);
+                AddText(lstFilteredCase[0].LstCaptures[f].dtWebCaptureStart.ToString() + "\r\n", false);
 
                 AddText(lblDate[iLang] + " " + lblEnd[iLang] + " Web: ", true);
-                AddText(iFilteredCase[0].LstCaptures[f].dtWebCaptureEnd.ToString() + "\r\n", false);
+                AddText(lstFilteredCase[0].LstCaptures[f].dtWebCaptureEnd.ToString() + "\r\n", false);
 
                 AddText(Glb_AssemblyDescription + ": ", true);
-                AddText(iFilteredCase[0].LstCaptures[f].ForBrowserVersion + "\r\n", false);
-                if (iFilteredCase[0].LstCaptures[f].MailHost != null)
+                AddText(lstFilteredCase[0].LstCaptures[f].ForBrowserVersion + "\r\n", false);
+                if (lstFilteredCase[0].LstCaptures[f].MailHost != null)
                 {
                     AddText("Email host: ", true);
-                    AddText(iFilteredCase[0].LstCaptures[f].MailHost + "\r\n", false);
+                    AddText(lstFilteredCase[0].LstCaptures[f].MailHost + "\r\n", false);
                     AddText("Email user: ", true);
-                    AddText(iFilteredCase[0].LstCaptures[f].MailUser + "\r\n", false);
+                    AddText(lstFilteredCase[0].LstCaptures[f].MailUser + "\r\n", false);
                 }
-                if (iFilteredCase[0].LstCaptures[f].FtpHost != null)
+                if (lstFilteredCase[0].LstCaptures[f].FtpHost != null)
                 {
                     AddText("Ftp host: ", true);
-                    AddText(iFilteredCase[0].LstCaptures[f].FtpHost + "\r\n", false);
+                    AddText(lstFilteredCase[0].LstCaptures[f].FtpHost + "\r\n", false);
                     AddText("Ftp user: ", true);
-                    AddText(iFilteredCase[0].LstCaptures[f].FtpUser + "\r\n", false);
+                    AddText(lstFilteredCase[0].LstCaptures[f].FtpUser + "\r\n", false);
                 }
 
                 AddText("MD5: ", true);
-                AddText(iFilteredCase[0].LstCaptures[f].Md5 + "\r\n\r\n", false);
+                AddText(lstFilteredCase[0].LstCaptures[f].Md5 + "\r\n\r\n", false);
 
                 string sMD5MainFile = string.Empty;
                 sPath = sPath.Replace('\\', Path.DirectorySeparatorChar);
@@ -504,9 +504,9 @@ class OOpenOffice
                         string sRow = sMainFileRows[a];
                         if (sMainFileRows[a].IndexOf(Path.DirectorySeparatorChar + "FtpRoot" + Path.DirectorySeparatorChar) >= 0)
                         {
-                            string sPathMailFile = sMainFileRows[a].Substring(sMainFileRows[a].IndexOf(": ") + 2);
-                            sPathMailFile = sPathMailFile.Replace(sPath + Path.DirectorySeparatorChar, "");
-                            string[] hashRow = sPathMailFile.Split(new string[] { "," }, StringSplitOptions.RemoveEmptyEntries);
+                            string sPathFtpFile = sMainFileRows[a].Substring(sMainFileRows[a].IndexOf(": ") + 2);
+                            sPathFtpFile = sPathFtpFile.Replace(sPath + Path.DirectorySeparatorChar, "");
+                            string[] hashRow = sPathFtpFile.Split(new string[] { "," }, StringSplitOptions.RemoveEmptyEntries);
                             string sMD5Hash = string.Empty;
                             string sSHA256Hash = string.Empty;
                             if (sRow.IndexOf(" SHA256=") >= 0)
@@ -674,30 +674,30 @@ class OOpenOffice
         {
             // Images no wider than the limit keep their own size, as in AddImage.
             double dMaxWidth = Math.Min(600, testImage.Width);
-            double dWidth = testImage.Height;
+            double dHeight = testImage.Height;
             if (testImage.Width > dMaxWidth)
             {
                 // For images wider than the limit, the height is scaled by the same ratio as the
-                // width. The result, Height * max / Width, is stored in dWidth. For example,
+                // width. The result, Height * max / Width, is stored in dHeight. For example,
                 // 1200x800 with a limit of 600 gives a height of 400.
                 double dPercentWidth = (dMaxWidth - testImage.Width) / (double)testImage.Width * 100;
                 dPercentWidth = dPercentWidth * (-1);
-                var newHeight = testImage.Height * (dPercentWidth / 100);
-                dWidth = testImage.Height - newHeight;
+                var dHeightCut = testImage.Height * (dPercentWidth / 100);
+                dHeight = testImage.Height - dHeightCut;
             }
-            Paragraph pLGT2 = _doc.CreateParagraph();
-            pLGT2.Alignment = ParagraphAlignment.CENTER;
-            pLGT2.VerticalAlignment = TextAlignment.CENTER;
+            Paragraph pImage = _doc.CreateParagraph();
+            pImage.Alignment = ParagraphAlignment.CENTER;
+            pImage.VerticalAlignment = TextAlignment.CENTER;
 
-            XWPFRun r23LGT2 = pLGT2.CreateRun();
+            XWPFRun rImage = pImage.CreateRun();
             using (FileStream fs = new FileStream(sPath, FileMode.Open, FileAccess.Read))
             {
                 // Both sizes are cast to int before being multiplied by 10857, so fractional
                 // pixels are dropped. The picture is always inserted as PNG whatever the file
                 // format.
-                r23LGT2.AddPicture(fs, (int)NPOI.XWPF.UserModel.PictureType.PNG, "image", (int)dMaxWidth * 10857, (int)dWidth * 10857);
+                rImage.AddPicture(fs, (int)NPOI.XWPF.UserModel.PictureType.PNG, "image", (int)dMaxWidth * 10857, (int)dHeight * 10857);
             }
-            r23LGT2.SetText(" " + lblTechnicalAnalysis[iLang] + ", " + lblCase[iLang] + sReportCaseDesc);
+            rImage.SetText(" " + lblTechnicalAnalysis[iLang] + ", " + lblCase[iLang] + sReportCaseDesc);
         }
     }
     public void AddImage(string sPath)
@@ -707,27 +707,27 @@ class OOpenOffice
         using (Image testImage = Image.FromFile(sPath))
         {
             double dMaxWidth = Math.Min(615, testImage.Width);
-            double dWidth = testImage.Height;
+            double dHeight = testImage.Height;
             if (testImage.Width > dMaxWidth)
             {
                 // Same scaling with a limit of 615. For example, 1230x900 gives a height of 450.
                 // Images no wider than 615 keep their own size.
                 double dPercentWidth = (dMaxWidth - testImage.Width) / (double)testImage.Width * 100;
                 dPercentWidth = dPercentWidth * (-1);
-                var newHeight = testImage.Height * (dPercentWidth / 100);
-                dWidth = testImage.Height - newHeight;
+                var dHeightCut = testImage.Height * (dPercentWidth / 100);
+                dHeight = testImage.Height - dHeightCut;
             }
-            XWPFRun r23LGT2 = _bodyParagraph.CreateRun();
+            XWPFRun rImage = _bodyParagraph.CreateRun();
             using (FileStream fs = new FileStream(sPath, FileMode.Open, FileAccess.Read))
             {
-                r23LGT2.AddPicture(fs, (int)NPOI.XWPF.UserModel.PictureType.PNG, "image", (int)dMaxWidth * 10857, (int)dWidth * 10857);
+                rImage.AddPicture(fs, (int)NPOI.XWPF.UserModel.PictureType.PNG, "image", (int)dMaxWidth * 10857, (int)dHeight * 10857);
             }
         }
     }
     /// <summary>
     /// Writes the localized capture layout description with one line break per "\r\n" in the text.
     /// </summary>
-    public void AddCaptureScructure()
+    public void AddCaptureStructure()
     {
         Paragraph p2 = _doc.CreateParagraph();
         p2.Alignment = ParagraphAlignment.CENTER;

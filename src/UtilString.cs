@@ -37,7 +37,7 @@ class UtilString
     /// <summary>
     /// Hashes of the text as File.WriteAllText writes it (UTF-8 without BOM).
     /// </summary>
-    public static string CalcluateHashesOnString(string sText)
+    public static string CalculateHashesOnString(string sText)
     {
         return CalculateHashes(new UTF8Encoding(false).GetBytes(sText ?? string.Empty));
     }

@@ -57,7 +57,7 @@ class UtilWeb
     }
 
     /// <summary>
-    /// Connects with TLS to host:443, through the HTTP proxy when one is given, and writes the
+    /// Connects with TLS to host:iPort, through the HTTP proxy when one is given, and writes the
     /// server's certificate (DER). Any failure is logged and leaves no file.
     /// </summary>
     public static void SaveWebsiteCertificate2(string sCerPath, string sHost, string sProxyUrl, int iPort = 443)

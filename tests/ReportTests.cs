@@ -196,9 +196,9 @@ namespace ForBrowser.Tests
                     Directory.CreateDirectory(sMailDir);
                     string sFileOut = Path.Combine(sMailDir, "42.eml");
                     string sEml = "Subject: test\r\n\r\nbody\r\n";
-                    string sFileHasha = UtilString.CalcluateHashesOnString(sEml);
+                    string sFileHashes = UtilString.CalculateHashesOnString(sEml);
                     File.WriteAllText(sFileOut, sEml);
-                    GlobalWeb.sStrFileHash += DateTime.Now.ToString() + ": " + sFileOut + ", " + sFileHasha + "\r\n";
+                    GlobalWeb.sStrFileHash += DateTime.Now.ToString() + ": " + sFileOut + ", " + sFileHashes + "\r\n";
                 });
 
                 clsCapture cFtp = Capture(sCase, "Report case", "Mario Rossi", () =>

@@ -31,7 +31,7 @@ namespace ForBrowser.Tests
             Assert.Equal(" MD5=" + Hex(MD5.Create().ComputeHash(bData)), sHashes[0]);
             Assert.Equal(Hex(SHA256.Create().ComputeHash(bData)), sHashes[1]);
             // The same text hashed in memory gives the hashes of the file WriteAllText writes.
-            Assert.Equal(hashRow[1].Trim(), UtilString.CalcluateHashesOnString("<html>evidence</html>"));
+            Assert.Equal(hashRow[1].Trim(), UtilString.CalculateHashesOnString("<html>evidence</html>"));
 
             GlobalVar.Prop_Gen_Sha256 = "False";
             Assert.DoesNotContain("SHA256", UtilString.AddHashes(sFile));

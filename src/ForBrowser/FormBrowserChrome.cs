@@ -192,7 +192,7 @@ namespace ForBrowser
                                 string sFullPath = Path.Combine(GlobalWeb.sCurrentFolderPageSource, sSaveFile);
 
                                 // The hash is logged from the string before the file is written.
-                                GlobalWeb.sStrFileHash += DateTime.Now.ToString() + ": " + sFullPath + ", " + UtilString.CalcluateHashesOnString(sHTML) + "\r\n";
+                                GlobalWeb.sStrFileHash += DateTime.Now.ToString() + ": " + sFullPath + ", " + UtilString.CalculateHashesOnString(sHTML) + "\r\n";
                                 File.WriteAllText(sFullPath, sHTML);
 
                                 lstPageSource[i] = sHTML;
@@ -676,7 +676,7 @@ namespace ForBrowser
             string sHTML = await chrome.GetSourceAsync();
             if (!string.IsNullOrEmpty(sHTML))
             {
-                GlobalWeb.sStrFileHash += DateTime.Now.ToString() + ": " + sTargetFilename + ", " + UtilString.CalcluateHashesOnString(sHTML) + "\r\n";
+                GlobalWeb.sStrFileHash += DateTime.Now.ToString() + ": " + sTargetFilename + ", " + UtilString.CalculateHashesOnString(sHTML) + "\r\n";
                 File.WriteAllText(sTargetFilename, sHTML);
             }
         }

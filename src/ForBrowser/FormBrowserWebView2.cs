@@ -622,7 +622,7 @@ namespace ForBrowser
                                     {
                                         // Save if source is different
                                         string sFullPath = System.IO.Path.Combine(GlobalWeb.sCurrentFolderPageSource, sSaveFile);
-                                        GlobalWeb.sStrFileHash += DateTime.Now.ToString() + ": " + sFullPath + ", " + UtilString.CalcluateHashesOnString(sHTML) + "\r\n";
+                                        GlobalWeb.sStrFileHash += DateTime.Now.ToString() + ": " + sFullPath + ", " + UtilString.CalculateHashesOnString(sHTML) + "\r\n";
                                         File.WriteAllText(sFullPath, sHTML);
                                         lstPageSource[i] = sHTML;
                                     }
@@ -897,7 +897,7 @@ namespace ForBrowser
             var htmldecoded = JsonSerializer.Deserialize(html, typeof(string));
             if (!string.IsNullOrEmpty((string)htmldecoded))
             {
-                GlobalWeb.sStrFileHash += DateTime.Now.ToString() + ": " + sTargetFilename + ", " + UtilString.CalcluateHashesOnString((string)htmldecoded) + "\r\n";
+                GlobalWeb.sStrFileHash += DateTime.Now.ToString() + ": " + sTargetFilename + ", " + UtilString.CalculateHashesOnString((string)htmldecoded) + "\r\n";
                 File.WriteAllText(sTargetFilename, (string)htmldecoded);
             }
         }
