@@ -15,7 +15,7 @@ namespace ForBrowser.Tests
 {
     /// <summary>
     /// The Chrome browser form's Tor button as StartNavigation sets it up (hidden FormTor), on the
-    /// Tor and Privoxy bundle stand-ins from Tools/ (privoxy on 1337, microsocks as tor on 1338),
+    /// Tor and Privoxy bundle stand-ins from Tools/ (privoxy on 1337, the tor.exe stand-in on 1338),
     /// with pages from a local HttpListener.
     /// </summary>
     public class TorTests : IDisposable

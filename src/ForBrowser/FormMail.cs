@@ -320,7 +320,7 @@ namespace ForBrowser
             dataGridView1.RowTemplate.Height = 50;
 
             // Connect preselects INBOX when it exists.
-            await DownalodMail(lstFolder.Items[lstFolder.SelectedIndex].ToString());
+            await DownloadMail(lstFolder.Items[lstFolder.SelectedIndex].ToString());
 
             lblMsg.Text = LocRM.GetString("Mail.Downloaded");
             sLogEmail += DateTime.Now.ToString() + ": Email(s) -> Downloaded\r\n";
@@ -333,7 +333,7 @@ namespace ForBrowser
             bStopMailDownload = true;
         }
 
-        private async Task DownalodMail(string sFolder)
+        private async Task DownloadMail(string sFolder)
         {
             await Task.Factory.StartNew(async () =>
             {

@@ -465,7 +465,7 @@ namespace ForBrowser
             var EXPBIAS = 6;
             // With c = 96 this gives (16 + 0) << (6 + 6) = 65536, the number of bytes fed to SHA-1
             // by repeating salt plus password.
-            var count2 = (16 + (c & 15)) << ((c >> 4) + EXPBIAS);
+            var count = (16 + (c & 15)) << ((c >> 4) + EXPBIAS);
             byte[] hashedKey;
             using (var sha1 = SHA1.Create())
             {
@@ -474,19 +474,19 @@ namespace ForBrowser
                 var enteredKey = salt.Take(8).Concat(Encoding.ASCII.GetBytes(password)).ToArray();
                 var size = enteredKey.Length;
                 // Whole copies of salt plus password are hashed until fewer than one copy's bytes
-                // remain, then only the first count2 bytes of the last copy are hashed, so exactly
+                // remain, then only the first count bytes of the last copy are hashed, so exactly
                 // 65536 bytes go in.
-                while (count2 != 0)
+                while (count != 0)
                 {
-                    if (count2 > size)
+                    if (count > size)
                     {
                         sha1.TransformBlock(enteredKey, 0, enteredKey.Length, null, -1);
-                        count2 -= size;
+                        count -= size;
                     }
                     else
                     {
-                        sha1.TransformBlock(enteredKey, 0, count2, null, -1);
-                        count2 = 0;
+                        sha1.TransformBlock(enteredKey, 0, count, null, -1);
+                        count = 0;
                     }
                 }
                 // The final block must be closed before sha1.Hash can be read.
