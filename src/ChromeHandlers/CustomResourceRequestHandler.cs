@@ -47,12 +47,12 @@ namespace ChromeHandlers
             Uri uri = new Uri(request.Url);
             // File-name invalid characters include '/' and '\', so folders are flattened. For
             // example, "/img/logo.png" becomes "imglogo.png".
-            string invalidCharsRegex = new string(Path.GetInvalidFileNameChars()) + new string(Path.GetInvalidPathChars());
-            var removeInvalidChars = new Regex(string.Format("[{0}]", Regex.Escape(invalidCharsRegex)));
-            String sTestFile = uri.LocalPath;
-            sTestFile = removeInvalidChars.Replace(sTestFile, "");
+            string sInvalidChars = new string(Path.GetInvalidFileNameChars()) + new string(Path.GetInvalidPathChars());
+            var removeInvalidChars = new Regex(string.Format("[{0}]", Regex.Escape(sInvalidChars)));
+            String sLocalPath = uri.LocalPath;
+            sLocalPath = removeInvalidChars.Replace(sLocalPath, "");
             
-            sFileName = Path.GetFileName(sTestFile);
+            sFileName = Path.GetFileName(sLocalPath);
             // An empty name, as for the path "/", means nothing is saved; the request is still
             // logged.
             if (!String.IsNullOrEmpty(sFileName))
@@ -78,9 +78,9 @@ namespace ChromeHandlers
                 if (File.Exists(sFilePath))
                 {
                     GlobalWeb.iFileCntResp++;
-                    String sFileWithotNameExtension = Path.GetFileNameWithoutExtension(sFileName);
-                    if (String.IsNullOrEmpty(sFileWithotNameExtension)) sFileWithotNameExtension = "NoName";
-                    sFileName = sFileWithotNameExtension + '_' + (GlobalWeb.iFileCntResp).ToString() + Path.GetExtension(sFileName);
+                    String sFileNameWithoutExtension = Path.GetFileNameWithoutExtension(sFileName);
+                    if (String.IsNullOrEmpty(sFileNameWithoutExtension)) sFileNameWithoutExtension = "NoName";
+                    sFileName = sFileNameWithoutExtension + '_' + (GlobalWeb.iFileCntResp).ToString() + Path.GetExtension(sFileName);
 
                     sFilePath = GlobalWeb.sCurrentFolderMedia + "\\" + sFileName;
                 }
@@ -93,16 +93,16 @@ namespace ChromeHandlers
                 // extension. For example, "clip" with "video/mp4" gives "clip_video.mp4".
                 if ((response.MimeType.IndexOf("video/") >= 0) || (response.MimeType.IndexOf("audio/") >= 0))
                 {
-                    String[] arrFileName = response.MimeType.Split(new string[] { "/" }, StringSplitOptions.RemoveEmptyEntries);
+                    String[] arrMimeType = response.MimeType.Split(new string[] { "/" }, StringSplitOptions.RemoveEmptyEntries);
 
-                    sMediaPath = sFilePath + "_" + removeInvalidChars.Replace(arrFileName[0], "") + "." + removeInvalidChars.Replace(arrFileName[1], "");
+                    sMediaPath = sFilePath + "_" + removeInvalidChars.Replace(arrMimeType[0], "") + "." + removeInvalidChars.Replace(arrMimeType[1], "");
                     File.WriteAllBytes(sMediaPath, bytes);
 
                     // This is null when the query has no "id". Entries are appended as
                     // "id§§path##".
-                    String sParanID = HttpUtility.ParseQueryString(uri.Query).Get("id");
+                    String sParamID = HttpUtility.ParseQueryString(uri.Query).Get("id");
                     
-                    GlobalWeb.sParamVideos += sParanID + "§§" + sMediaPath + "##";
+                    GlobalWeb.sParamVideos += sParamID + "§§" + sMediaPath + "##";
                 }
             }
 
@@ -115,7 +115,7 @@ namespace ChromeHandlers
                 sLogData += "header: " + oHeader.ToString() + " -> " + request.Headers[oHeader.ToString()] + "\r\n";
             }
             
-            String sURL = request.Url.ToString();
+            String sURL = request.Url;
             // The setting is compared to "true" without regard to case.
             if (GlobalVar.Prop_Gen_CaptureStream.ToLower().Equals("true"))
             {

@@ -130,7 +130,7 @@ namespace ForBrowser
         /// <summary>
         /// Shown can fire more than once; bFirstRun keeps the timer from being created twice.
         /// </summary>
-        private void FormChromeBase_Shown(object sender, EventArgs e)
+        private void FormBrowserChrome_Shown(object sender, EventArgs e)
         {
             if (bFirstRun)
             {
@@ -851,7 +851,7 @@ namespace ForBrowser
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.Name = "FormBrowserChrome";
             this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.FormBrowserChrome_FormClosing);
-            this.Shown += new System.EventHandler(this.FormChromeBase_Shown);
+            this.Shown += new System.EventHandler(this.FormBrowserChrome_Shown);
             this.panel2.ResumeLayout(false);
             this.panel2.PerformLayout();
             this.ResumeLayout(false);
