@@ -992,8 +992,7 @@ namespace Microsoft.Web.WebView2.WinForms
             cmsMenu = new ContextMenuStrip();
             foreach (CoreWebView2ContextMenuItem item in args.MenuItems)
             {
-                CoreWebView2ContextMenuItem itemRun = item;
-                cmsMenu.Items.Add(new ToolStripMenuItem(item.Label, null, (s, e) => itemRun.Select()) { Name = item.Name });
+                cmsMenu.Items.Add(new ToolStripMenuItem(item.Label, null, (s, e) => item.Select()) { Name = item.Name });
             }
             cmsMenu.Show(this, pt);
         }

@@ -237,7 +237,7 @@ namespace ForBrowser
                     var openInNewTabItem = c.CoreWebView2.Environment.CreateContextMenuItem("Open in new tab", null, CoreWebView2ContextMenuItemKind.Command);
 
                     // Associa l'azione custom
-                    openInNewTabItem.CustomItemSelected += (send, ex) =>
+                    openInNewTabItem.CustomItemSelected += (send, args) =>
                 {
                     // The link is read from the captured event args when the item is clicked, not
                     // when the menu is built.
@@ -499,14 +499,14 @@ namespace ForBrowser
             string body = null; // Inizializza il corpo come null
 
             // Verifica se il corpo della richiesta è disponibile
-            Stream upn = e.Request.Content;
+            Stream content = e.Request.Content;
             // Content is null for requests without a body, such as most GETs. The log then shows
             // "[null]".
-            if (upn != null)
+            if (content != null)
             {
                 using (MemoryStream ms = new MemoryStream())
                 {
-                    upn.CopyTo(ms);
+                    content.CopyTo(ms);
                     ms.Position = 0; // Riporta il cursore all'inizio (se necessario)
                     body = Encoding.UTF8.GetString(ms.ToArray());
                 }
@@ -744,8 +744,7 @@ namespace ForBrowser
                     // view offers 700 to 7000.
                     for (int cntheight = 1; cntheight < 11; cntheight++)
                     {
-                        int i = cntheight * webView.Height;
-                        combos.Add(i.ToString());
+                        combos.Add((cntheight * webView.Height).ToString());
                     }
                     string sTitle = LocRM.GetString("ScreenshotHeight.Title");
                     string sMsg = LocRM.GetString("ScreenshotHeight.Msg");
@@ -1074,8 +1073,8 @@ namespace ForBrowser
             {
                 var webView = tabControl1.SelectedTab.Controls[0] as WebView2;
                 // Retrive files from folder Script
-                string[] sFolders = Directory.GetFiles("Script").Select(file => Path.GetFileName(file)).ToArray();
-                FormDialogComboBox f = new FormDialogComboBox(LocRM.GetString("Javascript.Select.Title"), LocRM.GetString("Javascript.Select.Msg"), sFolders);
+                string[] arrFiles = Directory.GetFiles("Script").Select(file => Path.GetFileName(file)).ToArray();
+                FormDialogComboBox f = new FormDialogComboBox(LocRM.GetString("Javascript.Select.Title"), LocRM.GetString("Javascript.Select.Msg"), arrFiles);
                 f.ShowDialog();
                 if (!string.IsNullOrEmpty(f.sRet))
                 {

@@ -122,16 +122,13 @@ namespace ForBrowser
                 // Check in posto che il controllo nella scheda sia un WebView.
                 if (tabControl1.SelectedTab.Controls[0] is WebView2 webView)
                 {
-                    var getLayoutMetricsTask = webView.CoreWebView2.CallDevToolsProtocolMethodAsync("Page.getLayoutMetrics", "{}");
-
-                    string RawLayoutMetrics = await getLayoutMetricsTask;
+                    string RawLayoutMetrics = await webView.CoreWebView2.CallDevToolsProtocolMethodAsync("Page.getLayoutMetrics", "{}");
 
                     // Costruzione stringa parametri
                     string sParams = "{ \"captureBeyondViewport\": true }";
                     // captureBeyondViewport makes the DevTools capture render the whole page, not
                     // just the visible part. The reply is JSON with the image as base64 in "data".
-                    var myTask = webView.CoreWebView2.CallDevToolsProtocolMethodAsync("Page.captureScreenshot", sParams);
-                    string ImageResults = await myTask;
+                    string ImageResults = await webView.CoreWebView2.CallDevToolsProtocolMethodAsync("Page.captureScreenshot", sParams);
 
                     dynamic obj = System.Text.Json.Nodes.JsonNode.Parse(ImageResults);
 
@@ -211,7 +208,7 @@ namespace ForBrowser
             // Not awaited, so it returns at its first await and the rest of this method runs
             // before the title handler is attached.
             InitializeAsync(webView);
-            webView.Parent = (Control)tabControl1.SelectedTab;
+            webView.Parent = tabControl1.SelectedTab;
             webView.Dock = DockStyle.Fill; // Set the dock style to fill the TabPage.
 
 
