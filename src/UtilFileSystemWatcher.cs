@@ -23,14 +23,14 @@ internal class UtilFileSystemWatcher
         if (sCurrentMD5 != _sLastMD5)
         {
             DateTime dNow = DateTime.Now;
-            string sFileMd5 = "hosts_" + dNow.ToString(sFormatDateTimeStr);
+            string sCopyFileName = "hosts_" + dNow.ToString(sFormatDateTimeStr);
             // File.Copy without overwrite throws when the dated name already exists, so a second
             // change within the same timestamp gets no copy.
-            if (!File.Exists(sCurrentFolderSave + "\\" + sFileMd5))
+            if (!File.Exists(sCurrentFolderSave + "\\" + sCopyFileName))
             {
-                sStrFileHash += dNow.ToString() + ": WARNING hosts file changed -> " + sFileMd5;
-                File.Copy(_sFilePath, sCurrentFolderSave + "\\" + sFileMd5);
-                sStrFileHash += UtilString.AddHashes(sCurrentFolderSave + "\\" + sFileMd5);
+                sStrFileHash += dNow.ToString() + ": WARNING hosts file changed -> " + sCopyFileName;
+                File.Copy(_sFilePath, sCurrentFolderSave + "\\" + sCopyFileName);
+                sStrFileHash += UtilString.AddHashes(sCurrentFolderSave + "\\" + sCopyFileName);
             }
             // Updated even when no copy was made, so the same content is not reported again.
             _sLastMD5 = sCurrentMD5;

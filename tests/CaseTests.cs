@@ -40,7 +40,7 @@ namespace ForBrowser.Tests
                 Assert.Equal(new[] { "Fraud 1" }, sCaseItems);
                 Assert.Equal(new[] { "Mario Rossi" }, sInvItems);
                 Assert.Equal("New case_ a_b", GlobalWeb.sParamCase);
-                Assert.Equal("Mario Rossi", GlobalWeb.sParamInvestigaor);
+                Assert.Equal("Mario Rossi", GlobalWeb.sParamInvestigator);
                 string sLabel = TestEnv.Field<Label>(frm, "lblDescription").Text;
                 Assert.Contains("New case: a/b", sLabel);
                 Assert.Contains("Mario Rossi", sLabel);

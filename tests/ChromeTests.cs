@@ -461,7 +461,7 @@ namespace ForBrowser.Tests
                 UtilLic.Active = true;
                 GlobalWeb.sParamCase = sCase;
                 GlobalWeb.sParamCaseDesc = "Chrome capture";
-                GlobalWeb.sParamInvestigaor = "Tester";
+                GlobalWeb.sParamInvestigator = "Tester";
                 UtilForm.OpenForm("FormBrowserChrome");
                 FormBrowserChrome frmChild = (FormBrowserChrome)UtilForm.IsFormOpen("FormBrowserChrome");
                 frmChild.btnCaptureStart.PerformClick();
@@ -526,7 +526,7 @@ namespace ForBrowser.Tests
             Directory.CreateDirectory(sMedia);
             GlobalWeb.sCurrentFolderMedia = sMedia;
             GlobalWeb.sStrFileHash = GlobalWeb.sStrFileRequest = GlobalWeb.sStrFileResponse = GlobalWeb.sParamVideos = string.Empty;
-            GlobalWeb.iFileCntResp = GlobalWeb.iFileLength256 = 0;
+            GlobalWeb.iFileCntResp = GlobalWeb.iFileCntOver100 = 0;
             Resource("http://127.0.0.1:81/img/logo.png", "image/png", "", arrPng);
             Resource("http://127.0.0.1:81/other/logo.png", "image/png", "", arrPng);
             Resource("http://127.0.0.1:81/photo", "image/jpeg", "", arrPng);

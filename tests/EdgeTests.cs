@@ -45,7 +45,7 @@ namespace ForBrowser.Tests
             GlobalWeb.lstCases = new List<clsCases>();
             GlobalWeb.sParamCase = "EdgeTest_" + Guid.NewGuid().ToString("N");
             GlobalWeb.sParamCaseDesc = "Edge test";
-            GlobalWeb.sParamInvestigaor = "Tester";
+            GlobalWeb.sParamInvestigator = "Tester";
             TcpListener l = new TcpListener(IPAddress.Loopback, 0);
             l.Start();
             int iPort = ((IPEndPoint)l.LocalEndpoint).Port;

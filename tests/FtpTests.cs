@@ -104,7 +104,7 @@ namespace ForBrowser.Tests
             GlobalWeb.lstCases = new List<clsCases>();
             GlobalWeb.sParamCase = "FtpTest_" + Guid.NewGuid().ToString("N");
             GlobalWeb.sParamCaseDesc = "Ftp test";
-            GlobalWeb.sParamInvestigaor = "Tester";
+            GlobalWeb.sParamInvestigator = "Tester";
             UtilForm.OpenForm("FormFtp");
             FormFtp frm = (FormFtp)UtilForm.IsFormOpen("FormFtp");
             Assert.NotNull(frm);

@@ -111,7 +111,7 @@ namespace ForBrowser.Tests
             GlobalWeb.lstCases = new List<clsCases>();
             GlobalWeb.sParamCase = "MailTest_" + Guid.NewGuid().ToString("N");
             GlobalWeb.sParamCaseDesc = "Mail test";
-            GlobalWeb.sParamInvestigaor = "Tester";
+            GlobalWeb.sParamInvestigator = "Tester";
             UtilForm.OpenForm("FormMail");
             FormMail frm = (FormMail)UtilForm.IsFormOpen("FormMail");
             Application.DoEvents();

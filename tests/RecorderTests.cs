@@ -69,7 +69,7 @@ namespace ForBrowser.Tests
             string sCaseDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "ForBrowser", sCase);
             GlobalWeb.sParamCase = sCase;
             GlobalWeb.sParamCaseDesc = "Recorder test";
-            GlobalWeb.sParamInvestigaor = "Tester";
+            GlobalWeb.sParamInvestigator = "Tester";
             GlobalVar.Prop_Gen_AviToMov = "True";
             GlobalVar.Prop_Gen_DelAvi = "False";
             string sSerial = UtilLic.pSerial;
@@ -97,12 +97,10 @@ namespace ForBrowser.Tests
                     string sMov = Path.ChangeExtension(sAvi, ".mov");
                     Assert.False(File.Exists(GlobalVar.Glb_CaptVideo));
                     Assert.False(File.Exists(Path.Combine(sCaseDir, GlobalWeb.sCurrentDateTime, "ForVideo", "ForAudio.wav")));
-                    string[] sAviStreams = Probe(sAvi);
-                    Assert.Equal(new[] { "mjpeg,video" }, sAviStreams);
+                    Assert.Equal(new[] { "mjpeg,video" }, Probe(sAvi));
                     // StopCapture holds the MD5 on screen for 2 s before it stops the recorder.
                     Assert.InRange(Length(sAvi, "v"), 2.0, dElapsed);
-                    string[] sMovStreams = Probe(sMov);
-                    Assert.Equal(new[] { "h264,video" }, sMovStreams);
+                    Assert.Equal(new[] { "h264,video" }, Probe(sMov));
 
                     string sLog = File.ReadAllText(GlobalWeb.sCurrentFileLog);
                     Assert.Contains(GlobalWeb.sCurrentFolderForVideo + "\\ForVideo.mov, MD5=" + Md5Hex(sMov), sLog);

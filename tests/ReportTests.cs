@@ -34,7 +34,7 @@ namespace ForBrowser.Tests
         {
             GlobalWeb.sParamCase = sCase;
             GlobalWeb.sParamCaseDesc = sDesc;
-            GlobalWeb.sParamInvestigaor = sInvestigator;
+            GlobalWeb.sParamInvestigator = sInvestigator;
             UtilLic.pSerial = UtilLic.pSerialFile = "TESTSERIAL";
             GlobalWeb.Reset();
             Assert.True(TestEnv.WaitFor(() => GlobalWeb.sStrFileHash.Contains("Start System Date: "), 5000));

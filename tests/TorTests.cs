@@ -128,7 +128,7 @@ namespace ForBrowser.Tests
             string sCase = "TorTest_" + Guid.NewGuid().ToString("N");
             GlobalWeb.sParamCase = sCase;
             GlobalWeb.sParamCaseDesc = "Tor test";
-            GlobalWeb.sParamInvestigaor = "Tester";
+            GlobalWeb.sParamInvestigator = "Tester";
             bool bActive = UtilLic.Active;
             UtilLic.Active = true;
             try

@@ -146,7 +146,7 @@ namespace ForBrowser.Tests
                     // Capture start and stop.
                     GlobalWeb.sParamCase = sCase;
                     GlobalWeb.sParamCaseDesc = "Watermark test";
-                    GlobalWeb.sParamInvestigaor = "Tester";
+                    GlobalWeb.sParamInvestigator = "Tester";
                     UtilLic.pSerial = UtilLic.pSerialFile = "TESTSERIAL";
                     GlobalWeb.Reset();
                     Assert.True(TestEnv.WaitFor(() => GlobalWeb.sStrFileHash.Contains("Start Web Date: "), 5000), GlobalWeb.sStrFileHash);

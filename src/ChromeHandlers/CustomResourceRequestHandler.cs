@@ -62,8 +62,8 @@ namespace ChromeHandlers
                 // for the third one, which drops the extension.
                 if (sFileName.Length > 100)
                 {
-                    GlobalWeb.iFileLength256++;
-                    sFileName = "file_o100_" + (GlobalWeb.iFileLength256).ToString();
+                    GlobalWeb.iFileCntOver100++;
+                    sFileName = "file_o100_" + (GlobalWeb.iFileCntOver100).ToString();
                 }
 
                 sFilePath = GlobalWeb.sCurrentFolderMedia + "\\" + sFileName;

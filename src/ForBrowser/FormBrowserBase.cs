@@ -141,7 +141,7 @@ namespace ForBrowser
                 if (WindowState != FormWindowState.Maximized) return;
 
                 // blocca il repaint durante la transizione
-                SendMessage(this.Handle, 0x000B, IntPtr.Zero, IntPtr.Zero); // WM_SETREDRAW false
+                SendMessage(this.Handle, WM_SETREDRAW, IntPtr.Zero, IntPtr.Zero); // WM_SETREDRAW false
 
                 try
                 {
@@ -152,7 +152,7 @@ namespace ForBrowser
                 finally
                 {
                     // rimetti il repaint
-                    SendMessage(this.Handle, 0x000B, new IntPtr(1), IntPtr.Zero); // WM_SETREDRAW true
+                    SendMessage(this.Handle, WM_SETREDRAW, new IntPtr(1), IntPtr.Zero); // WM_SETREDRAW true
                     this.Invalidate(true);
                     this.Update();
                 }
@@ -554,7 +554,7 @@ namespace ForBrowser
                 Environment.SetEnvironmentVariable("SSLKEYLOGFILE", string.Empty, EnvironmentVariableTarget.Machine);
 
 
-                string sArgs = QuoteArg(GlobalWeb.sParamCase) + " " + QuoteArg(GlobalWeb.sParamCaseDesc) + " " + QuoteArg(GlobalWeb.sParamInvestigaor);
+                string sArgs = QuoteArg(GlobalWeb.sParamCase) + " " + QuoteArg(GlobalWeb.sParamCaseDesc) + " " + QuoteArg(GlobalWeb.sParamInvestigator);
                 Process.Start("ForBrowser.exe", sArgs);
                 // Kill ends the process at once, so fs.Close below is never reached on this path.
                 Process.GetCurrentProcess().Kill();
@@ -613,7 +613,7 @@ namespace ForBrowser
             {
                 StopTor();
 
-                string sArgs = QuoteArg(GlobalWeb.sParamCase) + " " + QuoteArg(GlobalWeb.sParamCaseDesc) + " " + QuoteArg(GlobalWeb.sParamInvestigaor);
+                string sArgs = QuoteArg(GlobalWeb.sParamCase) + " " + QuoteArg(GlobalWeb.sParamCaseDesc) + " " + QuoteArg(GlobalWeb.sParamInvestigator);
                 Process.Start("ForBrowser.exe", sArgs);
                 Process.GetCurrentProcess().Kill();
             }

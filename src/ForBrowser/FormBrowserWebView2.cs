@@ -398,8 +398,8 @@ namespace ForBrowser
                     // File name too long
                     if (sFileName.Length > 100)
                     {
-                        GlobalWeb.iFileLength256++;
-                        sFileName = "file_o100_" + GlobalWeb.iFileLength256.ToString();
+                        GlobalWeb.iFileCntOver100++;
+                        sFileName = "file_o100_" + GlobalWeb.iFileCntOver100.ToString();
                     }
                     // Build outpath
                     sOutFile = GlobalWeb.sCurrentFolderMedia + "\\" + sFileName;

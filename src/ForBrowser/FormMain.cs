@@ -189,8 +189,8 @@ namespace ForBrowser
                         string sParams = String.Empty;
                         // Arguments are passed only when both case and investigator are set;
                         // otherwise the new instance starts with case selection.
-                        if (!String.IsNullOrEmpty(GlobalWeb.sParamCase) && !String.IsNullOrEmpty(GlobalWeb.sParamInvestigaor))
-                            sParams = FormBrowserBase.QuoteArg(GlobalWeb.sParamCase) + " " + FormBrowserBase.QuoteArg(GlobalWeb.sParamCaseDesc) + " " + FormBrowserBase.QuoteArg(GlobalWeb.sParamInvestigaor);
+                        if (!String.IsNullOrEmpty(GlobalWeb.sParamCase) && !String.IsNullOrEmpty(GlobalWeb.sParamInvestigator))
+                            sParams = FormBrowserBase.QuoteArg(GlobalWeb.sParamCase) + " " + FormBrowserBase.QuoteArg(GlobalWeb.sParamCaseDesc) + " " + FormBrowserBase.QuoteArg(GlobalWeb.sParamInvestigator);
                         Process.Start("ForBrowser.exe", sParams);
                         Process.GetCurrentProcess().Kill();
                     }
@@ -243,8 +243,8 @@ namespace ForBrowser
                         Environment.SetEnvironmentVariable("SSLKEYLOGFILE", String.Empty, EnvironmentVariableTarget.Machine);
 
                         string sParams = String.Empty;
-                        if (!String.IsNullOrEmpty(GlobalWeb.sParamCase) && !String.IsNullOrEmpty(GlobalWeb.sParamInvestigaor))
-                            sParams = FormBrowserBase.QuoteArg(GlobalWeb.sParamCase) + " " + FormBrowserBase.QuoteArg(GlobalWeb.sParamCaseDesc) + " " + FormBrowserBase.QuoteArg(GlobalWeb.sParamInvestigaor);
+                        if (!String.IsNullOrEmpty(GlobalWeb.sParamCase) && !String.IsNullOrEmpty(GlobalWeb.sParamInvestigator))
+                            sParams = FormBrowserBase.QuoteArg(GlobalWeb.sParamCase) + " " + FormBrowserBase.QuoteArg(GlobalWeb.sParamCaseDesc) + " " + FormBrowserBase.QuoteArg(GlobalWeb.sParamInvestigator);
                         Process.Start("ForBrowser.exe", sParams);
                         Process.GetCurrentProcess().Kill();
                     }
@@ -655,9 +655,9 @@ namespace ForBrowser
                     dlgCb.ShowDialog();
                     if ((!string.IsNullOrEmpty(dlgCb.sRet)))
                     {
-                        GlobalWeb.sParamInvestigaor = dlgCb.sRet;
+                        GlobalWeb.sParamInvestigator = dlgCb.sRet;
 
-                        lblDescription.Text = string.Format(LocRM.GetString("CaseSelect.Label"), GlobalWeb.sParamCaseDesc, GlobalWeb.sParamInvestigaor);
+                        lblDescription.Text = string.Format(LocRM.GetString("CaseSelect.Label"), GlobalWeb.sParamCaseDesc, GlobalWeb.sParamInvestigator);
 
                         if (!string.IsNullOrEmpty(UtilLic.pWebLicFlagWeb) && UtilLic.pWebLicFlagWeb.ToLower() == "true")
                         {
@@ -675,8 +675,8 @@ namespace ForBrowser
                 // Expects at least four arguments, in the order the restart code writes them.
                 GlobalWeb.sParamCase = args[1];
                 GlobalWeb.sParamCaseDesc = args[2];
-                GlobalWeb.sParamInvestigaor = args[3];
-                lblDescription.Text = string.Format(LocRM.GetString("CaseSelect.Label"), GlobalWeb.sParamCaseDesc, GlobalWeb.sParamInvestigaor);
+                GlobalWeb.sParamInvestigator = args[3];
+                lblDescription.Text = string.Format(LocRM.GetString("CaseSelect.Label"), GlobalWeb.sParamCaseDesc, GlobalWeb.sParamInvestigator);
 
                 int iCntMax = 10;
                 int iCnt = 0;

@@ -414,9 +414,9 @@ namespace ForBrowser
                     dlgCb.ShowDialog();
                     if (!string.IsNullOrEmpty(dlgCb.sRet))
                     {
-                        GlobalWeb.sParamInvestigaor = dlgCb.sRet;
+                        GlobalWeb.sParamInvestigator = dlgCb.sRet;
 
-                        lblDescription.Text = string.Format(LocRM.GetString("CaseSelect.Label"), GlobalWeb.sParamCaseDesc, GlobalWeb.sParamInvestigaor);
+                        lblDescription.Text = string.Format(LocRM.GetString("CaseSelect.Label"), GlobalWeb.sParamCaseDesc, GlobalWeb.sParamInvestigator);
                         btnBrowse.Visible = true;
                         btnBrowseEdge.Visible = true;
                     }   
@@ -428,9 +428,9 @@ namespace ForBrowser
                 // investigator, in that order.
                 GlobalWeb.sParamCase = arguments[1];
                 GlobalWeb.sParamCaseDesc = arguments[2];
-                GlobalWeb.sParamInvestigaor = arguments[3];
+                GlobalWeb.sParamInvestigator = arguments[3];
 
-                lblDescription.Text = string.Format(LocRM.GetString("CaseSelect.Label"), GlobalWeb.sParamCaseDesc, GlobalWeb.sParamInvestigaor);
+                lblDescription.Text = string.Format(LocRM.GetString("CaseSelect.Label"), GlobalWeb.sParamCaseDesc, GlobalWeb.sParamInvestigator);
                 btnBrowse.Visible = true;
                 btnBrowseEdge.Visible = true;
 

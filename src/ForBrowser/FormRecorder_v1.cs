@@ -196,8 +196,8 @@ namespace ForBrowser
             {
                 foreach (ManagementObject queryObj in collection)
                 {
-                    string myDevId = (queryObj["ConfigManagerErrorCode"].ToString());
-                    if (myDevId.Equals("0"))
+                    string errorCode = (queryObj["ConfigManagerErrorCode"].ToString());
+                    if (errorCode.Equals("0"))
                     {
                         PassAudio = true;
                     }
@@ -470,7 +470,7 @@ namespace ForBrowser
             {   // Exists files for merge
                 // The batch file changes into the working directory first, so ffmpeg.exe is looked
                 // up there. Relative input paths resolve against the same directory.
-                string f = Directory.GetCurrentDirectory() + @"\";
+                string currentDir = Directory.GetCurrentDirectory() + @"\";
 
                 string commandSet = "cd /d \"{0}\"\r\n";
                 // Stream 0 supplies the video and stream 1 supplies the audio. The video is copied
@@ -478,7 +478,7 @@ namespace ForBrowser
                 // written as 16-bit PCM. A filter cannot run on a copied stream, so the audio
                 // codec set last overrides the copy for audio.
                 commandSet += "ffmpeg.exe -i \"{1}\" -i \"{2}\" -map 0:v -map 1:a -c copy -y -af \"adelay=500|500\" -c:a pcm_s16le \"{3}\"";
-                commandSet = String.Format(commandSet, f, InputPathVideo, InputPathAudio, OutputPath);
+                commandSet = String.Format(commandSet, currentDir, InputPathVideo, InputPathAudio, OutputPath);
 
                 UtilWin.ExecuteCommandBat(commandSet);
             }
@@ -490,13 +490,13 @@ namespace ForBrowser
             if (File.Exists(OutputPathMP4)) { File.Delete(OutputPathMP4); }
             if (File.Exists(InputPathAVI))
             {   // Exists file for convert
-                string f = Directory.GetCurrentDirectory() + @"\";
+                string currentDir = Directory.GetCurrentDirectory() + @"\";
 
                 string commandSet = "cd /d \"{0}\"\r\n";
                 // CRF 19 re-encodes the video with x264 at high quality, and the audio is copied
                 // unchanged into the MP4.
                 commandSet += "ffmpeg.exe -i \"{1}\" -c:v libx264 -crf 19 -c:a copy \"{2}\"";
-                commandSet = String.Format(commandSet, f, InputPathAVI, OutputPathMP4);
+                commandSet = String.Format(commandSet, currentDir, InputPathAVI, OutputPathMP4);
 
                 UtilWin.ExecuteCommandBat(commandSet);
             }
@@ -508,12 +508,12 @@ namespace ForBrowser
             if (File.Exists(OutputPathMov)) { File.Delete(OutputPathMov); }
             if (File.Exists(InputPathAVI))
             {   // Exists file for convert
-                string f = Directory.GetCurrentDirectory() + @"\";
+                string currentDir = Directory.GetCurrentDirectory() + @"\";
 
                 string commandSet = "cd /d \"{0}\"\r\n";
                 // Without a CRF value, x264 uses its default quality.
                 commandSet += "ffmpeg.exe -i \"{1}\" -c:v libx264 -c:a copy \"{2}\"";
-                commandSet = String.Format(commandSet, f, InputPathAVI, OutputPathMov);
+                commandSet = String.Format(commandSet, currentDir, InputPathAVI, OutputPathMov);
 
                 UtilWin.ExecuteCommandBat(commandSet);
             }

@@ -66,13 +66,13 @@ namespace ForBrowser
         public static string sStrFileLog { get; set; }
         public static int iFileCntReq { get; set; }
         public static int iFileCntResp { get; set; }
-        public static int iFileLength256 { get; set; }
+        public static int iFileCntOver100 { get; set; }
 
         public static string sParamVideos { get; set; }
         //
         public static string sParamCaseDesc { get; set; }
         public static string sParamCase { get; set; }
-        public static string sParamInvestigaor { get; set; }
+        public static string sParamInvestigator { get; set; }
 
         //Report
         public static string sReportCaseDesc { get; set; }
@@ -127,7 +127,7 @@ namespace ForBrowser
             iFileCntReq = 0;
             iFileCntResp = 0;
 
-            GlobalWeb.iFileLength256 = 0;
+            GlobalWeb.iFileCntOver100 = 0;
 
             GlobalWeb.sStrFileHash = string.Empty;
             GlobalWeb.sStrFileRequest = string.Empty;
@@ -144,7 +144,7 @@ namespace ForBrowser
             MyCase.IdUsr = UtilLic.pWebUserId;
 
             MyCapt = new clsCapture();
-            MyCapt.Investigator = sParamInvestigaor;
+            MyCapt.Investigator = sParamInvestigator;
             // Capture start and case creation share one clock reading.
             MyCapt.dtCaptureStart = MyCase.dtCreation;
             MyCapt.CaptureFolder = sCurrentFolderSave;
@@ -159,7 +159,7 @@ namespace ForBrowser
             //Hash
             GlobalWeb.sStrFileHash = GlobalVar.Glb_AssemblyDescription + " " + Application.ProductVersion + "\r\n";
             GlobalWeb.sStrFileHash = GlobalWeb.sStrFileHash + sLicStatus + "\r\n\r\n";
-            GlobalWeb.sStrFileHash = GlobalWeb.sStrFileHash + "Case: " + GlobalWeb.sParamCaseDesc + ", investigator: " + GlobalWeb.sParamInvestigaor + "\r\n";
+            GlobalWeb.sStrFileHash = GlobalWeb.sStrFileHash + "Case: " + GlobalWeb.sParamCaseDesc + ", investigator: " + GlobalWeb.sParamInvestigator + "\r\n";
             // System clock time; the web time below comes from the watermark window if it is open.
             GlobalWeb.sStrFileHash = GlobalWeb.sStrFileHash + "Start System Date: " + MyCase.dtCreation.ToString() + "\r\n";
 
