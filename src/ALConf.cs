@@ -155,12 +155,14 @@ internal class ALConf
                     {
                         ((System.Windows.Forms.ComboBox)c).Text = sVal;
                         string sIndex = ConfRead(c.Name + ".SelectedIndex");
-                        // An empty or non-numeric stored index makes Convert.ToInt32 throw. A
-                        // stored -1 (typed text not in the list) keeps the text set above.
-                        if (Convert.ToInt32(sIndex) >= 0 && ((System.Windows.Forms.ComboBox)c).Items.Count > 0
-                            && ((System.Windows.Forms.ComboBox)c).Items.Count > Convert.ToInt32(sIndex))
+                        // With items in the list, an empty or non-numeric stored index makes
+                        // Convert.ToInt32 throw. A stored -1 (typed text not in the list) keeps the
+                        // text set above.
+                        if (((System.Windows.Forms.ComboBox)c).Items.Count > 0)
                         {
-                            ((System.Windows.Forms.ComboBox)c).SelectedIndex = Convert.ToInt32(sIndex);
+                            int iIndex = Convert.ToInt32(sIndex);
+                            if (iIndex >= 0 && ((System.Windows.Forms.ComboBox)c).Items.Count > iIndex)
+                                ((System.Windows.Forms.ComboBox)c).SelectedIndex = iIndex;
                         }
                     }
                 }

@@ -80,19 +80,20 @@ namespace ForBrowser
                 {
                     // Every address change during a capture is appended to the hash log.
                     GlobalWeb.sStrFileHash += string.Format(GlobalWeb.sSplitUrl, e.Address);
+                    string sHost = new Uri(e.Address).Host;
 
                     // The certificate is fetched once per host per capture folder; the file's presence
                     // marks that host as done.
-                    if (!File.Exists(GlobalWeb.sCurrentFolderSave + "\\" + new Uri(e.Address).Host + ".cer"))
+                    if (!File.Exists(GlobalWeb.sCurrentFolderSave + "\\" + sHost + ".cer"))
                     {
-                        UtilWeb.SaveWebsiteCertificate(GlobalWeb.sCurrentFolderSave + "\\" + new Uri(e.Address).Host + ".cer", e.Address, sActiveProxy);
-                        GlobalWeb.sStrFileHash += UtilString.AddHashes(GlobalWeb.sCurrentFolderSave + "\\" + new Uri(e.Address).Host + ".cer");
+                        UtilWeb.SaveWebsiteCertificate(GlobalWeb.sCurrentFolderSave + "\\" + sHost + ".cer", e.Address, sActiveProxy);
+                        GlobalWeb.sStrFileHash += UtilString.AddHashes(GlobalWeb.sCurrentFolderSave + "\\" + sHost + ".cer");
                     }
 
                     // Hosts are looked up once each.
-                    if (!GlobalWeb.sHosts.Contains(new Uri(e.Address).Host))
+                    if (!GlobalWeb.sHosts.Contains(sHost))
                     {
-                        GlobalWeb.sHosts.Add(new Uri(e.Address).Host);
+                        GlobalWeb.sHosts.Add(sHost);
 
                         string sTmp = "nslookup " + GlobalWeb.sHosts[GlobalWeb.sHosts.Count - 1];
 

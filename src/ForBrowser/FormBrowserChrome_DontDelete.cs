@@ -384,13 +384,7 @@ namespace ForBrowser
 
             }
             Font defFont = new Font(e.Font.FontFamily, e.Font.Size,
-               FontStyle.Regular, GraphicsUnit.Pixel);
-            if(bCaptureTab)
-            {
-                defFont.Dispose();
-                defFont = new Font(e.Font.FontFamily, e.Font.Size,
-               FontStyle.Bold, GraphicsUnit.Pixel);
-            }
+               bCaptureTab ? FontStyle.Bold : FontStyle.Regular, GraphicsUnit.Pixel);
 
             StringFormat sf = new StringFormat();
             sf.Alignment = StringAlignment.Center;
