@@ -456,7 +456,9 @@ namespace CefSharp.WinForms
         private string sPendingUrl;
         private readonly Cdp.CdpEventQueue queue = new Cdp.CdpEventQueue("ChromiumWebBrowser");
         private System.Threading.Timer tPaint;
-        private int iPaintBusy;
+        // Held by the paint grab and by CaptureScreenshotAsync: a captureScreenshot beside another
+        // one can give the first view repeated down a full-page image.
+        private readonly SemaphoreSlim semCapture = new SemaphoreSlim(1, 1);
         private readonly object oFrameLock = new object();
         private Bitmap bmpFrame;
         private string sRaisedAddress;
@@ -899,8 +901,16 @@ namespace CefSharp.WinForms
             if (quality.HasValue) jParams["quality"] = quality.Value;
             if (viewport != null)
                 jParams["clip"] = new JObject { ["x"] = 0, ["y"] = 0, ["width"] = viewport.Width, ["height"] = viewport.Height, ["scale"] = viewport.Scale };
-            JObject r = await conn.SendAsync("Page.captureScreenshot", jParams, sSessionId);
-            return Convert.FromBase64String((string)r["data"]);
+            await semCapture.WaitAsync();
+            try
+            {
+                JObject r = await conn.SendAsync("Page.captureScreenshot", jParams, sSessionId);
+                return Convert.FromBase64String((string)r["data"]);
+            }
+            finally
+            {
+                semCapture.Release();
+            }
         }
 
         #endregion
@@ -909,7 +919,7 @@ namespace CefSharp.WinForms
 
         private void PaintTick(object o)
         {
-            if (bDisposed || !bReady || Interlocked.Exchange(ref iPaintBusy, 1) == 1) return;
+            if (bDisposed || !bReady || !semCapture.Wait(0)) return;
             try
             {
                 bool bShown = false;
@@ -945,7 +955,7 @@ namespace CefSharp.WinForms
             }
             finally
             {
-                Interlocked.Exchange(ref iPaintBusy, 0);
+                semCapture.Release();
             }
         }
 

@@ -134,6 +134,9 @@ namespace Microsoft.Web.WebView2.Core
         private readonly Dictionary<string, CoreWebView2WebResourceResponseView> dicLoading = new Dictionary<string, CoreWebView2WebResourceResponseView>();
         private readonly Dictionary<string, CoreWebView2WebResourceRequest> dicRequests = new Dictionary<string, CoreWebView2WebResourceRequest>();
         internal readonly Cdp.CdpRawBodies rawBodies = new Cdp.CdpRawBodies();
+        // Held by the control's paint grab and by protocol calls: a captureScreenshot beside
+        // another one can give the first view repeated down a full-page image.
+        internal readonly SemaphoreSlim semCapture = new SemaphoreSlim(1, 1);
         // Popup targets of this page, and handled popups whose target has not shown up yet.
         private readonly List<string> lstPopups = new List<string>();
         private int iPopupsToClose;
@@ -488,8 +491,16 @@ namespace Microsoft.Web.WebView2.Core
         public async Task<string> CallDevToolsProtocolMethodAsync(string methodName, string parametersAsJson)
         {
             JObject jParams = string.IsNullOrWhiteSpace(parametersAsJson) ? new JObject() : JObject.Parse(parametersAsJson);
-            JObject r = await SendAsync(methodName, jParams);
-            return r.ToString(Formatting.None);
+            await semCapture.WaitAsync();
+            try
+            {
+                JObject r = await SendAsync(methodName, jParams);
+                return r.ToString(Formatting.None);
+            }
+            finally
+            {
+                semCapture.Release();
+            }
         }
 
         public async Task<string> AddScriptToExecuteOnDocumentCreatedAsync(string javaScript)
@@ -710,7 +721,6 @@ namespace Microsoft.Web.WebView2.WinForms
         private Task tInit;
         private Uri uriPending;
         private System.Threading.Timer tPaint;
-        private int iPaintBusy;
         private int iLastClicks = 1;
         private readonly object oFrameLock = new object();
         private Bitmap bmpFrame;
@@ -821,7 +831,7 @@ namespace Microsoft.Web.WebView2.WinForms
         private void PaintTick(object o)
         {
             CoreWebView2 core = CoreWebView2;
-            if (core == null || IsDisposed || Interlocked.Exchange(ref iPaintBusy, 1) == 1) return;
+            if (core == null || IsDisposed || !core.semCapture.Wait(0)) return;
             try
             {
                 bool bShown = false;
@@ -860,7 +870,7 @@ namespace Microsoft.Web.WebView2.WinForms
             }
             finally
             {
-                Interlocked.Exchange(ref iPaintBusy, 0);
+                core.semCapture.Release();
             }
         }
 

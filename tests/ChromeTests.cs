@@ -61,7 +61,7 @@ namespace ForBrowser.Tests
                     arrBody = Encoding.UTF8.GetBytes("<!DOCTYPE html><html><head><title>Page " + sName + "</title></head><body style='margin:0'>" +
                         "<a id='b' href='/b.html' style='display:block;height:40px'>to b</a>" +
                         "<a id='c' href='/c.html' target='_blank' style='display:block;height:40px'>c in a new tab</a>" +
-                        "<img src='/img/logo.png'><div style='height:2500px'>" + sName + "</div></body></html>");
+                        "<img src='/img/logo.png'><div style='height:2500px'>" + sName + "</div>" + (ctx.Request.Url.Query == "?blocks" ? TestEnv.sColourBlocks : string.Empty) + "</body></html>");
                 }
                 ctx.Response.OutputStream.Write(arrBody, 0, arrBody.Length);
                 ctx.Response.Close();
@@ -284,7 +284,7 @@ namespace ForBrowser.Tests
                 Open();
                 frm.btnCaptureStart.PerformClick();
                 Assert.True(TestEnv.WaitFor(() => frm.bCaptureActive && (GlobalWeb.sStrFileHash ?? "").Contains("Start System Date: "), 10000));
-                Go(sBase + "a.html");
+                Go(sBase + "a.html?blocks");
                 Assert.True(TestEnv.WaitFor(() => Tabs.SelectedTab.Text == "Page A", 10000));
                 using (new DialogDriver(f =>
                 {
@@ -305,9 +305,8 @@ namespace ForBrowser.Tests
                 Assert.Single(sFiles, x => x.Contains("_Browser_") && x.EndsWith(".png"));
                 foreach (string sName in sFiles)
                     Assert.Contains(sName + ", MD5=" + Md5Hex(Path.Combine(GlobalWeb.sCurrentFolderScreenShot, sName)), GlobalWeb.sStrFileHash);
-                // The full page: the PNG header's height covers the 2500 px block.
-                byte[] arrPngFull = File.ReadAllBytes(Path.Combine(GlobalWeb.sCurrentFolderScreenShot, sFiles.Single(x => x.EndsWith(".png"))));
-                Assert.True((arrPngFull[22] << 8 | arrPngFull[23]) >= 2500);
+                // The full page: each colour block at its offset, not the first view repeated.
+                Assert.True(TestEnv.ShowsColourBlocks(Path.Combine(GlobalWeb.sCurrentFolderScreenShot, sFiles.Single(x => x.EndsWith(".png")))));
                 Assert.Contains("<div style=\"height:2500px\">A</div>", File.ReadAllText(Path.Combine(GlobalWeb.sCurrentFolderScreenShot, sFiles.Single(x => x.EndsWith("_Source.html")))));
 
                 // The highest height offered: the scrolled grabs reach the bottom of the page.

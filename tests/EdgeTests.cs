@@ -108,6 +108,8 @@ namespace ForBrowser.Tests
             if (sName == "MEDIA")
                 sScript = "<img src='/img/logo.png?a'><img src='/img/logo.png?b'><img src='/img/" + sLongName + "'>" +
                     "<script>fetch('/form', {method:'POST', body:'q=edge+body'}); fetch('/v/clip.mp4?id=7'); fetch('/empty');</script>";
+            if (sQuery.Contains("blocks"))
+                sScript += TestEnv.sColourBlocks;
             if (sQuery.Contains("retitle"))
                 sScript += "<script>setTimeout(function(){document.title='Retitled';document.body.insertAdjacentHTML('beforeend','<p>more</p>');},1500);</script>";
             return "<!DOCTYPE html><html><head><title>Page " + sName + "</title></head><body style='margin:0'>" +
@@ -309,7 +311,7 @@ namespace ForBrowser.Tests
         {
             Open();
             StartCapture();
-            Go(sBase + "a.html");
+            Go(sBase + "a.html?blocks");
             using (new DialogDriver(f =>
             {
                 if (!(f is FormDialogComboBox)) return false;
@@ -329,10 +331,10 @@ namespace ForBrowser.Tests
             Assert.True(1 == sFiles.Count(f => f.EndsWith("_Source.html")), sAll);
             Assert.True(1 == sFiles.Count(f => Regex.IsMatch(f, "_Pags_s_1_px_0\\.bmp$")), sAll);
             Assert.True(1 == sFiles.Count(f => f.EndsWith("_Pags_s_1_px_0_src.html")), sAll);
-            // The full page from Page.captureScreenshot through the protocol call.
+            // The full page from Page.captureScreenshot through the protocol call: each colour
+            // block at its offset, not the first view repeated.
             string sFull = sFiles.Single(f => Regex.IsMatch(f, "_Screen_[0-9]+\\.jpg$") && !f.Contains("_s_"));
-            byte[] arrFull = File.ReadAllBytes(Path.Combine(sDir, sFull));
-            Assert.Equal(0x89, arrFull[0]);
+            Assert.True(TestEnv.ShowsColourBlocks(Path.Combine(sDir, sFull)));
             Assert.All(sFiles, f => Assert.NotEqual(string.Empty, HashLines(f)));
             Assert.Contains("<div style=\"height:2500px\">A</div>", File.ReadAllText(Path.Combine(sDir, sFiles.Single(f => f.EndsWith("_src.html")))));
             // The view grab shows the painted page, not a blank control.

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Drawing;
 using System.Runtime.ExceptionServices;
 using System.IO;
 using System.Linq;
@@ -143,6 +144,27 @@ namespace ForBrowser.Tests
                 Call(f, "btnOk_Click", f, EventArgs.Empty);
                 return true;
             });
+        }
+
+        static readonly Color[] arrBlockColours = { Color.Red, Color.Lime, Color.Blue, Color.Yellow };
+
+        /// <summary>
+        /// Four 800 px blocks of distinct colours down the page's right edge, several views tall.
+        /// </summary>
+        public static readonly string sColourBlocks = string.Concat(arrBlockColours.Select((c, i) =>
+            "<div style='position:absolute;right:0;width:100px;top:" + i * 800 + "px;height:800px;background:#" + (c.ToArgb() & 0xFFFFFF).ToString("x6") + "'></div>"));
+
+        /// <summary>
+        /// True when a full-page image shows each of sColourBlocks' colours at its offset.
+        /// </summary>
+        public static bool ShowsColourBlocks(string sFile)
+        {
+            using (Bitmap bmp = new Bitmap(sFile.Replace('\\', '/')))
+                return Enumerable.Range(0, arrBlockColours.Length).All(i =>
+                {
+                    Color p = bmp.GetPixel(bmp.Width - 50, i * 800 + 400);
+                    return Math.Abs(p.R - arrBlockColours[i].R) + Math.Abs(p.G - arrBlockColours[i].G) + Math.Abs(p.B - arrBlockColours[i].B) < 60;
+                });
         }
 
         /// <summary>
