@@ -152,7 +152,7 @@ namespace ForBrowser.Tests
         /// Four 800 px blocks of distinct colours down the page's right edge, several views tall.
         /// </summary>
         public static readonly string sColourBlocks = string.Concat(arrBlockColours.Select((c, i) =>
-            "<div style='position:absolute;right:0;width:100px;top:" + i * 800 + "px;height:800px;background:#" + (c.ToArgb() & 0xFFFFFF).ToString("x6") + "'></div>"));
+            "<div style='position:absolute;right:0;width:100px;top:" + i * 800 + "px;height:800px;background:" + ColorTranslator.ToHtml(c) + "'></div>"));
 
         /// <summary>
         /// True when a full-page image shows each of sColourBlocks' colours at its offset.
