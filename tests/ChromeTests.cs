@@ -267,9 +267,9 @@ namespace ForBrowser.Tests
         }
 
         /// <summary>
-        /// Snapshot during a capture: the screen grab, the page source, one scrolled view grab with
-        /// its source (one viewport chosen) and the full-page PNG, all in ScreenShot/, each with
-        /// its hash line.
+        /// Snapshot during a capture: the height dialog stays active over the splash; the screen
+        /// grab, the page source, one scrolled view grab with its source (one viewport chosen) and
+        /// the full-page PNG, all in ScreenShot/, each with its hash line.
         /// </summary>
         [Fact]
         public void SnapshotDuringACaptureSavesTheGrabsWithTheirHashLines() => TestEnv.OnUi(() =>
@@ -279,6 +279,8 @@ namespace ForBrowser.Tests
             GlobalWeb.sParamCase = sCase;
             bool bActive = UtilLic.Active;
             UtilLic.Active = true;
+            // A window manager, which activates the splash each time FormBase brings it to the front.
+            Process wm = Process.Start(new ProcessStartInfo("openbox") { UseShellExecute = false });
             try
             {
                 Open();
@@ -286,9 +288,14 @@ namespace ForBrowser.Tests
                 Assert.True(TestEnv.WaitFor(() => frm.bCaptureActive && (GlobalWeb.sStrFileHash ?? "").Contains("Start System Date: "), 10000));
                 Go(sBase + "a.html?blocks");
                 Assert.True(TestEnv.WaitFor(() => Tabs.SelectedTab.Text == "Page A", 10000));
+                // The height dialog, opened while the splash shows, stays the active form until answered.
+                int iChecks = 0;
+                bool bDialogActive = true;
                 using (new DialogDriver(f =>
                 {
                     if (!(f is FormDialogComboBox)) return false;
+                    bDialogActive &= Form.ActiveForm == f;
+                    if (++iChecks < 8) return false;
                     TestEnv.Call(f, "btnOk_Click", f, EventArgs.Empty);
                     return true;
                 }))
@@ -296,6 +303,7 @@ namespace ForBrowser.Tests
                     frm.btnSnapshot.PerformClick();
                     Assert.True(TestEnv.WaitFor(() => Directory.GetFiles(GlobalWeb.sCurrentFolderScreenShot, "*.png").Length == 1 && frm.btnSnapshot.Enabled, 60000));
                 }
+                Assert.True(bDialogActive);
                 string[] sFiles = Directory.GetFiles(GlobalWeb.sCurrentFolderScreenShot).Select(Path.GetFileName).OrderBy(x => x).ToArray();
                 Assert.Equal(5, sFiles.Length);
                 Assert.Single(sFiles, x => x.Contains("_Screen_") && x.EndsWith("_s_0.jpg"));
@@ -321,6 +329,7 @@ namespace ForBrowser.Tests
             }
             finally
             {
+                wm.Kill();
                 UtilLic.Active = bActive;
                 if (Directory.Exists(sCaseDir)) Directory.Delete(sCaseDir, true);
             }

@@ -1,5 +1,6 @@
 using System;
 using System.Windows.Forms;
+using ForBrowser.Utils;
 
 namespace ForBrowser
 {
@@ -26,6 +27,17 @@ namespace ForBrowser
             lblMessage.Text = sMessage;
             cboValue.Items.AddRange(sItems);
             if (sItems.Length > 0) cboValue.SelectedIndex = 0;
+        }
+
+        /// <summary>
+        /// A dialog opened while the splash shows belongs to the splash, as a dialog belongs to the
+        /// active window on Windows: it stays in front of it and keeps the focus when FormBase
+        /// brings the splash to the front.
+        /// </summary>
+        private void FormDialogComboBox_Load(object sender, EventArgs e)
+        {
+            Form fs = UtilForm.IsFormOpen("FormSplash");
+            if (fs != null) this.Owner = fs;
         }
 
         private void btnOk_Click(object sender, EventArgs e)
@@ -89,6 +101,7 @@ namespace ForBrowser
             this.MinimizeBox = false;
             this.Name = "FormDialogComboBox";
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
+            this.Load += new System.EventHandler(this.FormDialogComboBox_Load);
             this.ResumeLayout(false);
         }
     }
