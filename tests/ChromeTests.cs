@@ -63,8 +63,15 @@ namespace ForBrowser.Tests
                         "<a id='c' href='/c.html' target='_blank' style='display:block;height:40px'>c in a new tab</a>" +
                         "<img src='/img/logo.png'><div style='height:2500px'>" + sName + "</div>" + (ctx.Request.Url.Query == "?blocks" ? TestEnv.sColourBlocks : string.Empty) + "</body></html>");
                 }
-                ctx.Response.OutputStream.Write(arrBody, 0, arrBody.Length);
-                ctx.Response.Close();
+                // A pop-up the form closes drops its connection while it is answered.
+                try
+                {
+                    ctx.Response.OutputStream.Write(arrBody, 0, arrBody.Length);
+                    ctx.Response.Close();
+                }
+                catch (Exception)
+                {
+                }
             }
         }
 

@@ -97,8 +97,15 @@ namespace ForBrowser.Tests
                     ctx.Response.ContentType = "text/html; charset=UTF-8";
                     arrBody = Encoding.UTF8.GetBytes(Page(Path.GetFileNameWithoutExtension(sPath).ToUpperInvariant(), ctx.Request.Url.Query));
                 }
-                ctx.Response.OutputStream.Write(arrBody, 0, arrBody.Length);
-                ctx.Response.Close();
+                // A pop-up the form closes drops its connection while it is answered.
+                try
+                {
+                    ctx.Response.OutputStream.Write(arrBody, 0, arrBody.Length);
+                    ctx.Response.Close();
+                }
+                catch (Exception)
+                {
+                }
             }
         }
 
