@@ -565,6 +565,13 @@ namespace ForBrowser
 
         private void AutoUpdaterOnCheckForUpdateEvent(AutoUpdaterDotNET.UpdateInfoEventArgs args)
         {
+            // The updater raises the event on the pool thread that CheckUpdate started it on; the
+            // boxes below are shown on the UI thread, beside the licence box.
+            if (this.InvokeRequired)
+            {
+                this.Invoke(new Action(() => AutoUpdaterOnCheckForUpdateEvent(args)));
+                return;
+            }
             if (args.Error == null)
             {
                 if (args.IsUpdateAvailable)
